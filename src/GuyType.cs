@@ -1,0 +1,22 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Serializable; values are positional, so append new kinds rather than reorder them.
+/// </summary>
+[System.Serializable]
+public enum GuyType
+{
+    Undefined,
+    Starter,
+    Wheat,
+    Wood,
+    Birch,
+    Barley,
+    Oats,
+    Romaine,
+    Kale,
+    Cabbage,
+    Radicchio,
+    Organics
+}

@@ -1,0 +1,13 @@
+using System;
+
+/// <summary>
+/// Serializable; all is 0, so it is the default tab.
+/// </summary>
+[Serializable]
+public enum ShopSlots
+{
+    all,
+    seeds,
+    buildings,
+    items
+}
