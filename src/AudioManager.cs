@@ -560,14 +560,18 @@ public class AudioManager : MonoBehaviour
 
     // Taking Default Sound and Mixing it With Set Sounds
     public void PlayAudio_SoundEffect(AudioClip clip, 
-                                        float volume, 
+                                        float volume = 1f, 
                                         string type = "base", 
                                         GameObject objSoundCameFrom = null, 
                                         AudioSource source = null,  
                                         bool selfPitched = false, 
                                         bool intenseZoomer = false, 
-                                        float zoomerMult = 2f)
+                                        float zoomerMult = 2f,
+                                        GameObject source_override = null, float pitch = 0f, bool pitchRandom = true,
+                                        float bypassSame = 0f, float normalizeVolume = 1f, bool loop = false, float onPlayVaryPitchAmount = 0f, float minDistOverride = 0f)
     {
+        if (source_override != null)
+            objSoundCameFrom = source_override;
         if (source == null)
             source = sfxSource;
         if (source == null)
@@ -643,7 +647,9 @@ public class AudioManager : MonoBehaviour
         }
 
         // Self-Pitched state means we play it normally, as we should have the pitch ready to go in the event the sound is being played in that class
-        if (!selfPitched)
+        if (pitch > 0f)
+            source.pitch = pitch;
+        else if (!selfPitched && pitchRandom)
             source.pitch = UnityEngine.Random.Range(0.93f, 1.08f);
 
         float preVol = volume * frameVol;

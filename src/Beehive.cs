@@ -1265,7 +1265,7 @@ public class Beehive : MonoBehaviour
 
           manager.SpawnItemWithBounce(0, transform.position - new Vector3(0, 0.35f, 0),
             Random.Range(0.15f, 0.25f),
-            sprite: item);
+            item: item);
           filled = false;
         }
       }

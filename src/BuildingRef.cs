@@ -23,6 +23,8 @@ public class BuildingRef : MonoBehaviour
 
     public BuildingData dataRef;
 
+    public Transform holderTrans;
+
     private Manager manager;
 
     private SpriteRenderer render;

@@ -27,6 +27,9 @@ public class CloudTransitions : MonoBehaviour
     public GraphicRaycaster raycaster;
     private Task loadTask;
     private int currentDirection = 1;
+    public ETransitionNMenu menuTransitionState;
+    public bool touchingMiddle;
+    public bool shadowTransitionIsOpen => shadowImage != null && shadowImage.gameObject.activeSelf;
 
     /// <summary>
     /// Returns true only when it had to look the manager up; the lookup can still leave it null.
@@ -215,5 +218,36 @@ public class CloudTransitions : MonoBehaviour
 
         currentDirection = direction;
         comingBack = returnToMenu;
+        menuTransitionState = returnToMenu ? ETransitionNMenu.ReturningToMenu : ETransitionNMenu.None;
+    }
+
+    public void StopReturnToMenu()
+    {
+        comingBack = false;
+        menuTransitionState = ETransitionNMenu.None;
+    }
+
+    public void CloudsCoverScreen()
+    {
+        anim.enabled = true;
+        anim.speed = 1f;
+        anim.Play("SaveSelectSlide", 0, 0.5f);
+        touchingMiddle = true;
+    }
+
+    /// <summary>
+    /// True while any cloud under DefaultCloudParent is still inside the camera's view.
+    /// </summary>
+    public bool CheckIfCloudsOnScreenBounds()
+    {
+        Transform clouds = transform.Find("DefaultCloudParent");
+        Camera cam = Camera.main;
+        if (clouds == null || cam == null) return false;
+        for (int i = 0; i < clouds.childCount; i++)
+        {
+            Vector3 v = cam.WorldToViewportPoint(clouds.GetChild(i).position);
+            if (v.x > 0f && v.x < 1f && v.y > 0f && v.y < 1f) return true;
+        }
+        return false;
     }
 }

@@ -225,7 +225,7 @@ public class DayNightHandler : MonoBehaviour
         if (w_Timer >= waterTime)
         {
             w_Timer = 0;
-            List<Manager.FarmTileData> checkList = manager.GetAnyUnwateredTile();
+            List<Manager.FarmTileData> checkList = manager.GetAnyUnwateredTile(1);
             if (checkList != null)
             {
                 foreach (Manager.FarmTileData tData in checkList)

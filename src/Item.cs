@@ -6,6 +6,7 @@ public class Item: ScriptableObject, System.IEquatable<Item> {
     [field: ScriptableObjectId] [field: SerializeField] public string Id { get; private set; } 
 
     public InventorySlots itemType;
+    public GameObject itemStoragePrefab;
     public Manager.FertilizerType fertilizerType;
     
     public bool setValueViaItem;

@@ -1112,7 +1112,7 @@ public class Journal : MonoBehaviour
     /// is always treated as 1, so set=true can never store 0 or a negative value. For example,
     /// UpAchievementStat(cropsUnlocked, 0, true) stores 1, not 0.
     /// </summary>
-    public static void UpAchievementStat(AchievementStat stat, int amount = 0, bool set = false)
+    public static void UpAchievementStat(AchievementStat stat, int amount = 0, bool set = false, bool wantPopup = true)
     {
         if (amount <= 0) amount = 1;
 
@@ -1165,7 +1165,7 @@ public class Journal : MonoBehaviour
             AchievementStat stat = holder.statToUse;
             if (stat == AchievementStat.lifetime)
             {
-                text.SetText(FormatTime(Mathf.RoundToInt(saveManager.TotalPlaytimeInSeconds)));
+                text.SetText(FormatTime(Mathf.RoundToInt((float)saveManager.TotalPlaytimeInSeconds)));
                 continue;
             }
 

@@ -1654,8 +1654,8 @@ public class LittleGuy : MonoBehaviour
         targetPosFlooredY = (int)flooredY;
         targetPosFlooredInt = new Vector2Int(targetPosFlooredX, targetPosFlooredY);
     }
-    public void SetTask(Vector2 target, TasksToAccomplish task, float stallTime, GameObject ob,
-        BuildingRef buildingToInteract, Item itemToGrab = null, BuildingRef market = null, List<GameObject> itemCarryList = null,
+    public void SetTask(Vector2 target, TasksToAccomplish task, float stallTime, GameObject ob = null,
+        BuildingRef buildingToInteract = null, Item itemToGrab = null, BuildingRef market = null, List<GameObject> itemCarryList = null,
         Manager.FarmTileData dataRef = null)
     {
 

@@ -46,7 +46,7 @@ public partial class Manager : MonoBehaviour
     /// a left click over a tile that passes CanPlaceBuilding commits the move. It returns false
     /// only when the move ends with no target or on a cancel.
     /// </summary>
-    private bool CheckBuildingMoveFinish(bool mouseLDown, bool mouseRDown, bool external)
+    private bool CheckBuildingMoveFinish(bool mouseLDown, bool mouseRDown, bool external = false)
     {
         Vector3Int pos = farmTilemap.WorldToCell(mousePos);
 
@@ -343,7 +343,7 @@ public partial class Manager : MonoBehaviour
     /// </summary>
     private void LGH_SetupTab(GuyType type, LittleGuy guy = null)
     {
-        if (type == GuyType.None || type == GuyType.Starter)
+        if (type == GuyType.Undefined || type == GuyType.Starter)
             return;
 
         if (lgh_guyTabs.Find(x => x.type == type) == null)
@@ -434,7 +434,7 @@ public partial class Manager : MonoBehaviour
         {
             LittleGuy guy = viableLittleGuys[i];
 
-            if (type == GuyType.None || guy.type == type)
+            if (type == GuyType.Undefined || guy.type == type)
             {
                 if (!guy.focus_Carry)
                     allFocusCarry = false;
@@ -449,7 +449,7 @@ public partial class Manager : MonoBehaviour
             }
         }
 
-        string text = type == GuyType.None || type == GuyType.Starter ? "All" : type.ToString();
+        string text = type == GuyType.Undefined || type == GuyType.Starter ? "All" : type.ToString();
 
         // Converting the bool to an int picks the sprite, with index 0 for off and 1 for on, so
         // focusButtonCheckBoxes needs at least two entries.
@@ -484,7 +484,7 @@ public partial class Manager : MonoBehaviour
         for (int i = 0; i < littleGuys.Count; i++)
         {
             LittleGuy temp = littleGuys[i];
-            if (lgh_currentSortGuyType == GuyType.None || temp.type == lgh_currentSortGuyType)
+            if (lgh_currentSortGuyType == GuyType.Undefined || temp.type == lgh_currentSortGuyType)
                 temp.focus_Carry = lgh_focusCarry;
         }
 
@@ -498,7 +498,7 @@ public partial class Manager : MonoBehaviour
         for (int i = 0; i < littleGuys.Count; i++)
         {
             LittleGuy temp = littleGuys[i];
-            if (lgh_currentSortGuyType == GuyType.None || temp.type == lgh_currentSortGuyType)
+            if (lgh_currentSortGuyType == GuyType.Undefined || temp.type == lgh_currentSortGuyType)
                 temp.focus_Harvest = lgh_focusHarvest;
         }
 
@@ -512,7 +512,7 @@ public partial class Manager : MonoBehaviour
         for (int i = 0; i < littleGuys.Count; i++)
         {
             LittleGuy temp = littleGuys[i];
-            if (lgh_currentSortGuyType == GuyType.None || temp.type == lgh_currentSortGuyType)
+            if (lgh_currentSortGuyType == GuyType.Undefined || temp.type == lgh_currentSortGuyType)
                 temp.focus_Plant = lgh_focusPlant;
         }
 
@@ -526,7 +526,7 @@ public partial class Manager : MonoBehaviour
         for (int i = 0; i < littleGuys.Count; i++)
         {
             LittleGuy temp = littleGuys[i];
-            if (lgh_currentSortGuyType == GuyType.None || temp.type == lgh_currentSortGuyType)
+            if (lgh_currentSortGuyType == GuyType.Undefined || temp.type == lgh_currentSortGuyType)
                 temp.focus_Water = lgh_focusWater;
         }
 
@@ -540,7 +540,7 @@ public partial class Manager : MonoBehaviour
         for (int i = 0; i < littleGuys.Count; i++)
         {
             LittleGuy temp = littleGuys[i];
-            if (lgh_currentSortGuyType == GuyType.None || temp.type == lgh_currentSortGuyType)
+            if (lgh_currentSortGuyType == GuyType.Undefined || temp.type == lgh_currentSortGuyType)
                 temp.enable_Fishing = lgh_enableFishing;
         }
 
@@ -650,7 +650,7 @@ public partial class Manager : MonoBehaviour
 
         switch (type)
         {
-            case WeatherType.Clear:
+            case WeatherType.Sunny:
                 // Only clear weather resets the rain intensity timer.
                 rainIntensityTimer = 0;
                 rainy = false;

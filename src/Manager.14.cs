@@ -73,7 +73,7 @@ public partial class Manager : MonoBehaviour
                         // Tab 0 shows every item type. Otherwise the slot only counts as visible
                         // when the item type matches the selected tab, and only then is a re-sort
                         // needed.
-                        if (item.itemRef.itemType == (Item.ItemType)inventoryTabSelected || inventoryTabSelected == 0)
+                        if (item.itemRef.itemType == (InventorySlots)inventoryTabSelected || inventoryTabSelected == 0)
                         {
 
 

@@ -10,6 +10,7 @@ using UnityEngine.Scripting;
 using static System.Net.Mime.MediaTypeNames;
 using Random = UnityEngine.Random;
 using Vector3 = UnityEngine.Vector3;
+using Debug = UnityEngine.Debug;
 
 public partial class Manager : MonoBehaviour {
 
@@ -762,7 +763,9 @@ public partial class Manager : MonoBehaviour {
     }
 
     //used by the water door use case !!
+#if false
     float lastTimeTilesWereChecked;
+#endif
 
     public List<FarmTileData> GetAnyUnwateredTile(int tilesToReturn) {
         float time = Time.time;

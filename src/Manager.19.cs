@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using TMPro;
 
 public partial class Manager{ 
-    public void LittleGuy_EquipCosmetic(CosmeticTile tile, LittleGuy guy, InventoryItem item)
+    public void LittleGuy_EquipCosmetic(CosmeticTile tile, LittleGuy guy, InventoryItem item = null)
     {
         // Any missing tile, item or link means unequip: the worn hat goes back into the inventory,
         // and the menu is refreshed with no selector.

@@ -18,7 +18,7 @@ public partial class Manager : MonoBehaviour
 
 
 
-    public void SelectBuilding(BuildingData buildingData, Transform slot, bool middlebar = false)
+    public void SelectBuilding(BuildingData buildingData, Transform slot = null, bool middlebar = false)
     {
         ResetBuildingsNTools();
 
@@ -1007,7 +1007,7 @@ public partial class Manager : MonoBehaviour
         // save.
         if(settingsMenuActive == false)
         {
-            DoSave(SaveType.Menu, allowSaveLogOutput: false);
+            DoSave(SaveType.Menu);
         }
     }
     public void Settings_CloseOther()

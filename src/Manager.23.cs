@@ -17,19 +17,19 @@ public partial class Manager : UnityEngine.MonoBehaviour
         }
         // The audio manager is looked up once and cached. If none is found yet, the lookup is
         // tried again on the next call, and the value is dropped rather than stored.
-        if (!(this.audioManagerSet)) {
-        this.audioManager = (AudioManager.instance == null) ? UnityEngine.Object.FindAnyObjectByType<AudioManager>() : AudioManager.instance;
-        if (this.audioManager != null) {
-        this.audioManagerSet = true;
+        if (!(audioManagerSet)) {
+        audioManager = (AudioManager.instance == null) ? UnityEngine.Object.FindAnyObjectByType<AudioManager>() : AudioManager.instance;
+        if (audioManager != null) {
+        audioManagerSet = true;
         }
         }
-        if (!(this.audioManagerSet)) {
+        if (!(audioManagerSet)) {
         return;
         }
         // The value is always stored so that a running fade can finish at it. The mixer is only
         // set directly once the fade is done, so the fade is not overridden midway.
-        this.audioManager.musicVol = vol;
-        if (this.audioManager.m_fadeDone) {
+        audioManager.musicVol = vol;
+        if (audioManager.m_fadeDone) {
         this.ChangeMusicVol(vol);
         }
     }
@@ -44,17 +44,17 @@ public partial class Manager : UnityEngine.MonoBehaviour
         if (!((this.started) || (this.mainMenu.gameObject.activeSelf))) {
         return;
         }
-        if (!(this.audioManagerSet)) {
-        this.audioManager = (AudioManager.instance == null) ? UnityEngine.Object.FindAnyObjectByType<AudioManager>() : AudioManager.instance;
-        if (this.audioManager != null) {
-        this.audioManagerSet = true;
+        if (!(audioManagerSet)) {
+        audioManager = (AudioManager.instance == null) ? UnityEngine.Object.FindAnyObjectByType<AudioManager>() : AudioManager.instance;
+        if (audioManager != null) {
+        audioManagerSet = true;
         }
         }
-        if (!(this.audioManagerSet)) {
+        if (!(audioManagerSet)) {
         return;
         }
-        this.audioManager.weatherVol = vol;
-        if (this.audioManager.w_fadeDone) {
+        audioManager.weatherVol = vol;
+        if (audioManager.w_fadeDone) {
         this.ChangeWeatherVol(vol);
         }
     }
@@ -86,8 +86,8 @@ public partial class Manager : UnityEngine.MonoBehaviour
     {
         // The two tutorial parts are closed in order, each saved right away so it does not show
         // again after reloading.
-        if (!(this.seedTutorialPart1)) {
-            this.seedTutorialPart1 = true;
+        if (!(seedTutorialPart1)) {
+            seedTutorialPart1 = true;
 			SaveManager.DoSave(SaveManager.SaveType.Menu, false);
             this.SeedTutorial_Popup.SetActive(false);
             // Part 2 is queued only when the seed being planted has run out. The delay lets this
@@ -98,8 +98,8 @@ public partial class Manager : UnityEngine.MonoBehaviour
             return;
         }
 
-        if (!(this.seedTutorialPart2)) {
-            this.seedTutorialPart2 = true;
+        if (!(seedTutorialPart2)) {
+            seedTutorialPart2 = true;
 			SaveManager.DoSave(SaveManager.SaveType.Menu, false);
             this.SeedTutorial_Popup.SetActive(false);
             return;
@@ -113,7 +113,7 @@ public partial class Manager : UnityEngine.MonoBehaviour
     public void SeedPopupTutorial()
     {
         string str = "tutorial.seed.part1";
-        if (!(this.seedTutorialPart1)) {
+        if (!(seedTutorialPart1)) {
             // Both the main and shadow text need the same key and a reload, or the two layers show
             // different lines.
             this.SeedTutorial_MainText.storeBaseKey = str;
@@ -125,7 +125,7 @@ public partial class Manager : UnityEngine.MonoBehaviour
         }
 
         string str2 = "tutorial.seed.part2";
-        if (!(this.seedTutorialPart2)) {
+        if (!(seedTutorialPart2)) {
             this.SeedTutorial_MainText.storeBaseKey = str2;
             this.SeedTutorial_ShadowText.storeBaseKey = str2;
             this.SeedTutorial_MainText.ReloadKey();
@@ -134,7 +134,7 @@ public partial class Manager : UnityEngine.MonoBehaviour
             return;
         }
 
-        if (!(this.saveShowListTut)) {
+        if (!(saveShowListTut)) {
             this.showListTutorialOb.SetActive(true);
             return;
         }
@@ -176,7 +176,7 @@ public partial class Manager : UnityEngine.MonoBehaviour
         }
 
         while (true) {
-            yield return Manager.YieldCache._waitForSeconds1;
+            yield return YieldCache._waitForSeconds1;
 
             if (this.pauseMenuActive) {
                 this.CheckSaveTimerForSaveButton();

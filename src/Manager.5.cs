@@ -748,7 +748,9 @@ public partial class Manager : MonoBehaviour
     }
 
 
+#if false
     public enum DPForceSide { None, Left, Right, Bottom, Top }
+#endif
     /// <summary>
     /// Only one forced side is ever on after this call; None clears them all so edge detection
     /// decides again.

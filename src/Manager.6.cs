@@ -94,7 +94,7 @@ public partial class Manager : MonoBehaviour
                 // This branch sets the cost text directly and skips previousDisplayString, so the
                 // cached string goes stale. The next change through the cached path may then be
                 // treated as unchanged.
-                if(!buildingToPlace.notPurchasable && buildingToPlace.specialBuildingType != SpecialBuildingItemTypes.None)
+                if(!buildingToPlace.notPurchasable && buildingToPlace.specialBuildingType != SpecialBuildingType.None)
                 {
                     string cost = $"{buildingToPlace.cost} <sprite=0>";
                     mm_countOrCostText.SetText(cost);

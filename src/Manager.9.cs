@@ -495,7 +495,7 @@ public partial class Manager : MonoBehaviour
         ButtonHover[] buttonHover = FindObjectsByType<ButtonHover>(FindObjectsSortMode.None);
         foreach (ButtonHover bh in buttonHover)
         {
-            if (bh.id != default(HotKeyID))
+            if (bh.id != default(KeyID))
             {
                 if (bh.textRef != null)
                 {
@@ -535,6 +535,7 @@ public partial class Manager : MonoBehaviour
         }
     }
 
+#if false
     private async Awaitable ScanAsync(AstarPath astar, NavGraph[] graphs = null, int stepsPerFrame = 8)
     {
         if (graphs == null)
@@ -550,6 +551,7 @@ public partial class Manager : MonoBehaviour
             await UnityEngine.Awaitable.NextFrameAsync();
         }
     }
+#endif
 
     public async Awaitable TotalGraphScanAsync(bool fast)
     {
@@ -1026,7 +1028,9 @@ public partial class Manager : MonoBehaviour
                 lfObj.GrowLife(0, true, true);
                 lfObj.lf_Rigidbody2D.bodyType = RigidbodyType2D.Kinematic;
                 lfObj.MinimalStart();
+#if false
                 forestPlants.Add(lfObj);
+#endif
                 lfObj.treeParentRef = treeObj.transform;
                 lfObj.allowedToWalk = true;
                 lfObj.forrestGuy = true;

@@ -1040,7 +1040,7 @@ public partial class Manager : MonoBehaviour
     float lastTimeTilesWereChecked;
     List<Vector2Int> waterList;
     List<Vector2> activeFishers;
-    List<(FarmTileData tile, float score)> candidates;
+    List<(FarmTileData tile, float distSqr)> candidates;
 
     #region Get Inventory Slot //
     bool creatorCheck;

@@ -26,7 +26,7 @@ public partial class Manager
                 EmitParticles(particle_PlantBoost, UnityEngine.Random.Range(5, 9), (Vector2)tilePos + new Vector2(0.5f, 0.5f));
 
                 //SO we try to get the stage default (if it exists)
-                Sprite cachedSprite = SetGrowthSprite(tile, false, producer, out bool updateSpriteVar, updateSpritePriority : false);
+                Sprite cachedSprite = SetGrowthSprite(tile, false, producer, out bool updateSpriteVar);
                 //if it was null we want to ignore and just ignore the updateSprite return
                 if (updateSpriteVar == true) { tile.objectRef.sprite = cachedSprite; }
 
@@ -57,7 +57,7 @@ public partial class Manager
 
                 EmitParticles(particle_PlantBoost, UnityEngine.Random.Range(5, 9), (Vector2)tilePos + new Vector2(0.5f, 0.5f));
 
-                Sprite cachedSprite = SetGrowthSprite(tile, false, producer, out bool updateSpriteVar, updateSpritePriority: false);
+                Sprite cachedSprite = SetGrowthSprite(tile, false, producer, out bool updateSpriteVar);
                 if (updateSpriteVar == true) { tile.objectRef.sprite = cachedSprite; }
             }
         }

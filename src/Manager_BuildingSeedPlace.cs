@@ -823,7 +823,7 @@ public partial class Manager : MonoBehaviour
 								}
 
 								bug.SetActive(true);
-								bugObj.obj.transform.SetPositionAndRotation(tile.tilePos + new Vector3(0.5f, 0.5f), Quaternion.identity);
+								bugObj.obj.transform.SetPositionAndRotation((Vector2)tile.tilePos + new Vector2(0.5f, 0.5f), Quaternion.identity);
 							}
 						}
 					}

@@ -249,8 +249,8 @@ public partial class Manager : MonoBehaviour
 
                                     CreateSeedObject(ref tData,
                                     allPossibleWeeds[UnityEngine.Random.Range(0, allPossibleWeeds.Count)],
-                                    (Vector2)tData.tilePos + new Vector2(0.5f, 0.5f), fromSave: false,
-                                    fromSaveDelta: delta, isFromBuilding: false, null);
+                                    (Vector2)tData.tilePos + new Vector2(0.5f, 0.5f), false,
+                                    delta, false, null);
                                 }
                                 else
                                 {

@@ -836,7 +836,7 @@ SaveObject[] NewSave(out bool savedMain, out bool savedMenu, out bool savingFull
                                                                 // recipe.
                                                                 if (containsUsefulBarrel)
                                                                 {
-                                                                    StoredRecipe sRecipe = UsefulBarrel.availableRecipes[potSelected];
+                                                                    Item sRecipe = UsefulBarrel.availableRecipes[potSelected];
                                                                     selectedItemHoldingRecipe = sRecipe.Id;
 
                                                                 } else

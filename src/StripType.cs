@@ -3,4 +3,4 @@ using UnityEngine;
 /// <summary>
 /// FullScreen is 0, which makes it the default strip.
 /// </summary>
-public enum StripType { FullScreen, Horizontal, Vertical }
+public enum StripType { FullScreen, Horizontal, Vertical, Square }

@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.Events;
-using Manager;
+using static Manager;
 using UnityEngine.UI;
 using TMPro;
 using System;
@@ -146,7 +146,7 @@ public class Translator : MonoBehaviour
                 string huskKeyStoreString = "";
 
                 //store husk key if exists
-                if (hover.id != HotKeyIdentifier.none)
+                if (hover.id != KeyID.none)
                 {
                     // Reads the SaveManager field named "key_" plus the enum member name, so
                     // renaming either side breaks this lookup. If no such field exists, GetField
@@ -349,7 +349,7 @@ public class Translator : MonoBehaviour
             {
                 string huskKeyStoreString = "";
 
-                if (hover.id != HotKeyIdentifier.none)
+                if (hover.id != KeyID.none)
                 {
                     HotKey itemKey = (HotKey)SaveManager.instance.GetType().GetField("key_" + hover.id).GetValue(SaveManager.instance);
 
@@ -465,7 +465,7 @@ public class Translator : MonoBehaviour
     /// <summary>
     /// Builds a full translated name without a component instance.
     /// </summary>
-    public static string GetFullTranslationFromKeys(string baseKey, string secondaryKey, string appendedString)
+    public static string GetFullTranslationFromKeys(string baseKey, string secondaryKey, string appendedString = "")
     {
         LanguageHandler langShortcut = LanguageHandler.Instance;
 

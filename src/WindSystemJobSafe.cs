@@ -43,7 +43,7 @@ public static class WindSystemJobSafe {
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	[BurstCompile(FloatMode = FloatMode.Fast, FloatPrecision = FloatPrecision.Low)]
-	public static float3 ThreadSafeGrabWindForMovement(float3 pos, float2 windVector, float time, float scale) {
+	public static float3 ThreadSafeGrabWindForMovement(float3 pos, float2 windVector, float time, float scale = 1f) {
 
 		float3 adjustedMoveRot = ThreadSafeGetWindMoveAtPosition(pos, windVector, time, scale);
 

@@ -1,0 +1,25 @@
+// Stand-in for namespaces that only a `using` line in the scripts names (Unity assets and project folders not in this tree): one internal placeholder type each, so the namespace exists and those lines stay.
+namespace DG.Tweening { internal static class NamespaceAnchor { } }
+namespace AYellowpaper.SerializedCollections { internal static class NamespaceAnchor { } }
+namespace Sirenix.Serialization { internal static class NamespaceAnchor { } }
+namespace VInspector { internal static class NamespaceAnchor { } }
+namespace Settings { internal static class NamespaceAnchor { } }
+namespace Settings.InnerSettingControllers { internal static class NamespaceAnchor { } }
+namespace Settings.InnerSettingControllers.Data { internal static class NamespaceAnchor { } }
+namespace Settings.KeyMethods { internal static class NamespaceAnchor { } }
+namespace Settings.Sub_Settings.Graphics { internal static class NamespaceAnchor { } }
+namespace Settings.VisualSetters { internal static class NamespaceAnchor { } }
+namespace CTS { internal static class NamespaceAnchor { } }
+namespace CustomParticleTrail { internal static class NamespaceAnchor { } }
+namespace DradaRix { internal static class NamespaceAnchor { } }
+namespace Edgar.Unity { internal static class NamespaceAnchor { } }
+namespace GameDataEditor { internal static class NamespaceAnchor { } }
+namespace InappropriateNameSpace { internal static class NamespaceAnchor { } }
+namespace LZ4 { internal static class NamespaceAnchor { } }
+namespace Luminosity.IO { internal static class NamespaceAnchor { } }
+namespace MaskTransitions { internal static class NamespaceAnchor { } }
+namespace Michsky.MUIP { internal static class NamespaceAnchor { } }
+namespace NotificationSystem { internal static class NamespaceAnchor { } }
+namespace PolyAndCode.UI { internal static class NamespaceAnchor { } }
+namespace PortraitCapture { internal static class NamespaceAnchor { } }
+namespace SebastianLague.Hydraulics { internal static class NamespaceAnchor { } }

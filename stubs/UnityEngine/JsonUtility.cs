@@ -1,0 +1,140 @@
+// Stand-in for the Unity engine's JsonUtility and PlayerPrefs: JSON by Unity's field rules (public or [SerializeField] instance fields; [Serializable] nested classes, lists and arrays; Unity's value types by their components) and preferences kept in memory.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using System.Text;
+using System.Text.Json;
+
+namespace UnityEngine
+{
+    public static class JsonUtility
+    {
+        // Unity's own value types are written as their components.
+        static readonly Dictionary<Type, string[]> unityTypes = new Dictionary<Type, string[]>
+        {
+            { typeof(Vector2), new[] { "x", "y" } }, { typeof(Vector3), new[] { "x", "y", "z" } },
+            { typeof(Vector4), new[] { "x", "y", "z", "w" } }, { typeof(Quaternion), new[] { "x", "y", "z", "w" } },
+            { typeof(Vector2Int), new[] { "x", "y" } }, { typeof(Vector3Int), new[] { "x", "y", "z" } },
+            { typeof(Color), new[] { "r", "g", "b", "a" } }, { typeof(Rect), new[] { "x", "y", "width", "height" } },
+            { typeof(RectInt), new[] { "x", "y", "width", "height" } }, { typeof(BoundsInt), new[] { "position", "size" } },
+        };
+
+        public static T FromJson<T>(string json)
+        {
+            if (string.IsNullOrEmpty(json)) return default;
+            using JsonDocument doc = JsonDocument.Parse(json);
+            return (T)ReadObject(doc.RootElement, typeof(T));
+        }
+
+        public static string ToJson(object obj)
+        {
+            if (obj == null) return "";
+            var stream = new MemoryStream();
+            using (var w = new Utf8JsonWriter(stream)) WriteObject(w, obj);
+            return Encoding.UTF8.GetString(stream.ToArray());
+        }
+
+        // The members Unity serializes: public or [SerializeField] instance fields, not readonly or [NonSerialized].
+        static IEnumerable<MemberInfo> Members(Type t)
+        {
+            if (unityTypes.TryGetValue(t, out string[] names))
+            {
+                foreach (string n in names)
+                    yield return (MemberInfo)t.GetField(n, BindingFlags.Public | BindingFlags.Instance) ?? t.GetProperty(n, BindingFlags.Public | BindingFlags.Instance);
+                yield break;
+            }
+            for (Type b = t; b != null && b != typeof(object); b = b.BaseType)
+                foreach (FieldInfo f in b.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly && !f.IsNotSerialized && Serializable(f.FieldType))
+                        yield return f;
+        }
+
+        static Type MemberType(MemberInfo m) => m is FieldInfo f ? f.FieldType : ((PropertyInfo)m).PropertyType;
+
+        static Type ElementType(Type t) =>
+            t.IsArray ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
+
+        static bool Serializable(Type t)
+        {
+            Type e = ElementType(t);
+            if (e != null) return ElementType(e) == null && Serializable(e);
+            return t.IsPrimitive || t.IsEnum || t == typeof(string) || unityTypes.ContainsKey(t)
+                || (t.IsSerializable && !typeof(Object).IsAssignableFrom(t) && !t.IsGenericType && t.Namespace?.StartsWith("System") != true);
+        }
+
+        static object ReadObject(JsonElement e, Type t)
+        {
+            object obj = Activator.CreateInstance(t, true);
+            foreach (MemberInfo m in Members(t))
+            {
+                if (m == null || !e.TryGetProperty(m.Name, out JsonElement v)) continue;
+                object value = Read(v, MemberType(m));
+                if (m is FieldInfo f) f.SetValue(obj, value); else ((PropertyInfo)m).SetValue(obj, value);
+            }
+            return obj;
+        }
+
+        static object Read(JsonElement e, Type t)
+        {
+            if (t == typeof(string)) return e.ValueKind == JsonValueKind.String ? e.GetString() : null;
+            if (t == typeof(bool)) return e.ValueKind == JsonValueKind.True;
+            if (t.IsEnum) return Enum.ToObject(t, e.GetInt64());
+            if (t == typeof(float)) return e.GetSingle();
+            if (t == typeof(double)) return e.GetDouble();
+            if (t == typeof(ulong)) return e.GetUInt64();
+            if (t.IsPrimitive) return Convert.ChangeType(e.TryGetInt64(out long l) ? l : (object)e.GetDouble(), t, CultureInfo.InvariantCulture);
+            Type et = ElementType(t);
+            if (et != null)
+            {
+                var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(et));
+                if (e.ValueKind == JsonValueKind.Array)
+                    foreach (JsonElement item in e.EnumerateArray()) list.Add(Read(item, et));
+                if (!t.IsArray) return list;
+                Array array = Array.CreateInstance(et, list.Count);
+                list.CopyTo(array, 0);
+                return array;
+            }
+            return e.ValueKind == JsonValueKind.Object ? ReadObject(e, t) : Activator.CreateInstance(t, true);
+        }
+
+        static void WriteObject(Utf8JsonWriter w, object obj)
+        {
+            w.WriteStartObject();
+            foreach (MemberInfo m in Members(obj.GetType()))
+            {
+                w.WritePropertyName(m.Name);
+                Write(w, m is FieldInfo f ? f.GetValue(obj) : ((PropertyInfo)m).GetValue(obj), MemberType(m));
+            }
+            w.WriteEndObject();
+        }
+
+        static void Write(Utf8JsonWriter w, object value, Type t)
+        {
+            if (t == typeof(string)) w.WriteStringValue((string)value ?? "");
+            else if (t == typeof(bool)) w.WriteBooleanValue((bool)value);
+            else if (t.IsEnum) w.WriteNumberValue(Convert.ToInt64(value));
+            else if (t == typeof(float)) w.WriteNumberValue((float)value);
+            else if (t == typeof(double)) w.WriteNumberValue((double)value);
+            else if (t == typeof(ulong)) w.WriteNumberValue((ulong)value);
+            else if (t.IsPrimitive) w.WriteNumberValue(Convert.ToInt64(value));
+            else if (ElementType(t) is Type et)
+            {
+                w.WriteStartArray();
+                if (value != null) foreach (object item in (IEnumerable)value) Write(w, item, et);
+                w.WriteEndArray();
+            }
+            else WriteObject(w, value ?? Activator.CreateInstance(t, true));
+        }
+    }
+
+    public static class PlayerPrefs
+    {
+        static readonly Dictionary<string, int> ints = new Dictionary<string, int>();
+
+        public static int GetInt(string key) => ints.TryGetValue(key, out int v) ? v : 0;
+        public static void SetInt(string key, int value) => ints[key] = value;
+    }
+}

@@ -1,0 +1,120 @@
+// Stand-in for the engine's scene loading (Unity engine): the start creates the scene's objects from the game's classes; serialized references that no scene file fills get blank placeholders.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    /// <summary>
+    /// Creates scene objects for game classes. Each serialized reference still null (public or [SerializeField]
+    /// field of a UnityEngine.Object type) gets a blank placeholder, the scene's existing instance for a game
+    /// MonoBehaviour type it already holds; null serialized lists, arrays and strings get empty ones.
+    /// A placeholder GameObject asked for a component or a child it lacks gains a blank one then and keeps it.
+    /// </summary>
+    public static class SceneBuilder
+    {
+        static readonly HashSet<Type> filling = new HashSet<Type>();
+        static readonly Dictionary<Type, Type> concrete = new Dictionary<Type, Type>();
+
+        /// <summary>Creates one scene GameObject per component type; all are created and filled before any Awake runs.</summary>
+        public static GameObject[] Create(params Type[] componentTypes)
+        {
+            PlayerLoopRunner.EnsureContext();
+            var objects = new GameObject[componentTypes.Length];
+            var components = new Component[componentTypes.Length];
+            for (int i = 0; i < componentTypes.Length; i++)
+            {
+                objects[i] = new GameObject(componentTypes[i].Name, true) { placeholder = true, activeSelfRaw = false };
+                components[i] = (Component)Object.CreateInstance(componentTypes[i]);
+                components[i].placeholder = true;
+                objects[i].Attach(components[i]);
+            }
+            foreach (var c in components) Fill(c);
+            foreach (var go in objects) go.SetActive(true);
+            return objects;
+        }
+
+        internal static bool IsSerialized(FieldInfo f)
+        {
+            if (f.IsStatic || f.IsInitOnly || f.IsLiteral || f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType)) return false;
+            if (f.IsPublic) return true;
+            foreach (var a in f.CustomAttributes) if (a.AttributeType.Name == "SerializeField") return true;
+            return false;
+        }
+
+        // [Serializable] classes and UnityEvents are what Unity writes inside a scene object (never null there).
+        internal static bool IsSerializableClass(Type t) =>
+            t.IsClass && !t.IsAbstract && (t.IsSerializable || t.Namespace == "UnityEngine.Events") && t.Assembly != typeof(object).Assembly && !typeof(Object).IsAssignableFrom(t)
+            && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
+
+        // Fills the null serialized fields of one object, once; a type already being filled further up is left blank.
+        internal static void Fill(object target)
+        {
+            Type type = target.GetType();
+            if (!filling.Add(type)) return;
+            try
+            {
+                for (Type t = type; t != null && t != typeof(object) && !PlayerLoopRunner.IsCoreType(t); t = t.BaseType)
+                    foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (IsSerialized(f) && f.GetValue(target) == null)
+                        {
+                            object blank = Blank(f.FieldType, f.Name);
+                            if (blank != null) f.SetValue(target, blank);
+                        }
+            }
+            finally { filling.Remove(type); }
+        }
+
+        static object Blank(Type t, string name)
+        {
+            if (t == typeof(string)) return "";
+            if (t.IsArray) return t.GetArrayRank() == 1 ? Array.CreateInstance(t.GetElementType(), 0) : null;
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);
+            if (typeof(Object).IsAssignableFrom(t)) return Placeholder(t, name);
+            if (!IsSerializableClass(t)) return null;
+            object o = Object.CreateInstance(t);
+            Fill(o);
+            return o;
+        }
+
+        static Object Placeholder(Type t, string name)
+        {
+            t = Concrete(t);
+            if (t == null) return null;
+            if (t == typeof(GameObject)) return NewObject(name);
+            if (typeof(Transform).IsAssignableFrom(t)) return NewObject(name).transform;
+            if (typeof(Component).IsAssignableFrom(t))
+            {
+                // A game MonoBehaviour, or an engine component the start made as a scene object (the camera), is shared.
+                foreach (var existing in PlayerLoopRunner.Find(t, true))
+                    if ((t.Namespace == null && typeof(MonoBehaviour).IsAssignableFrom(t)) || !existing.placeholder) return existing;
+                return NewObject(name).AddComponent(t);
+            }
+            var asset = (Object)Object.CreateInstance(t);
+            asset.name = name;
+            asset.placeholder = true;
+            if (asset is ScriptableObject) Fill(asset);
+            return asset;
+        }
+
+        static GameObject NewObject(string name) => new GameObject(name, true) { placeholder = true };
+
+        internal static Transform PlaceholderChild(Transform parent, string name)
+        {
+            Transform t = NewObject(name).transform;
+            t.AttachTo(parent);
+            return t;
+        }
+
+        // An abstract type stands in by its first concrete subclass (by name) from the same assembly.
+        internal static Type Concrete(Type t)
+        {
+            if (t.IsInterface) return null;
+            if (!t.IsAbstract) return t;
+            if (concrete.TryGetValue(t, out var c)) return c;
+            foreach (var x in t.Assembly.GetTypes())
+                if (!x.IsAbstract && t.IsAssignableFrom(x) && (c == null || string.CompareOrdinal(x.FullName, c.FullName) < 0)) c = x;
+            return concrete[t] = c;
+        }
+    }
+}
