@@ -1071,8 +1071,8 @@ public partial class Manager : MonoBehaviour
     bool isCurrentlyTypingFarmName;
     public bool activatedNameInputField;
 
-    string slideInMenu;
-    string slideOutMenu;
+    string slideInMenu = nameof(SlideInMenu);
+    string slideOutMenu = nameof(SlideOutMenu);
     string menuSlideOut;
     string menuSlideIn;
     bool adjustedProgressGoalMobile;
@@ -1121,9 +1121,9 @@ public partial class Manager : MonoBehaviour
 
     Dictionary<PlantData, List<string>> plantNameHolder;
 
-    List<TrunkShadowOb> trunkShadowList;
-    Stack<TrunkShadowOb> freeTrunkShadows;
-    Dictionary<GameObject, TrunkShadowOb> findTrunkOb;
+    List<TrunkShadowOb> trunkShadowList = new();
+    Stack<TrunkShadowOb> freeTrunkShadows = new();
+    Dictionary<GameObject, TrunkShadowOb> findTrunkOb = new();
 
     public SpriteRenderer prefabTreeTrunkNShadowOb;
     List<InventoryItem> availableSeeds;

@@ -34,12 +34,7 @@ public static class Program
     /// <summary>Starts the game, runs the given number of frames, then quits as Unity does (which saves).</summary>
     public static void Run(int frames)
     {
-        RunInitializers(RuntimeInitializeLoadType.AfterAssembliesLoaded);
-        RunInitializers(RuntimeInitializeLoadType.BeforeSceneLoad);
-        PlayerLoopRunner.SceneReload = _ => LoadScene();
-        LoadScene();
-        RunInitializers(RuntimeInitializeLoadType.AfterSceneLoad);
-
+        Start();
         for (int i = 0; i < frames && !PlayerLoopRunner.QuitRequested; i++)
             PlayerLoopRunner.RunFrame();
         Debug.Log($"Ran {Time.frameCount} frames; quitting.");
@@ -49,6 +44,16 @@ public static class Program
         for (int i = 0; i < 1000 && !PlayerLoopRunner.QuitRequested; i++)
             PlayerLoopRunner.RunFrame();
         Debug.Log(PlayerLoopRunner.QuitRequested ? "Quit." : "Quit was refused.");
+    }
+
+    /// <summary>What Unity does before the first frame: the load-time methods and the scene.</summary>
+    public static void Start()
+    {
+        RunInitializers(RuntimeInitializeLoadType.AfterAssembliesLoaded);
+        RunInitializers(RuntimeInitializeLoadType.BeforeSceneLoad);
+        PlayerLoopRunner.SceneReload = _ => LoadScene();
+        LoadScene();
+        RunInitializers(RuntimeInitializeLoadType.AfterSceneLoad);
     }
 
     /// <summary>The scene: the main camera and the event system, then one object for each scene-level class.</summary>

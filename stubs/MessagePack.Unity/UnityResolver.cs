@@ -26,6 +26,7 @@ namespace MessagePack.Unity
             if (t == typeof(Vector2Int)) return new Vector2IntFormatter();
             if (t == typeof(Vector3Int)) return new Vector3IntFormatter();
             if (t == typeof(BoundsInt)) return new BoundsIntFormatter();
+            if (typeof(UnityEngine.Object).IsAssignableFrom(t)) return Activator.CreateInstance(typeof(ObjectReferenceFormatter<>).MakeGenericType(t));
             return null;
         }
 
@@ -136,3 +137,23 @@ namespace MessagePack.Unity
 }
 
 namespace MessagePack.Unity.Extension { internal static class NamespaceAnchor { } }
+
+namespace MessagePack.Unity
+{
+    /// <summary>A reference to an engine object (an asset such as a Sprite or a ScriptableObject): nil, or the asset's name.</summary>
+    public sealed class ObjectReferenceFormatter<T> : IMessagePackFormatter<T> where T : UnityEngine.Object
+    {
+        public void Serialize(ref MessagePackWriter writer, T value, MessagePackSerializerOptions options)
+        {
+            if (value == null) writer.WriteNil(); else writer.Write(value.name);
+        }
+
+        public T Deserialize(ref MessagePackReader reader, MessagePackSerializerOptions options)
+        {
+            if (reader.TryReadNil()) return null;
+            var asset = (T)Activator.CreateInstance(typeof(T), true);
+            asset.name = reader.ReadString();
+            return asset;
+        }
+    }
+}

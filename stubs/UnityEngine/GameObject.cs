@@ -8,6 +8,9 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool activeSelfRaw = true, dontDestroyOnLoad;
+        // A prefab asset: not in the scene, so it gets no messages and no Find* finds it; an Instantiate copy is a scene object.
+        internal bool asset;
+        internal bool IsAsset => asset || (transform.parentRaw != null && transform.parentRaw.gameObject.IsAsset);
 
         public Transform transform { get; private set; }
         public GameObject gameObject => this;
@@ -31,7 +34,7 @@ namespace UnityEngine
         }
 
         public bool activeSelf => activeSelfRaw;
-        public bool activeInHierarchy => activeSelfRaw && !destroyed && (transform.parentRaw == null || transform.parentRaw.gameObject.activeInHierarchy);
+        public bool activeInHierarchy => activeSelfRaw && !destroyed && !asset && (transform.parentRaw == null || transform.parentRaw.gameObject.activeInHierarchy);
 
         public void SetActive(bool value)
         {

@@ -282,7 +282,7 @@ namespace UnityEngine
                 matches[key] = keyTypes = types.FindAll(key.IsAssignableFrom);
             foreach (var t in keyTypes.ToArray())
                 foreach (var c in byType[t].ToArray())
-                    if (!c.destroyed && (includeInactive || c.gameObject.activeInHierarchy)) yield return gameObjects ? c.gameObject : c;
+                    if (!c.destroyed && (includeInactive ? !c.gameObject.IsAsset : c.gameObject.activeInHierarchy)) yield return gameObjects ? c.gameObject : c;
         }
 
         // ---- Invoke timers ----
@@ -303,7 +303,7 @@ namespace UnityEngine
             {
                 if (!Time.Reached(e.due) || !invokes.Contains(e)) continue;
                 if (e.repeat > 0f) e.due += e.repeat; else invokes.Remove(e);
-                var m = FindMethod(e.owner.GetType(), e.method);
+                var m = e.method == null ? null : FindMethod(e.owner.GetType(), e.method);
                 if (m == null) { Debug.LogError($"Trying to Invoke method: {e.owner.GetType().Name}.{e.method} couldn't be called."); invokes.Remove(e); }
                 else Call(e.owner, m);
             }

@@ -30,7 +30,9 @@ namespace UnityEngine
                 objects[i].Attach(components[i]);
             }
             foreach (var c in components) Fill(c);
-            foreach (var go in objects) go.SetActive(true);
+            // The whole scene is active before the first Awake, as in Unity: an Awake finds every scene object.
+            foreach (var go in objects) go.activeSelfRaw = true;
+            foreach (var go in objects) PlayerLoopRunner.Activate(go);
             return objects;
         }
 
@@ -86,9 +88,13 @@ namespace UnityEngine
             if (typeof(Component).IsAssignableFrom(t))
             {
                 // A game MonoBehaviour, or an engine component the start made as a scene object (the camera), is shared.
+                bool gameScript = t.Namespace == null && typeof(MonoBehaviour).IsAssignableFrom(t);
                 foreach (var existing in PlayerLoopRunner.Find(t, true))
-                    if ((t.Namespace == null && typeof(MonoBehaviour).IsAssignableFrom(t)) || !existing.placeholder) return existing;
-                return NewObject(name).AddComponent(t);
+                    if (gameScript || !existing.placeholder) return existing;
+                // A game script the scene doesn't hold is a prefab reference: an asset that runs only once instantiated.
+                GameObject holder = NewObject(name);
+                holder.asset = gameScript;
+                return holder.AddComponent(t);
             }
             var asset = (Object)Object.CreateInstance(t);
             asset.name = name;
@@ -102,7 +108,7 @@ namespace UnityEngine
         internal static Transform PlaceholderChild(Transform parent, string name)
         {
             Transform t = NewObject(name).transform;
-            t.AttachTo(parent);
+            if (parent != null) t.AttachTo(parent);
             return t;
         }
 

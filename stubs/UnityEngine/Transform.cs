@@ -60,7 +60,12 @@ namespace UnityEngine
         public Vector3 InverseTransformVector(Vector3 vector) => FromParent(parentRaw == null ? vector : parentRaw.InverseTransformVector(vector), false);
 
         // ---- hierarchy ----
-        public Transform parent { get => parentRaw; set => SetParent(value, true); }
+        // A placeholder stands for a scene object whose surroundings aren't written: asked for its parent, it gains a blank one.
+        public Transform parent
+        {
+            get { if (parentRaw == null && gameObject != null && gameObject.placeholder) AttachTo(SceneBuilder.PlaceholderChild(null, name + "Parent")); return parentRaw; }
+            set => SetParent(value, true);
+        }
         public Transform root { get { var t = this; while (t.parentRaw != null) t = t.parentRaw; return t; } }
         public int childCount => children.Count;
 
