@@ -50,7 +50,7 @@ public class FishingMinigame : MonoBehaviour
     private float snapGridSize = 1f;
 
     private List<FishData> fishAbleToSpawn; //The fish possible to catch from this area
-    private List<Fish> allSpawnedFishToUse; //The pool of fish ready to use
+    private List<Fish> allSpawnedFishToUse = new(); //The pool of fish ready to use
 
     public const float uiScaleMult = 100f;
     public int fishActive = 0; //How many fish are active this round

@@ -267,7 +267,7 @@ public partial class Manager : MonoBehaviour
     [ReadOnly] public bool placable;
     [ReadOnly] public bool overOwnedLand;
 
-    List<SpriteRenderer> highlightPieces;
+    List<SpriteRenderer> highlightPieces = new();
 
     [ReadOnly] public float currentHighFade;
     [ReadOnly] public float targetHighFade;
@@ -868,8 +868,8 @@ public partial class Manager : MonoBehaviour
     public List<GameObject> seedScrollButtons;
     public List<GameObject> buildingScrollButtons;
 
-    List<Item> seedsWithinPopup;
-    List<BuildingData> buildingsWithinPopup;
+    List<Item> seedsWithinPopup = new();
+    List<BuildingData> buildingsWithinPopup = new();
 
     public TMP_Text fpsText;
     public Image vsyncImage;
@@ -1016,7 +1016,7 @@ public partial class Manager : MonoBehaviour
     /// <summary>
     /// Not initialized inline, so it is null until code creates it.
     /// </summary>
-    HashSet<Vector2Int> _visitedSet;
+    HashSet<Vector2Int> _visitedSet = new();
 
     bool changedFarm;
     bool calcedFarmArea;
@@ -1024,10 +1024,10 @@ public partial class Manager : MonoBehaviour
     bool dirtyFarmBounds;
     bool sameFarmBounds;
     object[] parametersForTask;
-    List<ItemCarryDistHolder> selectedItems;
+    List<ItemCarryDistHolder> selectedItems = new();
     List<GameObject> obs;
-    List<CarryItem> itemCarrys;
-    Dictionary<Vector2Int, List<CarryItem>> carryGrid;
+    List<CarryItem> itemCarrys = new();
+    Dictionary<Vector2Int, List<CarryItem>> carryGrid = new();
     /// <summary>
     /// A compile-time constant, so it is not shown in the inspector and cannot be tuned per scene.
     /// </summary>
@@ -1036,9 +1036,9 @@ public partial class Manager : MonoBehaviour
     /// A compile-time constant, so it is not shown in the inspector and cannot be tuned per scene.
     /// </summary>
     const int MAX_SEARCH_RADIUS = 40;
-    List<CarryItem> _nearbyItemsBuffer;
+    List<CarryItem> _nearbyItemsBuffer = new();
     float lastTimeTilesWereChecked;
-    List<Vector2Int> waterList;
+    List<Vector2Int> waterList = new();
     List<Vector2> activeFishers;
     List<(FarmTileData tile, float distSqr)> candidates;
 
@@ -1083,7 +1083,7 @@ public partial class Manager : MonoBehaviour
     RectTransform preadjustedLocationKeeper;
 
     bool createdInternalList;
-    List<AdjustableUIPiece> allAdjustablePieces;
+    List<AdjustableUIPiece> allAdjustablePieces = new();
 
     FontManager fontManager;
 
@@ -1094,7 +1094,7 @@ public partial class Manager : MonoBehaviour
 
     int tabCountLastCheck;
 
-    List<Image> selectedTools;
+    List<Image> selectedTools = new();
     Image ap_areaPlantButtonImage;
 
     /// <summary>
@@ -1119,14 +1119,14 @@ public partial class Manager : MonoBehaviour
     SpringValue iconRot;
     bool endVibration;
 
-    Dictionary<PlantData, List<string>> plantNameHolder;
+    Dictionary<PlantData, List<string>> plantNameHolder = new();
 
     List<TrunkShadowOb> trunkShadowList = new();
     Stack<TrunkShadowOb> freeTrunkShadows = new();
     Dictionary<GameObject, TrunkShadowOb> findTrunkOb = new();
 
     public SpriteRenderer prefabTreeTrunkNShadowOb;
-    List<InventoryItem> availableSeeds;
+    List<InventoryItem> availableSeeds = new();
     int emptyNum;
     bool checkAvailable;
 
@@ -1145,13 +1145,13 @@ public partial class Manager : MonoBehaviour
     Coroutine littleGuyCheckForMoveCosmeticRoutine;
     Coroutine littleGuyCheckForMoveUpgradeRoutine;
     Coroutine littleGuyButtonCheckRoutine;
-    List<RectTransform> littleGuyTabButtonsList;
+    List<RectTransform> littleGuyTabButtonsList = new();
     #endregion
 
     List<DestructionListItem> destructionList;
     float maxDestructionScrollHeight;
     List<GameObject> destructionBacksList;
-    List<bool> destructionLayers;
+    List<bool> destructionLayers = new();
 
     bool destroyHovering;
 
@@ -1287,7 +1287,7 @@ public partial class Manager : MonoBehaviour
     [SerializeField] Dictionary<PossibleTasks, TaskHolder> findTask;
     bool unNulledLists;
     Type[] param;
-    Dictionary<PossibleTasks, Func<LittleGuy, bool, bool>> taskDelegates;
+    Dictionary<PossibleTasks, Func<LittleGuy, bool, bool>> taskDelegates = new();
     #endregion
 
     #region Jobs
@@ -1302,7 +1302,7 @@ public partial class Manager : MonoBehaviour
 
     float guyTaskAssignCheckFrequency;
     float guyTaskCheckTimer;
-    List<LittleGuy> guysToGiveJobs;
+    List<LittleGuy> guysToGiveJobs = new();
 
     public Material gridMaterial;
     public Material fadeAroundMouseMaterial;
@@ -1334,7 +1334,7 @@ public partial class Manager : MonoBehaviour
     public List<CosmeticUnlock> unlockedCosmeticDatas;
     public GameObject steamManagerOb;
 
-    List<LittleGuy> joblessGuys;
+    List<LittleGuy> joblessGuys = new();
 
     [ReadOnly] public bool placingPergola;
     TileBase pergolaTile;
@@ -1597,7 +1597,7 @@ public partial class Manager : MonoBehaviour
     Transform currentlyHeldHatchable;
     DeliveryMan currentDeliveryMan;
 
-    List<Animal> animalNameQueue;
+    List<Animal> animalNameQueue = new();
     #endregion
 
     int noMoneyCycler;

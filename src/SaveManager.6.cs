@@ -19,7 +19,7 @@ public partial class SaveManager : MonoBehaviour
     public static bool resetingMap;
 
     // Scene references, set in the inspector. The fixed indexes into allTiles are the farm's tiles.
-    public List<TileBase> allTiles = new List<TileBase>();
+    public List<TileBase> allTiles;
     public List<FertilizerHolder> fertilizerHolders = new List<FertilizerHolder>();
     public List<AnimalData> allAnimals = new List<AnimalData>();
     public List<AnimalPurchaseData> animalPurchaseDatas = new List<AnimalPurchaseData>();

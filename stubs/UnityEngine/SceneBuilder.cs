@@ -70,8 +70,20 @@ namespace UnityEngine
         static object Blank(Type t, string name)
         {
             if (t == typeof(string)) return "";
-            if (t.IsArray) return t.GetArrayRank() == 1 ? Array.CreateInstance(t.GetElementType(), 0) : null;
-            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);
+            if (t.IsArray)
+            {
+                if (t.GetArrayRank() != 1) return null;
+                var array = Array.CreateInstance(t.GetElementType(), IsArt(t.GetElementType()) ? ArtCount : 0);
+                for (int i = 0; i < array.Length; i++) array.SetValue(Placeholder(t.GetElementType(), name + i), i);
+                return array;
+            }
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                var list = (System.Collections.IList)Activator.CreateInstance(t);
+                Type element = t.GetGenericArguments()[0];
+                if (IsArt(element)) for (int i = 0; i < ArtCount; i++) list.Add(Placeholder(element, name + i));
+                return list;
+            }
             if (typeof(Object).IsAssignableFrom(t)) return Placeholder(t, name);
             if (!IsSerializableClass(t)) return null;
             object o = Object.CreateInstance(t);
@@ -102,6 +114,11 @@ namespace UnityEngine
             if (asset is ScriptableObject) Fill(asset);
             return asset;
         }
+
+        // Missing art is blank: a serialized list of art (sprites, sounds, tiles, materials ...) holds this many blank ones.
+        const int ArtCount = 64;
+        static readonly HashSet<string> artTypes = new HashSet<string> { "Sprite", "AudioClip", "Texture", "Texture2D", "Material", "RuntimeAnimatorController", "AnimationClip", "TileBase", "Tile", "VideoClip" };
+        static bool IsArt(Type t) => artTypes.Contains(t.Name) && typeof(Object).IsAssignableFrom(t);
 
         static GameObject NewObject(string name) => new GameObject(name, true) { placeholder = true };
 

@@ -20,4 +20,12 @@ public class StartTests
         Assert.True(File.Exists(Path.Combine(folder, "main_gamesavefileEn.dat")));
         Directory.Delete(folder, true);
     }
+
+    [Fact]
+    public void FarmLoadsFromSaveAndStarts()
+    {
+        Manager manager = GameScene.StartFarm(save => save.saveGoldAmount = 75);
+        Assert.True(manager.Started);
+        Assert.Equal(75, manager.GoldCurrency);
+    }
 }

@@ -1,0 +1,66 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>Starts the game's scene through the start program, on a fresh frame loop and an empty save folder.</summary>
+public static class GameScene
+{
+    public static string SaveFolder { get; private set; }
+
+    /// <summary>The start's own scene (load-time methods and scene objects), then the given frames.</summary>
+    public static Manager Start(int frames = 5)
+    {
+        PlayerLoopRunner.Reset();
+        SaveFolder = Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
+        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", SaveFolder);
+        Program.Start();
+        Frames(frames);
+        return Manager.instance;
+    }
+
+    /// <summary>
+    /// The scene with a farm loaded from a save in slot 0, as CloudTransitions.CloseMainMenu loads one, until the
+    /// game has started. The scene content the load reads and no scene file gives here is set first: the starter
+    /// worker, and the shop's four sell and buy amount buttons. The save's lists are empty unless fill sets them.
+    /// </summary>
+    public static Manager StartFarm(Action<SaveManager.SaveObject> fill = null)
+    {
+        Manager manager = Start();
+        SceneObject<LittleGuy>().type = GuyType.Starter;
+        for (int i = 0; i < 4; i++)
+        {
+            manager.sellValueButtons.Add(SceneObject<Button>());
+            manager.buyValueButtons.Add(SceneObject<Button>());
+        }
+        var save = new SaveManager.SaveObject();
+        foreach (var f in typeof(SaveManager.SaveObject).GetFields())
+            if (f.GetValue(save) == null && f.FieldType != typeof(string))
+                f.SetValue(save, f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType));
+        fill?.Invoke(save);
+        SaveSystem.SaveAsync(SaveManager.SaveType.Main, save, Path.Combine(SaveFolder, "gamesavefileEn.dat"), true).Wait();
+        RunUntil(SaveManager.instance.Load(0));
+        RunUntil(() => manager.Started);
+        return manager;
+    }
+
+    /// <summary>A scene object holding a T (a placeholder, as the start's own scene objects are).</summary>
+    public static T SceneObject<T>() where T : Component => SceneBuilder.Create(typeof(T))[0].GetComponent<T>();
+
+    public static void Frames(int count) => PlayerLoopRunner.RunFrames(count);
+
+    /// <summary>Runs frames until the task is done (the loop carries its continuations), at most the given number.</summary>
+    public static void RunUntil(Task task, int maxFrames = 2000)
+    {
+        for (int i = 0; i < maxFrames && !task.IsCompleted; i++) PlayerLoopRunner.RunFrame();
+        if (task.IsFaulted) throw task.Exception;
+        if (!task.IsCompleted) throw new TimeoutException("task did not complete within " + maxFrames + " frames");
+    }
+
+    public static void RunUntil(Func<bool> done, int maxFrames = 2000)
+    {
+        for (int i = 0; i < maxFrames && !done(); i++) PlayerLoopRunner.RunFrame();
+        if (!done()) throw new TimeoutException("condition not met within " + maxFrames + " frames");
+    }
+}
