@@ -143,11 +143,12 @@ public class Beehive : MonoBehaviour
     }
 
     // If ExternalStart already ran BaseStartStuff while loading, Start only refreshes the level
-    // and never sets safeToPathBees.
+    // and lets the bees fly.
     ManagerNullCheck();
     if (started)
     {
       CheckLevelDetails();
+      safeToPathBees = true;
       return;
     }
 

@@ -970,7 +970,7 @@ public class Journal : MonoBehaviour
     public void CheckAchievements()
     {
         ManagerNullCheck();
-        if ((SaveManager.instance == null ? FindFirstObjectByType<SaveManager>() : SaveManager.instance) == null) return;
+        if ((saveManagerInstance = SaveManager.instance == null ? FindFirstObjectByType<SaveManager>() : SaveManager.instance) == null) return;
 
         string possibleProgressHover = "";
         int unlockCount = 0, totalCount = allAchievementButtons.Count;
@@ -981,8 +981,6 @@ public class Journal : MonoBehaviour
             if (stat != AchievementStat.forceUnlockOnly) //stats are only computed when the achievement can complete from them
             {
                 int rerouteIndex;
-                // This reads the static saveManagerInstance, which only UpAchievementStat fills
-                // in. The local lookup above only guards against no SaveManager existing at all.
                 SaveManager.AchieveStat value = achieveReRoute.TryGetValue(stat, out rerouteIndex) ? saveManagerInstance.achievementStatsToTrack[rerouteIndex] : saveManagerInstance.achievementStatsToTrack.Find(x => x.statToTrack == stat);
                 if (value == null) continue;
 

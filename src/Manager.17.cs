@@ -754,6 +754,9 @@ public partial class Manager : MonoBehaviour
         Task.WaitAll(tasks);
         UnityEngine.Debug.Log(tasks.Length);
         Destroy(holder);
+        trunkShadowList.Clear();
+        freeTrunkShadows.Clear();
+        findTrunkOb.Clear();
     }
 
     /// <summary>

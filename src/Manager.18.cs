@@ -242,8 +242,7 @@ public partial class Manager : MonoBehaviour
                 else if (saveSeedIndex < 0)
                     saveSeedIndex = emptyNum;
 
-                // Index checks are repeated here because emptyNum may fall in the 0..Count-1
-                // range.
+                // Only an index inside the list selects a seed; emptyNum clears the selection.
                 if (saveSeedIndex >= 0 && saveSeedIndex < availableSeedsCount)
                     SetSeed(saveSeedIndex);
                 else

@@ -343,11 +343,12 @@ public partial class Manager : MonoBehaviour
     }
 
     /// <summary>
-    /// Fades the HUD (fadeOutGroup) out, or back in; Update_CanvasFadeHandler runs the fade. A
-    /// faded HUD takes no clicks.
+    /// Fades the HUD (fadeOutGroup) out, or back in, from where it is; Update_CanvasFadeHandler
+    /// runs the fade. A faded HUD takes no clicks.
     /// </summary>
     public void StartFadeCanvas(bool fade)
     {
+        currentFade = fadeOutGroup.alpha;
         isFading = fade;
         desiredFade = fade ? 0f : 1f;
         fadeOutGroup.interactable = !fade;

@@ -376,11 +376,7 @@ public partial class Manager : MonoBehaviour
     public List<Item> allItemsForShop;
 
     [HideInInspector] public List<Item> allUnlockedItems;
-    /// <summary>
-    /// Unity does not serialize Dictionary fields, so this stays null until code assigns it, even
-    /// though it is public.
-    /// </summary>
-    public Dictionary<Item, bool> allUnlockedItemDict;
+    public Dictionary<Item, bool> allUnlockedItemDict = new();
     [SerializeField] List<GameObject> shopObsWithNotification;
     bool notificationChange;
     [SerializeField] RectTransform notificationParent;
@@ -1001,8 +997,8 @@ public partial class Manager : MonoBehaviour
     bool scrollingViaScrollbarTouch;
 
     public PlantDataHolder prefabSeedRef;
-    string personCheckMissingItems;
-    string seedPopupTutorial;
+    string personCheckMissingItems = nameof(CheckPersonCreatorsMissingItems);
+    string seedPopupTutorial = nameof(SeedPopupTutorial);
 
     [SerializeField] List<FarmTileData> waterTiles;
 
@@ -1025,7 +1021,7 @@ public partial class Manager : MonoBehaviour
     bool sameFarmBounds;
     object[] parametersForTask;
     List<ItemCarryDistHolder> selectedItems = new();
-    List<GameObject> obs;
+    List<GameObject> obs = new();
     List<CarryItem> itemCarrys = new();
     Dictionary<Vector2Int, List<CarryItem>> carryGrid = new();
     /// <summary>
@@ -1046,10 +1042,7 @@ public partial class Manager : MonoBehaviour
     bool creatorCheck;
     bool isCreator;
     PersonCreator creator;
-    /// <summary>
-    /// A Dictionary, so Unity does not serialize it. It is null until code creates it.
-    /// </summary>
-    public Dictionary<Item, InventoryInternalTracker> inventorySlotFinder;
+    public Dictionary<Item, InventoryInternalTracker> inventorySlotFinder = new();
     #endregion
     CanvasGroup goldHeaderGroup;
     CanvasGroup inventoryGroup;
@@ -1127,7 +1120,7 @@ public partial class Manager : MonoBehaviour
 
     public SpriteRenderer prefabTreeTrunkNShadowOb;
     List<InventoryItem> availableSeeds = new();
-    int emptyNum;
+    int emptyNum = -1;
     bool checkAvailable;
 
 
@@ -1151,13 +1144,13 @@ public partial class Manager : MonoBehaviour
     List<DestructionListItem> destructionList;
     float maxDestructionScrollHeight;
     List<GameObject> destructionBacksList;
-    List<bool> destructionLayers = new();
+    List<bool> destructionLayers = new() { true, true, true };
 
     bool destroyHovering;
 
     Journal journal;
     List<SeedSlotClickHolder> seedHolders;
-    List<MiddleSlotHolders> middleSlotHolders;
+    List<MiddleSlotHolders> middleSlotHolders = new();
 
     public int saveSeedScroll;
     public int saveBuildingScroll;
@@ -1280,10 +1273,7 @@ public partial class Manager : MonoBehaviour
     [SerializeField] List<FarmTileData> brain_PluckableTiles;
     [SerializeField] List<FarmTileData> brain_FishableTiles;
     public List<HarvestableObject> brain_HarvestableObjects;
-    /// <summary>
-    /// A Dictionary, so Unity does not serialize it. It is null until code creates it.
-    /// </summary>
-    public Dictionary<GameObject, HarvestableObject> findHarvestableObject;
+    public Dictionary<GameObject, HarvestableObject> findHarvestableObject = new();
     [SerializeField] Dictionary<PossibleTasks, TaskHolder> findTask;
     bool unNulledLists;
     Type[] param;
@@ -1570,7 +1560,7 @@ public partial class Manager : MonoBehaviour
     Coroutine mouseRoutine;
 
     public bool disableFromSearch;
-    string dp_SizeExpansionBox;
+    string dp_SizeExpansionBox = "DP_SizeExpansionBox";
 
     string previousDisplayString;
     Color previousDisplayColor;
@@ -1584,7 +1574,7 @@ public partial class Manager : MonoBehaviour
     bool harvestedAPlantViaHolding;
     bool holdDraggingMobileMark;
     Vector2 startMarkDragPos;
-    string ap_MarkedAreaEnableLate;
+    string ap_MarkedAreaEnableLate = nameof(AP_MarkedAreaEnableLate);
     bool lateMarkCall;
     public bool recipeGridActive;
 

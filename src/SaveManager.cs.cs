@@ -2409,7 +2409,7 @@ public partial class SaveManager : MonoBehaviour
 					manager.tileData = tileData;
 					// The tile data has to be in place before the graph scan, which reads it to
 					// build the navigation graph.
-					await manager.TotalGraphScanAsync(false);
+					await manager.InitialGraphScan(false);
 					CheckLoadProgress(1);
 
 					var preStart = manager.PreStartStuff(true);

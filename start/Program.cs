@@ -21,7 +21,7 @@ public static class Program
         typeof(MobileOfflineManager), typeof(LanguageHandler), typeof(TransparentWindow), typeof(RecipeGridSelector),
         typeof(SortingHandler), typeof(PondDetailManager), typeof(RiverDetailManager), typeof(CreatureSearchManager),
         typeof(TaskDragListHolder), typeof(PlantShakeRunner), typeof(FontManager), typeof(ManageTime),
-        typeof(TreeAnimalHandler),
+        typeof(TreeAnimalHandler), typeof(ItemTracker),
     };
 
     public static int Main(string[] args)

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's audio and video (AudioSource, AudioClip, AudioListener, UnityEngine.Audio mixers, UnityEngine.Video): they hold the values the code sets and play nothing; a source counts as playing for its clip's length.
+// Stand-in for the Unity engine's audio and video (AudioSource, AudioClip, AudioListener, UnityEngine.Audio mixers, UnityEngine.Video): they hold the values the code sets and play nothing; a source counts as playing for its clip's length and keeps a list of its one-shots.
 using System.Collections.Generic;
 using UnityEngine.Audio;
 
@@ -28,7 +28,9 @@ namespace UnityEngine
 
         public void Play() { playing = true; startTime = Time.time; }
         public void Stop() => playing = false;
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
+        /// <summary>The one-shots played on this source, with their volume scale (read back by tests; nothing is heard).</summary>
+        public readonly List<(AudioClip clip, float volumeScale)> oneShots = new List<(AudioClip clip, float volumeScale)>();
+        public void PlayOneShot(AudioClip clip, float volumeScale = 1f) => oneShots.Add((clip, volumeScale));
     }
 }
 

@@ -45,6 +45,13 @@ namespace UnityEngine
 
         static bool ThisFrame(int f) => f == Time.frameCount || f + 1 == Time.frameCount;
 
+        // A fresh loop (PlayerLoopRunner.Reset restarts the frame count) starts with no device state.
+        internal static void Clear()
+        {
+            held.Clear(); downFrame.Clear(); upFrame.Clear(); axes.Clear(); touches.Clear();
+            mousePosition = default; mouseScrollDelta = default;
+        }
+
         public static void SetAxisRaw(string axisName, float value) => axes[axisName] = value;
 
         public static bool GetKey(KeyCode key) => held.Contains(key);

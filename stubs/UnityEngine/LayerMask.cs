@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.LayerMask (Unity engine): layer bit masks; only Unity's built-in layer names exist (no project TagManager here).
+// Stand-in for UnityEngine.LayerMask (Unity engine): layer bit masks; Unity's built-in layer names and, as user layers 8 and 9, the two project layers the game's code names (Interactibles, Buildings).
 using System;
 
 namespace UnityEngine
@@ -6,7 +6,7 @@ namespace UnityEngine
     [Serializable]
     public struct LayerMask
     {
-        private static readonly string[] builtInLayers = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI" };
+        private static readonly string[] builtInLayers = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null, "Interactibles", "Buildings" };
 
         public int value;
 

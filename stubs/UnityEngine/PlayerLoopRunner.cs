@@ -73,14 +73,17 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Destroys every object and clears the loop's queues and clock (for tests).</summary>
+        /// <summary>Destroys every object, assets too, and clears the loop's queues and clock (for tests).</summary>
         public static void Reset()
         {
             DestroyRoots(true);
+            foreach (var list in byType.Values) foreach (var c in list) c.destroyed = true; // the prefab-like assets
+            byType.Clear(); types.Clear(); matches.Clear(); behaviours.Clear();
             coroutines.Clear(); pendingDestroy.Clear(); invokes.Clear(); pendingStart.Clear();
             Awaitable.Clear();
             while (posted.TryDequeue(out _)) { }
             Time.frameCount = 0; Time.timeD = Time.fixedTimeD = 0; Time.timeScale = 1f;
+            Input.Clear();
             QuitRequested = sceneLoadRequested = false;
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Screen, window and display info, Cursor, QualitySettings and the platform enums: a windowed 1920x1080 game on one display; the values can be set and are read back, nothing is shown.
+// Stand-in for the Unity engine's Screen, window and display info, Cursor, QualitySettings and the platform enums: a windowed 1920x1080 game on one display (tests may plug in more); the values can be set and are read back, nothing is shown.
 namespace UnityEngine
 {
     public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
@@ -47,12 +47,15 @@ namespace UnityEngine
 
         public static Vector2Int mainWindowPosition { get; set; }
 
+        /// <summary>The displays the machine has, in layout order (one; tests may plug in more).</summary>
+        public static System.Collections.Generic.List<DisplayInfo> displays { get; } = new System.Collections.Generic.List<DisplayInfo> { mainWindowDisplayInfo };
+
         public static Resolution currentResolution => new Resolution { width = mainWindowDisplayInfo.width, height = mainWindowDisplayInfo.height };
 
         public static void GetDisplayLayout(System.Collections.Generic.List<DisplayInfo> displayLayout)
         {
             displayLayout.Clear();
-            displayLayout.Add(mainWindowDisplayInfo);
+            displayLayout.AddRange(displays);
         }
 
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)

@@ -1,0 +1,263 @@
+using System.Collections.Generic;
+using System.Reflection;
+using System.Threading.Tasks;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class BuildingTests
+{
+    static Manager.FarmTileData Tile(Manager manager, int x, int y) => manager.GetFarmTileAt(x, y);
+
+    /// <summary>A farm with the given gold whose shop sells the building, picked up from its shop slot.</summary>
+    static Manager FarmWithShopBuilding(string name, int cost, int gold, out BuildingData building, bool floor = false)
+    {
+        Manager manager = GameScene.StartFarm(save => { FarmSetup.Farm(save); save.saveGoldAmount = gold; });
+        FarmSetup.SceneContent();
+        BuildingData data = building = floor ? FarmSetup.NewFloor(name, cost) : FarmSetup.NewBuilding(name, cost);
+        manager.availableBuildingsForShop.Add(data);
+        GameScene.RunUntil(FarmSetup.Done(manager.UpdateAndRefreshShopOptionsAsync()));
+        manager.shopItems.Find(s => s.buildRef == data).slotRef.GetComponent<Button>().onClick.Invoke();
+        return manager;
+    }
+
+    [Fact]
+    public void ShopBuildingIsPlacedOnTheClickedTileForItsCost()
+    {
+        Manager manager = FarmWithShopBuilding("Bench", 40, 100, out BuildingData bench);
+
+        FarmSetup.Click(2, 3);
+
+        Manager.FarmTileData tile = Tile(manager, 2, 3);
+        Assert.True(tile.isOccupied);
+        Assert.Equal(bench, tile.buildRef.GetComponent<BuildingRef>().dataRef);
+        Assert.Equal(new Vector3(2.5f, 3.5f, 0f), tile.buildRef.position);
+        Assert.Equal(60, manager.GoldCurrency);
+    }
+
+    [Fact]
+    public void PlacementIsRefusedOnATakenOrLockedTileAndWhenGoldIsShort()
+    {
+        Manager manager = FarmWithShopBuilding("Bench", 40, 100, out BuildingData bench);
+        FarmSetup.Click(2, 3);
+        Transform first = Tile(manager, 2, 3).buildRef;
+
+        Tile(manager, 4, 4).locked = true;
+        FarmSetup.Click(4, 4);
+        Assert.False(Tile(manager, 4, 4).isOccupied);
+
+        FarmSetup.Click(2, 3);           // back from another tile, so this one is checked again
+        Assert.Equal(first, Tile(manager, 2, 3).buildRef);
+        Assert.Equal(60, manager.GoldCurrency);
+
+        FarmSetup.Click(1, 1);           // 20 left: short of another
+        FarmSetup.Click(0, 5);
+        Assert.True(Tile(manager, 1, 1).isOccupied);
+        Assert.False(Tile(manager, 0, 5).isOccupied);
+        Assert.Equal(20, manager.GoldCurrency);
+    }
+
+    [Fact]
+    public void HeldMouseLaysAFloorOnEachTilePassedOverForItsCostEach()
+    {
+        Manager manager = FarmWithShopBuilding("Stone Path", 5, 100, out BuildingData path, floor: true);
+
+        FarmSetup.Point(1, 1);
+        Input.SetKey(KeyCode.Mouse0, true);
+        GameScene.Frames(1);
+        FarmSetup.Point(2, 1);
+        FarmSetup.Point(3, 1);
+        Input.SetKey(KeyCode.Mouse0, false);
+        GameScene.Frames(1);
+        FarmSetup.Click(2, 1);           // the same floor again: refused, not charged
+
+        for (int x = 1; x <= 3; x++)
+        {
+            Assert.Equal(path.buildingTile, manager.flooringTilemap.GetTile(new Vector3Int(x, 1, 0)));
+            Assert.Equal(path, Tile(manager, x, 1).floorData.data);
+        }
+        Assert.Null(manager.flooringTilemap.GetTile(new Vector3Int(4, 1, 0)));
+        Assert.Equal(85, manager.GoldCurrency);
+    }
+
+    [Fact]
+    public void RightClickPutsTheHeldBuildingDown()
+    {
+        Manager manager = FarmWithShopBuilding("Bench", 40, 100, out BuildingData bench);
+
+        FarmSetup.Click(2, 3, button: 1);
+        FarmSetup.Click(3, 3);
+
+        Assert.Null(manager.buildingToPlace);
+        Assert.False(Tile(manager, 3, 3).isOccupied);
+        Assert.Equal(100, manager.GoldCurrency);
+    }
+
+    [Fact]
+    public void BuildModeDragMovesABuildingToAnotherTile()
+    {
+        Manager manager = FarmWithShopBuilding("Bench", 40, 100, out BuildingData bench);
+        FarmSetup.Click(2, 2);
+        Transform placed = Tile(manager, 2, 2).buildRef;
+
+        manager.BuildModeButton();
+        FarmSetup.Point(2, 2);
+        Input.SetKey(KeyCode.Mouse0, true);
+        GameScene.Frames(2);
+        FarmSetup.Point(4, 2);           // dragged more than half a tile: the move starts
+        Input.SetKey(KeyCode.Mouse0, false);
+        GameScene.Frames(1);
+        FarmSetup.Click(4, 4);           // the next click puts it down
+
+        Assert.False(Tile(manager, 2, 2).isOccupied);
+        Assert.True(Tile(manager, 4, 4).isOccupied);
+        Assert.Equal(placed, Tile(manager, 4, 4).buildRef);
+        Assert.Equal(new Vector3(4.5f, 4.5f, 0f), placed.position);
+        Assert.False(manager.buildMove_IsMoving);
+    }
+
+    [Fact]
+    public void DestructionModeClickQueuesTheBuildingAndConfirmRefundsIt()
+    {
+        Manager manager = FarmWithShopBuilding("Bench", 40, 100, out BuildingData bench);
+        FarmSetup.Click(2, 2);
+        GameObject placed = Tile(manager, 2, 2).buildRef.gameObject;
+
+        manager.DestructionModeButton();
+        FarmSetup.Click(2, 2);
+        manager.DestroyAllBuildingsInDestructionList();
+        GameScene.Frames(1);
+
+        Assert.False(Tile(manager, 2, 2).isOccupied);
+        Assert.True(placed == null);
+        Assert.DoesNotContain(placed, manager.allBuildings);
+        Assert.Equal(100, manager.GoldCurrency);
+    }
+
+    [Fact]
+    public void TheLastStorageIsNotDestroyed()
+    {
+        Manager manager = FarmWithShopBuilding("Storage", 0, 100, out BuildingData storage);
+        manager.storage = storage;
+        FarmSetup.Click(2, 2);
+        Assert.Single(manager.markets);
+
+        manager.DestructionModeButton();
+        FarmSetup.Click(2, 2);
+        manager.DestroyAllBuildingsInDestructionList();
+        GameScene.Frames(1);
+
+        Assert.True(Tile(manager, 2, 2).isOccupied);
+        Assert.Single(manager.markets);
+    }
+
+    [Fact]
+    public void SortingLayerDimsTheOtherLayersUntilSortingIsOff()
+    {
+        Manager manager = FarmWithShopBuilding("Bench", 40, 100, out BuildingData bench);
+        FarmSetup.Click(2, 2);
+        SpriteRenderer benchSprite = Tile(manager, 2, 2).buildRef.GetComponent<SpriteRenderer>();
+        SaveManager.instance.key_quickSort1.keycode = KeyCode.Alpha2;
+        SaveManager.instance.key_sortVisibilityToggle.keycode = KeyCode.V;
+
+        FarmSetup.Press(KeyCode.Alpha2);
+        Assert.Equal(0.1f, benchSprite.color.a);
+        Assert.Equal(1f, manager.flooringTilemap.color.a);
+        Assert.Equal(0.1f, manager.buildingTilemap.color.a);
+
+        FarmSetup.Press(KeyCode.V);
+        Assert.Equal(1f, benchSprite.color.a);
+        Assert.Equal(1f, manager.buildingTilemap.color.a);
+    }
+}
+
+/// <summary>
+/// The scene content and game data that no scene file gives here, as the tests of buildings, the shop and the
+/// inventory set it up: a painted farm in the save, data assets, the notices' four slots, the item pool; and the
+/// player's mouse and keys.
+/// </summary>
+static class FarmSetup
+{
+    public static Item NewItem(string id, int cost = 0, int value = 1)
+    {
+        var item = new Item { name = id, itemName = id, cost = cost, value = value, purchasable = cost > 0 };
+        typeof(Item).GetField("<Id>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(item, id);
+        return item;
+    }
+
+    /// <summary>A building placed as an object; its prefab (a BuildingRef, a sprite and a collider on the buildings
+    /// layer) sits on an inactive shelf, as a prefab asset does.</summary>
+    public static BuildingData NewBuilding(string name, int cost)
+    {
+        var data = new BuildingData { name = name, buildingName = name, cost = cost, isObject = true };
+        var shelf = new GameObject("prefabs");
+        shelf.SetActive(false);
+        var prefab = new GameObject(name) { tag = "Building", layer = LayerMask.NameToLayer("Buildings") };
+        prefab.transform.SetParent(shelf.transform);
+        prefab.AddComponent<SpriteRenderer>();
+        prefab.AddComponent<BoxCollider2D>();
+        prefab.AddComponent<BuildingRef>().dataRef = data;
+        data.prefabBuildingObject = prefab;
+        return data;
+    }
+
+    /// <summary>A floor: a tile building laid on the flooring layer.</summary>
+    public static BuildingData NewFloor(string name, int cost) =>
+        new BuildingData { name = name, buildingName = name, cost = cost, isTile = true, tile_Flooring = true, buildingTile = new UnityEngine.Tilemaps.Tile { name = name } };
+
+    /// <summary>A save whose farm is a size x size square of owned grass at (0, 0).</summary>
+    public static void Farm(SaveManager.SaveObject save, int size = 6)
+    {
+        save.hasSavedBounds = true;
+        save.saveCurrentBounds = new BoundsInt(Vector3Int.zero, new Vector3Int(size, size, 1));
+        for (int x = 0; x < size; x++)
+            for (int y = 0; y < size; y++)
+            {
+                save.saveFilledTilesList.Add(1);
+                save.saveCropTilesList.Add(0);
+                save.saveTileDatasList.Add(new SaveManager.SaveTileInfo { tilePos = new Vector2Int(x, y), fa_I = 3, fl_I = -1, bu_I = -1 });
+            }
+    }
+
+    /// <summary>The scene's autosave interval (a save left running would outlast the test), the notices' four slots
+    /// as the scene wires them, and the pool dropped items come from, whose item prefab refers to its own object,
+    /// transform and sprite (as the editor's Autofill wires it).</summary>
+    public static void SceneContent()
+    {
+        Manager.instance.autoSaveFrequency = 300f;
+        PopupController.instance.spawnedPopups = new List<PopupController.Popup> { null, null, null, null };
+        ItemTracker tracker = GameScene.SceneObject<ItemTracker>();
+        var shelf = new GameObject("prefabs");
+        shelf.SetActive(false);
+        var prefab = new GameObject("Item");
+        prefab.transform.SetParent(shelf.transform);
+        ItemRef itemRef = prefab.AddComponent<ItemRef>();
+        itemRef.obRef = prefab;
+        itemRef.transRef = prefab.transform;
+        itemRef.renderRef = prefab.AddComponent<SpriteRenderer>();
+        typeof(ItemTracker).GetField("emptyItemRef", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(tracker, itemRef);
+    }
+
+    public static async Task Done(Awaitable a) => await a;
+
+    public static void Point(int x, int y)
+    {
+        Input.mousePosition = Manager.mainCamera.WorldToScreenPoint(new Vector3(x + 0.5f, y + 0.5f, 0f));
+        GameScene.Frames(2);
+    }
+
+    /// <summary>The mouse over the middle of tile (x, y), the button pressed for a frame, then released.</summary>
+    public static void Click(int x, int y, int button = 0)
+    {
+        Point(x, y);
+        Press(KeyCode.Mouse0 + button);
+    }
+
+    public static void Press(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        GameScene.Frames(1);
+        Input.SetKey(key, false);
+        GameScene.Frames(1);
+    }
+}

@@ -1,0 +1,295 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.Tilemaps;
+using Xunit;
+
+/// <summary>
+/// Test data for the crop, harvest and land tests: items, plants and a farm loaded from a save whose tiles are owned
+/// dirt or locked forest, some with crops, and the scene content the farm's code reads that no scene gives here: no
+/// held building, the notices' four slots, the tile list's dirt and forest entries, one tutorial, a
+/// possible weed, the autosave period and the tool keys.
+/// </summary>
+public static class CropFarm
+{
+    /// <summary>A crop in the save: sown on watered dirt at (X, Y), grown for Growth seconds, with a weed if any.</summary>
+    public readonly record struct Crop(int X, int Y, PlantData Plant, float Growth, PlantData Weed = null);
+
+    public const KeyCode SickleKey = KeyCode.R, AxeKey = KeyCode.T, AreaKey = KeyCode.G;
+    static int plants;
+    // Drop prefabs are scene objects, which a fresh scene clears: they are made when the farm starts.
+    static readonly List<(PlantData plant, Item output)> drops = new();
+
+    public static Item NewItem(string id, int cost = 0)
+    {
+        var item = new Item { name = id, itemName = id, cost = cost };
+        typeof(Item).GetField("<Id>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(item, id);
+        return item;
+    }
+
+    /// <summary>A drop prefab: an object whose ItemRef names the item, on an inactive shelf as prefab assets are.</summary>
+    public static GameObject Drop(Item item)
+    {
+        var shelf = new GameObject("prefabs");
+        shelf.SetActive(false);
+        var ob = new GameObject(item.name);
+        ob.transform.SetParent(shelf.transform);
+        ob.AddComponent<ItemRef>().itemRef = item;
+        return ob;
+    }
+
+    /// <summary>
+    /// A plant known to the save's loader as Resources "Plants" (or "Weeds") are, under a name of its own; its main
+    /// yield is two of the output item.
+    /// </summary>
+    public static PlantData Plant(string name, float growth, Item output = null, int water = 0, int regrowths = 0,
+        string folder = "Plants")
+    {
+        var plant = new PlantData
+        {
+            name = name + ++plants, growthTimeInSeconds = growth, waterAmount = water, regrowthStages = regrowths,
+            growthSpriteLength = 4,
+        };
+        plant.growthSprites = new[] { new Sprite(), new Sprite(), new Sprite(), new Sprite() };
+        if (output != null)
+        {
+            drops.Add((plant, output));
+            plant.yield_Main_Min = plant.yield_Main_Max = 2;
+        }
+        Resources.Register(folder, plant);
+        return plant;
+    }
+
+    public static Item Seed(PlantData plant, int cost = 2)
+    {
+        Item seed = NewItem(plant.name + "Seed", cost);
+        seed.forPlanting = true;
+        seed.linkedPlant = new[] { plant };
+        return seed;
+    }
+
+    /// <summary>
+    /// A farm of size x size tiles from (0,0): owned dirt where owned(x, y) holds, locked forest elsewhere, with the
+    /// given crops. Seeds are in the shop and the inventory holds the given stacks.
+    /// </summary>
+    public static Manager Start(int gold, (Item item, int amount)[] inventory = null, Func<int, int, bool> owned = null,
+        int size = 4, params Crop[] crops)
+    {
+        return GameScene.StartFarm(save =>
+        {
+            Manager m = Manager.instance;
+            SaveManager sm = SaveManager.instance;
+            m.autoSaveFrequency = 300f;
+            // No dew: DayNightHandler waters a random dry tile now and then, which would water the crops under test.
+            typeof(DayNightHandler).GetField("waterTime", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(DayNightHandler.instance, float.MaxValue);
+            m.buildingToPlace = null;
+            PopupController.instance.spawnedPopups = new List<PopupController.Popup> { null, null, null, null };
+            foreach (var (plant, output) in drops) plant.output_Main = Drop(output);
+            drops.Clear();
+            sm.allTiles[0] = m.farm_Unwatered;
+            sm.allTiles[1] = m.farm_Watered;
+            sm.allTiles[3] = sm.forestTile = m.forestTile;
+            sm.tutorials.Add(new SaveManager.Tutorials { data = new TutorialDetails() });
+            sm.key_sickleTool.keycode = SickleKey;
+            sm.key_axeTool.keycode = AxeKey;
+            sm.key_plantingMethod.keycode = AreaKey;
+            m.allPossibleWeeds.Add(Plant("Weed", 10f, folder: "Weeds"));
+            foreach (var (item, amount) in inventory ?? new (Item, int)[0])
+            {
+                SaveManager.allLoadedItemsFromResources.Add(item);
+                if (item.forPlanting) save.saveAvailableItemsInShop.Add(item.Id);
+                if (amount > 0)
+                    save.saveInventoryInfoList.Add(new SaveManager.SaveInventoryInfo { id = item.Id, amount = amount });
+            }
+            save.saveGoldAmount = gold;
+            save.hasSavedBounds = true;
+            save.saveCurrentBounds = new BoundsInt(Vector3Int.zero, new Vector3Int(size, size, 1));
+            for (int x = 0; x < size; x++)
+                for (int y = 0; y < size; y++)
+                {
+                    bool mine = owned == null || owned(x, y);
+                    int crop = Array.FindIndex(crops, c => c.X == x && c.Y == y);
+                    save.saveFilledTilesList.Add(1);
+                    save.saveCropTilesList.Add(crop + 1);
+                    save.saveTileDatasList.Add(new SaveManager.SaveTileInfo
+                    {
+                        tilePos = new Vector2Int(x, y), fa_I = !mine ? 3 : crop >= 0 ? 1 : 0, wa_A = crop >= 0 ? 1 : 0,
+                        fl_I = -1, bu_I = -1, locked = !mine,
+                    });
+                }
+            foreach (Crop c in crops)
+                save.savePlantDatasList.Add(new SaveManager.SavePlantInfo
+                {
+                    p_Name = c.Plant?.name, plntd = true, p_G = c.Growth, regrowths = c.Plant?.regrowthStages ?? 0,
+                    w_Name = c.Weed?.name, w_T = 1e6f, // no weed check during a test
+                });
+        });
+    }
+
+    /// <summary>Frames for the given growth ticks: crops grow every 25th fixed step, by 0.5 s.</summary>
+    public static int GrowthTicks(int ticks) => ticks * 25;
+
+    /// <summary>The pointer moves onto the tile, then the button is held for the given frames and released.</summary>
+    public static void Click(int x, int y, int button = 0, int holdFrames = 2)
+    {
+        Point(x, y);
+        Input.SetKey(KeyCode.Mouse0 + button, true);
+        GameScene.Frames(holdFrames);
+        Input.SetKey(KeyCode.Mouse0 + button, false);
+        GameScene.Frames(2);
+    }
+
+    public static void Point(int x, int y)
+    {
+        Input.mousePosition = Manager.mainCamera.WorldToScreenPoint(new Vector3(x + 0.5f, y + 0.5f, 0f));
+        GameScene.Frames(2);
+    }
+
+    public static void Press(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        GameScene.Frames(1);
+        Input.SetKey(key, false);
+        GameScene.Frames(1);
+    }
+
+    /// <summary>The dropped objects in the world that carry the item.</summary>
+    public static int Dropped(Item item)
+    {
+        int count = 0;
+        foreach (ItemRef r in UnityEngine.Object.FindObjectsByType<ItemRef>(FindObjectsSortMode.None))
+            if (r.itemRef == item && r.gameObject.activeInHierarchy) count++;
+        return count;
+    }
+}
+
+public class CropTests
+{
+    [Fact]
+    public void ChosenSeedIsPlantedByClickAndGrowsWhenSownAndWatered()
+    {
+        PlantData carrot = CropFarm.Plant("Carrot", 1f);
+        Item seed = CropFarm.Seed(carrot);
+        Manager manager = CropFarm.Start(10, new[] { (seed, 3) });
+
+        manager.SelectPlant(manager.AvailableSeeds[0]);
+        Assert.Same(seed, manager.plantToPlant.itemRef);
+        CropFarm.Click(1, 1);
+
+        Manager.FarmTileData tile = manager.GetFarmTileAt(1, 1);
+        Assert.Same(carrot, tile.cropData);
+        Assert.NotNull(tile.objectRef);
+        Assert.Equal(2, manager.plantToPlant.amountInStack);
+        Assert.Equal(10, manager.GoldCurrency);
+
+        // A worker's Plant and Water tasks sow and water the seed.
+        Assert.True(manager.PlantSeed(tile.tilePos));
+        Assert.True(manager.WaterTile(tile.tilePos));
+        GameScene.Frames(CropFarm.GrowthTicks(6)); // a weed may halve the growth
+        Assert.True(tile.isHarvestable);
+    }
+
+    [Fact]
+    public void SeedButtonsStepThroughTheSeedsAndPastEitherEndToNone()
+    {
+        Item a = CropFarm.Seed(CropFarm.Plant("Bean", 1f)), b = CropFarm.Seed(CropFarm.Plant("Pea", 1f));
+        Manager manager = CropFarm.Start(10, new[] { (a, 1), (b, 1) });
+        Assert.Same(a, manager.plantToPlant.itemRef);
+
+        manager.CS_EButtonPress();
+        Assert.Same(b, manager.plantToPlant.itemRef);
+        manager.CS_EButtonPress();
+        Assert.Null(manager.plantToPlant);
+        manager.CS_EButtonPress();
+        Assert.Same(a, manager.plantToPlant.itemRef);
+        manager.CS_QButtonPress();
+        Assert.Null(manager.plantToPlant);
+        manager.CS_QButtonPress();
+        Assert.Same(b, manager.plantToPlant.itemRef);
+    }
+
+    [Fact]
+    public void AnEmptySeedStackIsBoughtWithGoldAndRefusedWhenGoldIsShort()
+    {
+        Item seed = CropFarm.Seed(CropFarm.Plant("Corn", 1f), cost: 3);
+        Manager manager = CropFarm.Start(4, new[] { (seed, 0) });
+        Assert.Equal(0, manager.plantToPlant.amountInStack);
+
+        CropFarm.Click(0, 0);
+        Assert.NotNull(manager.GetFarmTileAt(0, 0).cropData);
+        Assert.Equal(1, manager.GoldCurrency);
+
+        CropFarm.Click(2, 2);
+        Assert.Null(manager.GetFarmTileAt(2, 2).cropData);
+        Assert.Equal(1, manager.GoldCurrency);
+        Assert.NotNull(PopupController.instance.spawnedPopups[0]);
+    }
+
+    [Fact]
+    public void ASeedIsRefusedOnASownTileAndAWaterPlantOnDirt()
+    {
+        PlantData lily = CropFarm.Plant("Lily", 1f);
+        lily.isWaterPlant = true;
+        Item seed = CropFarm.Seed(CropFarm.Plant("Oat", 1f)), lilySeed = CropFarm.Seed(lily);
+        Manager manager = CropFarm.Start(0, new[] { (seed, 5), (lilySeed, 5) });
+        manager.SelectPlant(manager.AvailableSeeds.Find(i => i.itemRef == seed));
+
+        CropFarm.Click(1, 1);
+        CropFarm.Click(2, 1);
+        CropFarm.Click(1, 1);
+        Assert.Equal(3, manager.plantToPlant.amountInStack);
+
+        manager.SelectPlant(manager.AvailableSeeds.Find(i => i.itemRef == lilySeed));
+        CropFarm.Click(3, 3);
+        Assert.Null(manager.GetFarmTileAt(3, 3).cropData);
+        Assert.Equal(5, manager.plantToPlant.amountInStack);
+    }
+
+    [Fact]
+    public void ACropStopsGrowingAtItsWaterMarkUntilWateredAgain()
+    {
+        PlantData plant = CropFarm.Plant("Melon", 2f, water: 1);
+        Manager manager = CropFarm.Start(0, crops: new CropFarm.Crop(1, 1, plant, 0f));
+        Manager.FarmTileData tile = manager.GetFarmTileAt(1, 1);
+
+        GameScene.Frames(CropFarm.GrowthTicks(4));
+        Assert.False(tile.isWatered);
+        Assert.Contains(manager.trackedJobs, j => j.tileRef == tile && j.task == Manager.PossibleTasks.Water);
+        float growth = tile.growthAmount;
+        Assert.InRange(growth, 1.01f, 1.99f);
+        GameScene.Frames(CropFarm.GrowthTicks(2));
+        Assert.Equal(growth, tile.growthAmount);
+
+        Assert.True(manager.WaterTile(tile));
+        GameScene.Frames(CropFarm.GrowthTicks(3));
+        Assert.True(tile.isHarvestable);
+    }
+
+    [Fact]
+    public void HighQualityFertilizerPlacedOnACropDoublesItsGrowth()
+    {
+        PlantData plant = CropFarm.Plant("Leek", 100f);
+        Item fertilizer = CropFarm.NewItem("GoodFertilizer");
+        var data = new BuildingData
+        {
+            name = "GoodFertilizer", buildingName = "Good Fertilizer", isTile = true, tile_Fertilizer = true,
+            notPurchasable = true, buildingTile = new Tile(), linkedItem = fertilizer,
+        };
+        fertilizer.forBuilding = true;
+        fertilizer.linkedBuilding = data;
+        fertilizer.fertilizerType = Manager.FertilizerType.highQuality;
+        Manager manager = CropFarm.Start(0, new[] { (fertilizer, 1) },
+            crops: new[] { new CropFarm.Crop(1, 1, plant, 0f), new CropFarm.Crop(2, 2, plant, 0f) });
+
+        manager.SelectBuilding(data);
+        CropFarm.Click(1, 1);
+        Manager.FarmTileData fertilized = manager.GetFarmTileAt(1, 1), plain = manager.GetFarmTileAt(2, 2);
+        Assert.True(fertilized.isFertilized);
+        Assert.DoesNotContain(manager.inventory, i => i.itemRef == fertilizer && i.amountInStack > 0);
+
+        float before = fertilized.growthAmount, plainBefore = plain.growthAmount;
+        GameScene.Frames(CropFarm.GrowthTicks(4));
+        Assert.Equal(2f * (plain.growthAmount - plainBefore), fertilized.growthAmount - before, 3);
+    }
+}

@@ -1,0 +1,93 @@
+using System;
+using System.Globalization;
+using System.IO;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Job 28: localization (LanguageHandler lookup and fallback, Translator labels, the language from the system).</summary>
+public class LocalizationTests
+{
+    public LocalizationTests()
+    {
+        SaveManager.saving = false;
+        SaveManager.doneWithInitialLoad = false;
+        PlayerPrefs.SetInt("language", 0);
+    }
+
+    static TMP_Text Label(string baseKey, string partTwoKey)
+    {
+        var go = new GameObject("Label");
+        var text = go.AddComponent<TextMeshProUGUI>();
+        var translator = go.AddComponent<Translator>();
+        translator.storeBaseKey = baseKey;
+        translator.partTwoKey = partTwoKey;
+        return text;
+    }
+
+    [Fact]
+    public void LabelsShowTheChosenLanguageAndFallBackToEnglishThenTheKey()
+    {
+        string german = Path.Combine(AppContext.BaseDirectory, "Lang", "German.txt");
+        File.WriteAllText(german, "ui.sell=Verkaufen\n");
+        try
+        {
+            GameScene.Start();
+            TMP_Text sellSeed = Label("ui.sell", "label.seed");
+            TMP_Text unknown = Label("no.such.key", null);
+            GameScene.Frames(5);
+            Assert.Equal("Sell Seed", sellSeed.text);
+            Assert.Equal("no.such.key", unknown.text);
+
+            LanguageHandler.Instance.ChangeLanguage((int)LanguageType.German);
+            Assert.Equal("Verkaufen Seed", sellSeed.text);
+
+            // Chinese (no file here: English text) joins the two parts without a space.
+            LanguageHandler.Instance.ChangeLanguage((int)LanguageType.Chinese);
+            Assert.Equal("SellSeed", sellSeed.text);
+        }
+        finally
+        {
+            File.Delete(german);
+            PlayerPrefs.SetInt("language", 0);
+        }
+    }
+
+    [Theory]
+    [InlineData(false, (int)LanguageType.German)]
+    [InlineData(true, 0)]
+    public void OnlyAFirstStartTakesTheSystemLanguage(bool saveExists, int language)
+    {
+        CultureInfo before = CultureInfo.CurrentUICulture;
+        CultureInfo.CurrentUICulture = new CultureInfo("de-DE");
+        try
+        {
+            JobStartMenuTests.StartMenu();
+            if (saveExists)
+                SaveLoadTests.WriteSave(0, null);
+            GameScene.RunUntil(() => SaveManager.doneWithInitialLoad, 300);
+            Assert.Equal(language, LanguageHandler.Instance.currentLanguageNum);
+        }
+        finally
+        {
+            CultureInfo.CurrentUICulture = before;
+            PlayerPrefs.SetInt("language", 0);
+        }
+    }
+
+    [Fact]
+    public void TheChosenLanguageIsAppliedWhenTheFarmStarts()
+    {
+        PlayerPrefs.SetInt("language", (int)LanguageType.French);
+        try
+        {
+            SaveLoadTests.Farm();
+            GameScene.Frames(5);
+            Assert.Equal(LanguageType.French, LanguageHandler.Instance.CurrentLanguageType);
+        }
+        finally
+        {
+            PlayerPrefs.SetInt("language", 0);
+        }
+    }
+}

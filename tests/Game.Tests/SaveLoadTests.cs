@@ -1,0 +1,175 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Job 2: save and load a farm (slots, autosave, the Save button, save on quit, the old ".txt" form).</summary>
+public class SaveLoadTests
+{
+    // A save still running when a test ends is cut off by the next test's fresh loop, leaving the static flag set.
+    public SaveLoadTests() => SaveManager.saving = false;
+
+    internal static string SlotFile(int slot) => Path.Combine(GameScene.SaveFolder, (slot == 0 ? "" : slot + "_") + "gamesavefileEn.dat");
+
+    /// <summary>A save object as GameScene.StartFarm writes it: every list empty, then fill.</summary>
+    internal static SaveManager.SaveObject NewSave(Action<SaveManager.SaveObject> fill)
+    {
+        var save = new SaveManager.SaveObject();
+        foreach (var f in typeof(SaveManager.SaveObject).GetFields())
+            if (f.GetValue(save) == null && f.FieldType != typeof(string))
+                f.SetValue(save, f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType));
+        fill?.Invoke(save);
+        return save;
+    }
+
+    /// <summary>
+    /// The scene with the content the farm load reads (as GameScene.StartFarm sets it: starter worker, shop
+    /// amount buttons) and the scene's autosave period (a blank 0 would save every frame); then write puts the
+    /// slot's file(s) in the save folder, and the farm in the slot is loaded as CloudTransitions does.
+    /// </summary>
+    internal static Manager LoadFarm(int slot, Action write)
+    {
+        Manager manager = GameScene.Start();
+        FarmSceneContent(manager);
+        write();
+        GameScene.RunUntil(SaveManager.instance.Load(slot));
+        GameScene.RunUntil(() => manager.Started);
+        return manager;
+    }
+
+    internal static void FarmSceneContent(Manager manager)
+    {
+        GameScene.SceneObject<LittleGuy>().type = GuyType.Starter;
+        for (int i = 0; i < 4; i++)
+        {
+            manager.sellValueButtons.Add(GameScene.SceneObject<Button>());
+            manager.buyValueButtons.Add(GameScene.SceneObject<Button>());
+        }
+        manager.autoSaveFrequency = 300;
+    }
+
+    /// <summary>A farm loaded from slot 0, its save filled by fill.</summary>
+    internal static Manager Farm(Action<SaveManager.SaveObject> fill = null) => LoadFarm(0, () => WriteSave(0, fill));
+
+    internal static void WriteSave(int slot, Action<SaveManager.SaveObject> fill) =>
+        SaveSystem.SaveAsync(SaveManager.SaveType.Main, NewSave(fill), SlotFile(slot), true).Wait();
+
+    static int SavedGold(int slot) => SaveSystem.Load(SlotFile(slot)).saveGoldAmount;
+
+    [Fact]
+    public void SaveButtonWritesTheFarmAndTheMenuFile()
+    {
+        Manager manager = Farm(save => save.saveGoldAmount = 75);
+        manager.GoldCurrency = 420;
+
+        manager.SaveViaButton();
+        GameScene.RunUntil(() => !SaveManager.saving);
+
+        Assert.Equal(420, SavedGold(0));
+        Assert.True(File.Exists(Path.Combine(GameScene.SaveFolder, "main_gamesavefileEn.dat")));
+        Assert.False(File.Exists(SlotFile(0) + ".tmp"));
+        Assert.StartsWith("Last saved", manager.saveButtonLastSaveText.text);
+    }
+
+    [Fact]
+    public void AutosaveWritesTheFarmOnlyWhenSavingIsOn()
+    {
+        Manager manager = Farm(save => save.saveGoldAmount = 75);
+        manager.autoSaveFrequency = 0.2f;
+        manager.GoldCurrency = 300;
+        manager.noSave = true;
+        GameScene.Frames(20);
+        Assert.Equal(75, SavedGold(0));
+
+        manager.noSave = false;
+        GameScene.Frames(20);
+        Assert.Equal(300, SavedGold(0));
+    }
+
+    [Fact]
+    public void SaveGoesToTheLoadedSlotsFile()
+    {
+        Manager manager = LoadFarm(2, () => WriteSave(2, save => save.saveGoldAmount = 60));
+        Assert.Equal(60, manager.GoldCurrency);
+        manager.GoldCurrency = 61;
+
+        GameScene.RunUntil(SaveManager.DoSave(SaveManager.SaveType.Main));
+
+        Assert.Equal(61, SavedGold(2));
+        Assert.False(File.Exists(SlotFile(0)));
+    }
+
+    [Fact]
+    public void SaveIsRefusedWhileAnotherIsRunning()
+    {
+        Manager manager = Farm(save => save.saveGoldAmount = 75);
+        manager.GoldCurrency = 90;
+        SaveManager.saving = true;
+        try
+        {
+            GameScene.RunUntil(SaveManager.DoSave(SaveManager.SaveType.Main));
+        }
+        finally
+        {
+            SaveManager.saving = false;
+        }
+        Assert.Equal(75, SavedGold(0));
+    }
+
+    [Fact]
+    public void QuitIsHeldBackUntilTheFarmIsSaved()
+    {
+        SetQuitState(false);
+        try
+        {
+            Manager manager = Farm(save => save.saveGoldAmount = 75);
+            manager.GoldCurrency = 250;
+
+            Application.Quit();
+            Assert.False(PlayerLoopRunner.QuitRequested);
+            GameScene.RunUntil(() => PlayerLoopRunner.QuitRequested, 200);
+
+            Assert.Equal(250, SavedGold(0));
+        }
+        finally
+        {
+            SetQuitState(false);
+        }
+    }
+
+    /// <summary>QuitSafeSaver keeps its quit state in statics (a process quits once); each quit test starts clean.</summary>
+    static void SetQuitState(bool value)
+    {
+        foreach (string name in new[] { "saveCompleted", "saveStarted", "readyToQuit" })
+            typeof(QuitSafeSaver).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
+    }
+
+    /// <summary>The old ".txt" form, written as the game wrote it: JSON, rotated, Base64, hex.</summary>
+    static string EncodeLegacy(SaveManager.SaveObject save)
+    {
+        string json = JsonUtility.ToJson(save);
+        // Rot39 is undone by a rotation of 55 over the 94 printable characters; Rot47 and Rot13 undo themselves.
+        var chars = json.ToCharArray();
+        for (int i = 0; i < chars.Length; i++)
+            if (chars[i] >= '!' && chars[i] <= '~') chars[i] = (char)('!' + (chars[i] - '!' + 55) % 94);
+        string rotated = SaveManager.Rot13(SaveManager.Rot47(new string(chars)));
+        return Convert.ToHexString(Encoding.UTF8.GetBytes(rotated));
+    }
+
+    [Fact]
+    public void OldTextSaveLoadsAndTheBinarySaveWinsOverIt()
+    {
+        Manager manager = LoadFarm(0, () => File.WriteAllText(Path.Combine(GameScene.SaveFolder, "gamesavefile.txt"), EncodeLegacy(NewSave(save => save.saveGoldAmount = 33))));
+        Assert.Equal(33, manager.GoldCurrency);
+
+        manager = LoadFarm(0, () =>
+        {
+            File.WriteAllText(Path.Combine(GameScene.SaveFolder, "gamesavefile.txt"), EncodeLegacy(NewSave(save => save.saveGoldAmount = 33)));
+            WriteSave(0, save => save.saveGoldAmount = 44);
+        });
+        Assert.Equal(44, manager.GoldCurrency);
+    }
+}

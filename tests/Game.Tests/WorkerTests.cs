@@ -1,0 +1,246 @@
+using System;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// Test data for the worker, animal and delivery tests: a farm loaded from a save with the starter worker and a
+/// storage, and the scene content those jobs read that the start's scene doesn't hold.
+/// </summary>
+public static class FarmHands
+{
+    const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+    public static object Get(object o, string field) => o.GetType().GetField(field, Any).GetValue(o);
+    public static void Set(object o, string field, object value) => o.GetType().GetField(field, Any).SetValue(o, value);
+
+    public static Item NewItem(string id)
+    {
+        var item = new Item { name = id, itemName = id };
+        typeof(Item).GetField("<Id>k__BackingField", Any).SetValue(item, id);
+        return item;
+    }
+
+    /// <summary>A drop prefab: an inactive object whose ItemRef names the item.</summary>
+    public static GameObject Drop(Item item)
+    {
+        var ob = new GameObject(item.name);
+        ob.SetActive(false);
+        ob.AddComponent<ItemRef>().itemRef = item;
+        ob.GetComponent<ItemRef>().renderRef = ob.AddComponent<SpriteRenderer>();
+        return ob;
+    }
+
+    /// <summary>
+    /// A farm whose save holds the starter worker (at the origin) and whose scene holds a storage at (3, 0). The
+    /// worker prefab's own rigidbody and animator controller, the item pool's item prefab and the four notice
+    /// slots are the scene content set here; autosave waits 5 minutes, as a player's setting does.
+    /// </summary>
+    public static Manager Farm(Action<SaveManager.SaveObject> fill = null, SaveManager.SaveLittleGuyInfo guy = null, bool storage = true)
+    {
+        Manager m = GameScene.StartFarm(save =>
+        {
+            if (storage)
+            {
+                var market = GameScene.SceneObject<BuildingRef>();
+                market.dataRef = Manager.instance.storage;
+                market.transform.position = new Vector3(3, 0, 0);
+            }
+            save.saveLittleGuysList.Add(guy ?? new SaveManager.SaveLittleGuyInfo { type = GuyType.Starter, guyName = "Pip" });
+            fill?.Invoke(save);
+        });
+        m.autoSaveFrequency = 300;
+        foreach (LittleGuy g in m.littleGuys)
+        {
+            Set(g, "rb2D", g.GetComponent<Rigidbody2D>());
+            g.anim.runtimeAnimatorController = new RuntimeAnimatorController();
+        }
+        var itemPrefab = new GameObject("item");
+        itemPrefab.SetActive(false);
+        var itemRef = itemPrefab.AddComponent<ItemRef>();
+        itemRef.obRef = itemPrefab;
+        itemRef.transRef = itemPrefab.transform;
+        itemRef.renderRef = itemPrefab.AddComponent<SpriteRenderer>();
+        var pool = new GameObject("items").AddComponent<ItemTracker>();
+        Set(pool, "emptyItemRef", itemRef);
+        pool.itemHolder = pool.transform;
+        PopupController.instance.spawnedPopups.AddRange(new PopupController.Popup[4]);
+        return m;
+    }
+
+    public static int Owned(Manager m, Item item) => m.inventory.Find(i => i.itemRef == item)?.amountInStack ?? 0;
+}
+
+public class WorkerTests
+{
+    [Fact]
+    public void WorkerCarriesADroppedItemToTheStorage()
+    {
+        Manager m = FarmHands.Farm();
+        LittleGuy guy = m.littleGuys[0];
+        Item egg = FarmHands.NewItem("Egg");
+
+        m.SpawnItemWithBounce(0, new Vector3(-2, 1, 0), 0.2f, null, egg);
+        GameScene.RunUntil(() => FarmHands.Owned(m, egg) > 0);
+
+        Assert.Equal(1, FarmHands.Owned(m, egg));
+        Assert.Empty(m.itemsToCarry);
+        Assert.Equal(5, guy.LevelUpExp);
+    }
+
+    [Theory]
+    [InlineData(0, 2)]
+    [InlineData(3, 3)]
+    public void ATripTakesAsManyItemsAsTheWorkerCanCarry(int carryUpgrades, int taken)
+    {
+        // focused on watering until the four items have landed, then set to carry
+        Manager m = FarmHands.Farm(guy: new SaveManager.SaveLittleGuyInfo { type = GuyType.Starter, lu_CryUpLvl = carryUpgrades, f_W = true });
+        Item egg = FarmHands.NewItem("Egg");
+        for (int i = 0; i < 4; i++) m.SpawnItemWithBounce(0, new Vector3(-2, 1, 0), 0.2f, null, egg);
+        GameScene.RunUntil(() => m.itemsToCarry.Count == 4);
+        m.littleGuys[0].SetFocus("carry", new GameObject("box").AddComponent<Image>());
+
+        GameScene.RunUntil(() => m.itemsToCarry.Count < 4);
+        Assert.Equal(4 - taken, m.itemsToCarry.Count);
+        GameScene.RunUntil(() => FarmHands.Owned(m, egg) > 0);
+        Assert.Equal(taken, FarmHands.Owned(m, egg));
+    }
+
+    [Fact]
+    public void AWorkerFocusedOnOtherTasksLeavesItemsUntilCarryingIsTicked()
+    {
+        Manager m = FarmHands.Farm(guy: new SaveManager.SaveLittleGuyInfo { type = GuyType.Starter, f_W = true });
+        LittleGuy guy = m.littleGuys[0];
+        Item egg = FarmHands.NewItem("Egg");
+        m.SpawnItemWithBounce(0, new Vector3(-2, 1, 0), 0.2f, null, egg);
+
+        GameScene.Frames(600);
+        Assert.Single(m.itemsToCarry);
+
+        var box = new GameObject("box").AddComponent<Image>();
+        guy.SetFocus("carry", box);
+        GameScene.RunUntil(() => FarmHands.Owned(m, egg) > 0);
+        Assert.True(guy.focus_Carry);
+        Assert.Empty(m.itemsToCarry);
+    }
+
+    // ---- Job 16: upgrades, auto-level, cosmetics, naming ----
+
+    static RectTransform Slot() => (RectTransform)GameScene.SceneObject<Image>().transform;
+
+    /// <summary>The upgrade menu's carry and speed buttons (its layout: child 1 holds carry at 1 and speed at 2).</summary>
+    static (Button carry, Button speed) UpgradeButtons(Manager m)
+    {
+        Transform part = m.littleGuyUpgradeMenu.GetChild(1);
+        return (part.GetChild(1).GetChild(1).GetComponent<Button>(), part.GetChild(2).GetChild(1).GetComponent<Button>());
+    }
+
+    [Fact]
+    public void UpgradeMenuSpendsEarnedLevelsOnCarryAndSpeed()
+    {
+        Manager m = FarmHands.Farm(save => save.saveUpgradeLevelupAmount = 2,
+            new SaveManager.SaveLittleGuyInfo { type = GuyType.Starter, CurLvl = 3 });
+        LittleGuy guy = m.littleGuys[0];
+
+        m.LittleGuy_OpenUpgradeMenu(Slot(), guy, true);
+        var (carry, speed) = UpgradeButtons(m);
+        Assert.True(m.littleGuyUpgradeMenu.gameObject.activeSelf);
+        carry.onClick.Invoke();
+        Assert.Equal(2, guy.LevelUpCarryLevel);
+        speed.onClick.Invoke();
+        speed.onClick.Invoke();
+
+        Assert.Equal(1, guy.LevelUpSpeedLevel);
+        Assert.Equal(3, guy.LevelUpUsedLevels);
+    }
+
+    [Fact]
+    public void AutoLevelSpendsEachNewLevelBySpeedThenCarryCounts()
+    {
+        Manager m = FarmHands.Farm(save => { save.saveAutoLevel_Speed = 2; save.saveAutoLevel_Carry = 1; },
+            new SaveManager.SaveLittleGuyInfo { type = GuyType.Starter, expVal = 54 + 69 + 86 });
+        LittleGuy guy = m.littleGuys[0];
+        GameScene.Frames(5);
+        Assert.Equal(3, guy.LevelUpCurrentLevel);
+        Assert.Equal(0, guy.LevelUpUsedLevels);
+
+        m.LittleGuy_OpenUpgradeMenu(Slot(), guy, true);
+        m.autoLevelToggleButton.onClick.Invoke();
+        GameScene.Frames(5);
+
+        Assert.True(guy.autoLevelEnabled);
+        Assert.Equal(2, guy.LevelUpSpeedLevel);
+        Assert.Equal(1, guy.LevelUpCarryLevel);
+        Assert.Equal(3, guy.LevelUpUsedLevels);
+    }
+
+    [Fact]
+    public void LevelSettingsWrapWithinZeroToNineAndNeverBothZero()
+    {
+        Manager m = FarmHands.Farm(save => { save.saveAutoLevel_Speed = 1; save.saveAutoLevel_Carry = 0; save.saveUpgradeLevelupAmount = 1; });
+
+        m.ChangeSpeedAutoLevelValue(-1);
+        Assert.Equal(0, m.autoLevel_Speed);
+        Assert.Equal(1, m.autoLevel_Carry);
+        m.ChangeSpeedAutoLevelValue(-1);
+        Assert.Equal(9, m.autoLevel_Speed);
+        m.ChangeSpeedAutoLevelValue(1);
+        Assert.Equal(0, m.autoLevel_Speed);
+        m.ChangeLevelupUpgradeAmount(-3);
+        Assert.Equal(1, m.levelupUpgradeAddAmount);
+    }
+
+    [Fact]
+    public void AnUnlockedHatIsWornFromTheInventoryAndTakenOffAgain()
+    {
+        var hat = new CosmeticData { name = "TopHat", cosmeticName = "TopHat", cosmeticType = Manager.CosmeticType.Hat, idNum = 4 };
+        Item hatItem = FarmHands.NewItem("TopHatItem");
+        hatItem.linkedCosmetic = hat;
+        hat.linkedItem = hatItem;
+        Manager m = FarmHands.Farm(save =>
+        {
+            SaveManager.allLoadedItemsFromResources.Add(hatItem);
+            save.saveInventoryInfoList.Add(new SaveManager.SaveInventoryInfo { id = hatItem.Id, amount = 2 });
+        });
+        LittleGuy guy = m.littleGuys[0];
+        m.allCosmeticDatas.Add(hat);
+
+        m.UnlockCosmetic(Manager.CosmeticType.Hat, 4);
+        m.UnlockCosmetic(Manager.CosmeticType.Hat, 4);
+        Assert.Single(m.unlockedCosmeticDatas);
+
+        m.LittleGuy_OpenCosmeticsSelectionMenu(0, guy);
+        var tiles = (System.Collections.IList)FarmHands.Get(m, "allCosmeticTiles");
+        Button tile = ((Manager.CosmeticTile)tiles[tiles.Count - 1]).rect.GetComponent<Button>();
+        tile.onClick.Invoke();
+        Assert.Same(hat, guy.CosmeticHat);
+        Assert.Equal(1, FarmHands.Owned(m, hatItem));
+
+        tile.onClick.Invoke();
+        Assert.Null(guy.CosmeticHat);
+        Assert.Equal(2, FarmHands.Owned(m, hatItem));
+    }
+
+    [Fact]
+    public void TypingAWorkersNameHoldsTheHotkeysAndNamesTheWorker()
+    {
+        Manager m = FarmHands.Farm();
+        LittleGuy guy = m.littleGuys[0];
+        KeyCode buildKey = SaveManager.instance.key_buildingMode.keycode = KeyCode.B;
+
+        m.SelectLittleGuyNameInput();
+        Input.SetKey(buildKey, true);
+        GameScene.Frames(2);
+        Input.SetKey(buildKey, false);
+        Assert.False(m.buildMode);
+        guy.nameTextRef.text = "Sprout";
+        guy.SetName();
+        m.EndLittleGuyNameInput();
+        Input.SetKey(buildKey, true);
+        GameScene.Frames(2);
+        Input.SetKey(buildKey, false);
+
+        Assert.True(m.buildMode);
+        Assert.Equal("Sprout", guy.playerSetName);
+    }
+}
