@@ -63,6 +63,7 @@ public static class Program
         camera.AddComponent<Camera>();
         new GameObject("EventSystem").AddComponent<EventSystem>();
         SceneBuilder.Create(SceneTypes);
+        Debug.Log($"Scene loaded: {SceneTypes.Length} scene objects.");
     }
 
     static void RunInitializers(RuntimeInitializeLoadType loadType)
@@ -71,6 +72,9 @@ public static class Program
             .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
             .Where(m => m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()?.loadType == loadType);
         foreach (var m in methods)
+        {
+            Debug.Log($"{loadType}: {m.DeclaringType.Name}.{m.Name}");
             m.Invoke(null, null);
+        }
     }
 }

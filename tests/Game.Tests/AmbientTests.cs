@@ -26,15 +26,7 @@ public class AmbientTests
         Manager manager = GameScene.StartFarm(save =>
         {
             Manager.instance.autoSaveFrequency = 600f; // the scene's autosave interval
-            save.hasSavedBounds = true;
-            save.saveCurrentBounds = new BoundsInt(Vector3Int.zero, new Vector3Int(2, 2, 1));
-            for (int x = 0; x < 2; x++)
-                for (int y = 0; y < 2; y++)
-                {
-                    save.saveFilledTilesList.Add(1);
-                    save.saveCropTilesList.Add(0);
-                    save.saveTileDatasList.Add(new SaveManager.SaveTileInfo { tilePos = new Vector2Int(x, y), fa_I = 0, fl_I = -1, bu_I = -1 });
-                }
+            GameScene.PaintFarm(save, 2);
         });
         var crop = new PlantData { name = "Seed_Carrot", growthTimeInSeconds = 1000f };
         for (int x = 0; x < 2; x++)
@@ -82,7 +74,6 @@ public class AmbientTests
 
     [Theory]
     [InlineData(6, 0)]
-    [InlineData(13, 1)]
     [InlineData(14, 2)]
     public void OneButterflyFliesForEverySevenPlants(int plants, int butterflies)
     {

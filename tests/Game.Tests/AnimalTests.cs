@@ -44,15 +44,7 @@ public class AnimalTests
         save.saveAnimalInfos.AddRange(animals);
         sm.allTiles[0] = m.farm_Unwatered;
         sm.allTiles[1] = m.farm_Watered;
-        save.hasSavedBounds = true;
-        save.saveCurrentBounds = new BoundsInt(Vector3Int.zero, new Vector3Int(3, 3, 1));
-        for (int x = 0; x < 3; x++)
-            for (int y = 0; y < 3; y++)
-            {
-                save.saveFilledTilesList.Add(1);
-                save.saveCropTilesList.Add(0);
-                save.saveTileDatasList.Add(new SaveManager.SaveTileInfo { tilePos = new Vector2Int(x, y), fa_I = 0, fl_I = -1, bu_I = -1 });
-            }
+        GameScene.PaintFarm(save, 3);
     }, storage: false);
 
     static SaveManager.SaveAnimalInfo Saved(string name, float growth, float hunger, float x = 1.5f) =>

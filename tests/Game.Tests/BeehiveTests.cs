@@ -255,15 +255,7 @@ static class SmallFarm
                 if (amount > 0) save.saveInventoryInfoList.Add(new SaveManager.SaveInventoryInfo { id = item.Id, amount = amount });
             }
             save.saveGoldAmount = gold;
-            save.hasSavedBounds = true;
-            save.saveCurrentBounds = new BoundsInt(Vector3Int.zero, new Vector3Int(8, 8, 1));
-            for (int x = 0; x < 8; x++)
-                for (int y = 0; y < 8; y++)
-                {
-                    save.saveFilledTilesList.Add(1);
-                    save.saveCropTilesList.Add(0);
-                    save.saveTileDatasList.Add(new SaveManager.SaveTileInfo { tilePos = new Vector2Int(x, y), fa_I = 0, fl_I = -1, bu_I = -1, locked = false });
-                }
+            GameScene.PaintFarm(save, 8);
         });
         PopupController.instance.spawnedPopups = new List<PopupController.Popup> { null, null, null, null };
         manager.autoSaveFrequency = 300;

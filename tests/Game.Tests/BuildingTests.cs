@@ -208,15 +208,7 @@ static class FarmSetup
     /// <summary>A save whose farm is a size x size square of owned grass at (0, 0).</summary>
     public static void Farm(SaveManager.SaveObject save, int size = 6)
     {
-        save.hasSavedBounds = true;
-        save.saveCurrentBounds = new BoundsInt(Vector3Int.zero, new Vector3Int(size, size, 1));
-        for (int x = 0; x < size; x++)
-            for (int y = 0; y < size; y++)
-            {
-                save.saveFilledTilesList.Add(1);
-                save.saveCropTilesList.Add(0);
-                save.saveTileDatasList.Add(new SaveManager.SaveTileInfo { tilePos = new Vector2Int(x, y), fa_I = 3, fl_I = -1, bu_I = -1 });
-            }
+        GameScene.PaintFarm(save, size, 3);
     }
 
     /// <summary>The scene's autosave interval (a save left running would outlast the test), the notices' four slots

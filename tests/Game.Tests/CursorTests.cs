@@ -25,15 +25,7 @@ public class CursorTests
     static Manager Farm() => GameScene.StartFarm(save =>
     {
         Manager.instance.autoSaveFrequency = 600f; // the scene's autosave interval
-        save.hasSavedBounds = true;
-        save.saveCurrentBounds = new BoundsInt(Vector3Int.zero, new Vector3Int(4, 4, 1));
-        for (int x = 0; x < 4; x++)
-            for (int y = 0; y < 4; y++)
-            {
-                save.saveFilledTilesList.Add(1);
-                save.saveCropTilesList.Add(0);
-                save.saveTileDatasList.Add(new SaveManager.SaveTileInfo { tilePos = new Vector2Int(x, y), fa_I = 0, fl_I = -1, bu_I = -1 });
-            }
+        GameScene.PaintFarm(save, 4);
     });
 
     // The menu with the scene's side bar where it sits at the start: hidden (so its slide-out, which closes

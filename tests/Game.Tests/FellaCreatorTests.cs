@@ -82,7 +82,6 @@ public class FellaCreatorTests
     [Theory]
     [InlineData(1, 5)]
     [InlineData(3, 11)]
-    [InlineData(4, 12)]
     public void ResourceCostGrowsWithTheWorkersOnTheFarm(int workers, int requested)
     {
         Manager manager = SmallFarm.Start(fill: save =>

@@ -45,6 +45,23 @@ public static class GameScene
         return manager;
     }
 
+    /// <summary>
+    /// Paints the save's farm: size x size owned tiles from (0, 0), each the save's tile list entry at index tile (0
+    /// dry dirt), with no crop, floor or building.
+    /// </summary>
+    public static void PaintFarm(SaveManager.SaveObject save, int size, int tile = 0)
+    {
+        save.hasSavedBounds = true;
+        save.saveCurrentBounds = new BoundsInt(Vector3Int.zero, new Vector3Int(size, size, 1));
+        for (int x = 0; x < size; x++)
+            for (int y = 0; y < size; y++)
+            {
+                save.saveFilledTilesList.Add(1);
+                save.saveCropTilesList.Add(0);
+                save.saveTileDatasList.Add(new SaveManager.SaveTileInfo { tilePos = new Vector2Int(x, y), fa_I = tile, fl_I = -1, bu_I = -1 });
+            }
+    }
+
     /// <summary>A scene object holding a T (a placeholder, as the start's own scene objects are).</summary>
     public static T SceneObject<T>() where T : Component => SceneBuilder.Create(typeof(T))[0].GetComponent<T>();
 

@@ -17,15 +17,7 @@ public class WeatherTests
         {
             typeof(Manager).GetField("weatherChangeCheckTimeInSeconds", Private).SetValue(Manager.instance, 1000f);
             Manager.instance.autoSaveFrequency = 600f;
-            save.hasSavedBounds = true;
-            save.saveCurrentBounds = new BoundsInt(Vector3Int.zero, new Vector3Int(4, 4, 1));
-            for (int x = 0; x < 4; x++)
-                for (int y = 0; y < 4; y++)
-                {
-                    save.saveFilledTilesList.Add(1);
-                    save.saveCropTilesList.Add(0);
-                    save.saveTileDatasList.Add(new SaveManager.SaveTileInfo { tilePos = new Vector2Int(x, y), fa_I = 0, fl_I = -1, bu_I = -1 });
-                }
+            GameScene.PaintFarm(save, 4);
         });
         return manager;
     }
