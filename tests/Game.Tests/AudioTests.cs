@@ -19,8 +19,7 @@ public class AudioTests
         Manager.audioManagerSet = false;
         return GameScene.StartFarm(save =>
         {
-            // The scene's weather and autosave intervals: long, so neither runs by itself.
-            typeof(Manager).GetField("weatherChangeCheckTimeInSeconds", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Manager.instance, 1000f);
+            // The scene's autosave interval: long, so no save runs by itself.
             Manager.instance.autoSaveFrequency = 600f;
         });
     }

@@ -15,7 +15,11 @@ public static class GameScene
         PlayerLoopRunner.Reset();
         SaveFolder = Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", SaveFolder);
+        Manager.currentWeather = Manager.WeatherType.Sunny; // a static, as a fresh process has it
         Program.Start();
+        // The scene's weather check interval: blank here, it would roll the weather every frame.
+        typeof(Manager).GetField("weatherChangeCheckTimeInSeconds", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            .SetValue(Manager.instance, 1000f);
         Frames(frames);
         return Manager.instance;
     }

@@ -32,7 +32,6 @@ public class OutOfTreeTests
     static Manager Farm(System.Action<SaveManager.SaveObject> fill = null) => GameScene.StartFarm(save =>
     {
         SaveManager.saving = false;
-        SetField(Manager.instance, "weatherChangeCheckTimeInSeconds", 1000f);
         Manager.instance.autoSaveFrequency = 600f;
         GameScene.PaintFarm(save, 4);
         fill?.Invoke(save);

@@ -15,7 +15,6 @@ public class WeatherTests
     {
         Manager manager = GameScene.StartFarm(save =>
         {
-            typeof(Manager).GetField("weatherChangeCheckTimeInSeconds", Private).SetValue(Manager.instance, 1000f);
             Manager.instance.autoSaveFrequency = 600f;
             GameScene.PaintFarm(save, 4);
         });
