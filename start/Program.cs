@@ -40,8 +40,10 @@ public static class Program
         Debug.Log($"Ran {Time.frameCount} frames; quitting.");
 
         Application.Quit();
-        // A wantsToQuit handler may hold the quit back while it saves; it quits again from its own Update.
-        for (int i = 0; i < 1000 && !PlayerLoopRunner.QuitRequested; i++)
+        // A wantsToQuit handler may hold the quit back while it saves (on another thread); it quits again from its
+        // own Update. Frames go on, a millisecond apart, for at most 30 seconds.
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        for (; !PlayerLoopRunner.QuitRequested && clock.Elapsed.TotalSeconds < 30; System.Threading.Thread.Sleep(1))
             PlayerLoopRunner.RunFrame();
         Debug.Log(PlayerLoopRunner.QuitRequested ? "Quit." : "Quit was refused.");
     }

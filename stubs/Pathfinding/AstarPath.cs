@@ -10,7 +10,7 @@ public class AstarPath : MonoBehaviour, IWorkItemContext
     public AstarData data = new AstarData();
     public NavGraph[] graphs => data.graphs;
 
-    // Scan steps run for each step that ScanAsync hands back (raised to scan faster).
+    // The game raises it to scan faster; the stand-in's scans don't read it.
     public float rspf = 10f;
 
     public bool isScanning { get; private set; }
@@ -31,23 +31,6 @@ public class AstarPath : MonoBehaviour, IWorkItemContext
                 foreach (float _ in ScanGraph(graph)) { }
         }
         finally { isScanning = false; }
-    }
-
-    // Scans the graphs a few steps at a time; each MoveNext does rspf steps and reports the progress so far.
-    public IEnumerator<float> ScanAsync(NavGraph[] graphsToScan)
-    {
-        isScanning = true;
-        try
-        {
-            for (int i = 0; i < graphsToScan.Length; i++)
-            {
-                int steps = 0;
-                foreach (float graphProgress in ScanGraph(graphsToScan[i]))
-                    if (++steps % Mathf.Max(1, (int)rspf) == 0) yield return (i + graphProgress) / graphsToScan.Length;
-            }
-        }
-        finally { isScanning = false; }
-        yield return 1f;
     }
 
     // One step for each row of a grid graph, reporting the fraction scanned.

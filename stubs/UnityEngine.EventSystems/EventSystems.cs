@@ -9,9 +9,6 @@ namespace UnityEngine.EventSystems
     {
         public static EventSystem current { get; set; }
 
-        GameObject selected;
-        public GameObject currentSelectedGameObject => selected;
-
         protected void OnEnable() { current = this; }
         protected void OnDisable() { if (current == this) current = null; }
 
@@ -19,8 +16,9 @@ namespace UnityEngine.EventSystems
         public bool IsPointerOverGameObject() => false;
         public bool IsPointerOverGameObject(int pointerId) => false;
 
-        public void SetSelectedGameObject(GameObject selected) { this.selected = selected; }
-        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer) { this.selected = selected; }
+        // Nothing reads the selection back, so it is not kept.
+        public void SetSelectedGameObject(GameObject selected) { }
+        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer) { }
     }
 
     public class BaseEventData

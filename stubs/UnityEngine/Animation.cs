@@ -99,10 +99,8 @@ namespace UnityEngine
         public void SetBool(int id, bool value) => Set(id, value);
         public bool GetBool(string name) => Get<bool>(StringToHash(name));
         public bool GetBool(int id) => Get<bool>(id);
-        public void SetInteger(string name, int value) { Name(name); SetInteger(StringToHash(name), value); }
         public void SetInteger(int id, int value) => Set(id, value);
         public void SetFloat(string name, float value) { Name(name); values[StringToHash(name)] = value; }
-        public void SetFloat(int id, float value) => values[id] = value;
 
         // A trigger starts the next state at once and is used up by it.
         public void SetTrigger(string name) { Name(name); SetTrigger(StringToHash(name)); }

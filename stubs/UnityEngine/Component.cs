@@ -80,9 +80,7 @@ namespace UnityEngine
 
         public void Invoke(string methodName, float time) => PlayerLoopRunner.AddInvoke(this, methodName, time, -1f);
         public void InvokeRepeating(string methodName, float time, float repeatRate) => PlayerLoopRunner.AddInvoke(this, methodName, time, repeatRate);
-        public void CancelInvoke() => PlayerLoopRunner.invokes.RemoveAll(i => i.owner == this);
         public void CancelInvoke(string methodName) => PlayerLoopRunner.invokes.RemoveAll(i => i.owner == this && i.method == methodName);
-        public bool IsInvoking() => PlayerLoopRunner.invokes.Exists(i => i.owner == this);
         public bool IsInvoking(string methodName) => PlayerLoopRunner.invokes.Exists(i => i.owner == this && i.method == methodName);
 
         public static void print(object message) => Debug.Log(message);
