@@ -81,6 +81,19 @@ public class FishingTests : IDisposable
     }
 
     [Fact]
+    public void AClickOnTheRiverOffTheFarmOpensRiverFishing()
+    {
+        FishingMinigame game = StartFarm(Fish("salmon", FishingAreaType.River));
+        game.allLevelDetails.Add(new FishingLevelDetails { areaType = FishingAreaType.River, allPossibleFish = new List<FishData>() });
+        Manager.instance.riverTilemap.SetTile(new Vector3Int(-3, 1, 0), new UnityEngine.Tilemaps.Tile());
+
+        FarmSetup.Click(-3, 1);
+
+        Assert.True(Manager.instance.fishingMiniGameOpen);
+        Assert.True(game.minigameVisualHolder.activeSelf);
+    }
+
+    [Fact]
     public void FishRunsOffWhenNotReeledInTime()
     {
         // A level 6 fish needs 8 reels; the fella alone reels every 1.5 s, too slow for the 10 s limit.
