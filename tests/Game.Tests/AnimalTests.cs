@@ -53,7 +53,7 @@ public class AnimalTests
     [Fact]
     public void AHungryChickEatsTheBugsThatSpawnOnTheDirtGrowsUpAndLays()
     {
-        Item egg = FarmHands.NewItem("Egg");
+        Item egg = GameScene.NewItem("Egg");
         Manager m = Farm(egg, Saved("Henny", 0.5f, 1f));
         Animal hen = m.animalSlots[0].animalRef;
         Assert.Equal("Henny", hen.playerSetName);
@@ -140,7 +140,7 @@ public class AnimalTests
     [Fact]
     public void AnAnimalLetGoInsideAPastureJoinsItAndLeavesItWhenLetGoOutside()
     {
-        Manager m = Farm(FarmHands.NewItem("Egg"), Saved("Henny", 0.5f, 1f));
+        Manager m = Farm(GameScene.NewItem("Egg"), Saved("Henny", 0.5f, 1f));
         Animal hen = m.animalSlots[0].animalRef;
         m.EnableSubAreaDrag();
         m.EnablePastureDrawer();
@@ -163,7 +163,7 @@ public class AnimalTests
     [Fact]
     public void NewbornsAreNamedOneAtATimeAndGetTheirSlots()
     {
-        Manager m = FarmHands.Farm(save => SaveManager.instance.allAnimals.Add(Kind(FarmHands.NewItem("Egg"))));
+        Manager m = FarmHands.Farm(save => SaveManager.instance.allAnimals.Add(Kind(GameScene.NewItem("Egg"))));
         GameObject prefab = SaveManager.instance.allAnimals[0].prefabAnimal;
         Animal first = UnityEngine.Object.Instantiate(prefab).GetComponent<Animal>();
         Animal second = UnityEngine.Object.Instantiate(prefab).GetComponent<Animal>();
@@ -190,7 +190,7 @@ public class AnimalTests
     [Fact]
     public void ACoopTakesAnimalsUpToItsSlots()
     {
-        Manager m = Farm(FarmHands.NewItem("Egg"), Saved("Henny", 0.5f, 1f), Saved("Penny", 0.5f, 1f));
+        Manager m = Farm(GameScene.NewItem("Egg"), Saved("Henny", 0.5f, 1f), Saved("Penny", 0.5f, 1f));
         var coop = new GameObject("coop").AddComponent<AnimalHome>();
         coop.coop = true;
         coop.animalSlots = 1;
@@ -205,7 +205,7 @@ public class AnimalTests
     [Fact]
     public void AStarvingHenLaysMoreSlowlyThanAFedOne()
     {
-        Manager m = Farm(FarmHands.NewItem("Egg"), 3f, Saved("Fed", 1f, 1f, 0.5f), Saved("Starved", 1f, 1f, 2.5f));
+        Manager m = Farm(GameScene.NewItem("Egg"), 3f, Saved("Fed", 1f, 1f, 0.5f), Saved("Starved", 1f, 1f, 2.5f));
         Animal fed = m.animalSlots[0].animalRef, starved = m.animalSlots[1].animalRef;
         GameScene.Frames(1);
         // grown hens: the stage is set on their next meal, as after a load

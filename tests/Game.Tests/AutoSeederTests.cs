@@ -9,7 +9,7 @@ public class AutoSeederTests
     static Item Seed(string name, int cost)
     {
         var plant = new PlantData { name = name, growthTimeInSeconds = 100, growthSprites = new Sprite[4], growthSpriteLength = 4, displaySprite = new Sprite() };
-        Item seed = SmallFarm.NewItem(name + "Seed", cost);
+        Item seed = GameScene.NewItem(name + "Seed", cost);
         seed.forPlanting = true;
         seed.linkedPlant = new[] { plant };
         return seed;
@@ -43,17 +43,6 @@ public class AutoSeederTests
     static int Stack(Manager manager, Item seed) => manager.inventory.Find(s => s.itemRef == seed).amountInStack;
     static bool Planted(Manager manager, int x, int y, Item seed) => manager.GetFarmTileAt(x, y).cropData == seed.linkedPlant[0];
 
-    /// <summary>A left click on the tile: the pointer moves onto it, the button is held two frames and released.</summary>
-    static void Click(int x, int y)
-    {
-        Input.mousePosition = Manager.mainCamera.WorldToScreenPoint(new Vector3(x + 0.5f, y + 0.5f, 0f));
-        GameScene.Frames(2);
-        Input.SetKey(KeyCode.Mouse0, true);
-        GameScene.Frames(2);
-        Input.SetKey(KeyCode.Mouse0, false);
-        GameScene.Frames(2);
-    }
-
     [Fact]
     public void DronePlantsTheChosenSeedOnItsTilesFromTheStack()
     {
@@ -83,22 +72,22 @@ public class AutoSeederTests
         Assert.True(manager.autoseederEditingUI.activeSelf);
 
         // The box's tile and its four neighbours use the four free slots; a sixth tile buys a slot.
-        Click(6, 3);
+        GameScene.Click(6, 3);
         Assert.Contains(new Vector2Int(6, 3), seeder.CurrentlySelectedTiles);
         Assert.Equal(0, manager.GoldCurrency);
         Assert.Equal(5, seeder.tilesUnlocked);
 
-        Click(6, 4);
+        GameScene.Click(6, 4);
         Assert.DoesNotContain(new Vector2Int(6, 4), seeder.CurrentlySelectedTiles);
         Assert.NotNull(PopupController.instance.spawnedPopups[0]);
 
         // A click on a selected tile removes it, which frees its slot.
-        Click(3, 4);
+        GameScene.Click(3, 4);
         Assert.DoesNotContain(new Vector2Int(3, 4), seeder.CurrentlySelectedTiles);
-        Click(6, 4);
+        GameScene.Click(6, 4);
         Assert.Contains(new Vector2Int(6, 4), seeder.CurrentlySelectedTiles);
 
-        Click(3, 3);
+        GameScene.Click(3, 3);
         Assert.False(manager.editingAnAutoSeeder);
     }
 

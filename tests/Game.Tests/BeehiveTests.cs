@@ -73,7 +73,7 @@ public class BeehiveTests
     public void PollenBecomesHoneyThatAWorkerHarvests()
     {
         Manager manager = SmallFarm.Start();
-        Item honey = SmallFarm.NewItem("honey");
+        Item honey = GameScene.NewItem("honey");
         Beehive hive = PlaceHive(manager, (Manager.PollenType.Base, honey));
         Assert.Contains(hive, manager.allBeehives);
 
@@ -104,7 +104,7 @@ public class BeehiveTests
     {
         Manager manager = SmallFarm.Start();
         FlowerBed(manager, Manager.PollenType.Wildflower);
-        Beehive hive = PlaceHive(manager, (Manager.PollenType.Base, SmallFarm.NewItem("honey")));
+        Beehive hive = PlaceHive(manager, (Manager.PollenType.Base, GameScene.NewItem("honey")));
         Assert.Equal(2, hive.bees.Count);
 
         Manager.FarmTileData[] tiles = manager.tileData.Cast<Manager.FarmTileData>().ToArray();
@@ -122,7 +122,7 @@ public class BeehiveTests
     public void HoneyTakesTwentyFromTheSmallestFullPileAndWaitsForAFreeFrame()
     {
         Manager manager = SmallFarm.Start();
-        Item baseHoney = SmallFarm.NewItem("honey"), wildflower = SmallFarm.NewItem("wildflowerHoney");
+        Item baseHoney = GameScene.NewItem("honey"), wildflower = GameScene.NewItem("wildflowerHoney");
         Beehive hive = PlaceHive(manager, (Manager.PollenType.Base, baseHoney), (Manager.PollenType.Wildflower, wildflower));
 
         hive.AddPollen(19, Manager.PollenType.Base);
@@ -146,7 +146,7 @@ public class BeehiveTests
     public void LevelUpNeedsTheNextHiveInTheShopAndItsGold()
     {
         Manager manager = SmallFarm.Start(gold: 249);
-        Beehive hive = PlaceHive(manager, (Manager.PollenType.Base, SmallFarm.NewItem("honey")));
+        Beehive hive = PlaceHive(manager, (Manager.PollenType.Base, GameScene.NewItem("honey")));
 
         hive.LevelUP();
         Assert.Equal(0, hive.Lvl);
@@ -173,7 +173,7 @@ public class BeehiveTests
     public void AnExtraFrameCostsFiftyMoreThanTheLastAndNeedsTheGold()
     {
         Manager manager = SmallFarm.Start(gold: 250 + 149);
-        Beehive hive = PlaceHive(manager, (Manager.PollenType.Base, SmallFarm.NewItem("honey")));
+        Beehive hive = PlaceHive(manager, (Manager.PollenType.Base, GameScene.NewItem("honey")));
         manager.availableBuildingsForShop.Add(manager.beehive_1);
         hive.LevelUP();
 
@@ -193,7 +193,7 @@ public class BeehiveTests
     [Fact]
     public void AHiveSavedMidHoneyLoadsBackAndSavesItsFramesAgain()
     {
-        Item honey = SmallFarm.NewItem("honey");
+        Item honey = GameScene.NewItem("honey");
         Manager manager = SmallFarm.Start(fill: save =>
         {
             HivePrefab(Manager.instance, (Manager.PollenType.Base, honey));
@@ -260,13 +260,6 @@ static class SmallFarm
         PopupController.instance.spawnedPopups = new List<PopupController.Popup> { null, null, null, null };
         manager.autoSaveFrequency = 300;
         return manager;
-    }
-
-    public static Item NewItem(string id, int cost = 0)
-    {
-        var item = new Item { name = id, itemName = id, cost = cost };
-        typeof(Item).GetField("<Id>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(item, id);
-        return item;
     }
 
     /// <summary>How many items of the kind lie on the ground.</summary>

@@ -26,7 +26,7 @@ public class BuildingTests
     {
         Manager manager = FarmWithShopBuilding("Bench", 40, 100, out BuildingData bench);
 
-        FarmSetup.Click(2, 3);
+        GameScene.Click(2, 3);
 
         Manager.FarmTileData tile = Tile(manager, 2, 3);
         Assert.True(tile.isOccupied);
@@ -39,19 +39,19 @@ public class BuildingTests
     public void PlacementIsRefusedOnATakenOrLockedTileAndWhenGoldIsShort()
     {
         Manager manager = FarmWithShopBuilding("Bench", 40, 100, out BuildingData bench);
-        FarmSetup.Click(2, 3);
+        GameScene.Click(2, 3);
         Transform first = Tile(manager, 2, 3).buildRef;
 
         Tile(manager, 4, 4).locked = true;
-        FarmSetup.Click(4, 4);
+        GameScene.Click(4, 4);
         Assert.False(Tile(manager, 4, 4).isOccupied);
 
-        FarmSetup.Click(2, 3);           // back from another tile, so this one is checked again
+        GameScene.Click(2, 3);           // back from another tile, so this one is checked again
         Assert.Equal(first, Tile(manager, 2, 3).buildRef);
         Assert.Equal(60, manager.GoldCurrency);
 
-        FarmSetup.Click(1, 1);           // 20 left: short of another
-        FarmSetup.Click(0, 5);
+        GameScene.Click(1, 1);           // 20 left: short of another
+        GameScene.Click(0, 5);
         Assert.True(Tile(manager, 1, 1).isOccupied);
         Assert.False(Tile(manager, 0, 5).isOccupied);
         Assert.Equal(20, manager.GoldCurrency);
@@ -62,14 +62,14 @@ public class BuildingTests
     {
         Manager manager = FarmWithShopBuilding("Stone Path", 5, 100, out BuildingData path, floor: true);
 
-        FarmSetup.Point(1, 1);
+        GameScene.Point(1, 1);
         Input.SetKey(KeyCode.Mouse0, true);
         GameScene.Frames(1);
-        FarmSetup.Point(2, 1);
-        FarmSetup.Point(3, 1);
+        GameScene.Point(2, 1);
+        GameScene.Point(3, 1);
         Input.SetKey(KeyCode.Mouse0, false);
         GameScene.Frames(1);
-        FarmSetup.Click(2, 1);           // the same floor again: refused, not charged
+        GameScene.Click(2, 1);           // the same floor again: refused, not charged
 
         for (int x = 1; x <= 3; x++)
         {
@@ -85,8 +85,8 @@ public class BuildingTests
     {
         Manager manager = FarmWithShopBuilding("Bench", 40, 100, out BuildingData bench);
 
-        FarmSetup.Click(2, 3, button: 1);
-        FarmSetup.Click(3, 3);
+        GameScene.Click(2, 3, button: 1);
+        GameScene.Click(3, 3);
 
         Assert.Null(manager.buildingToPlace);
         Assert.False(Tile(manager, 3, 3).isOccupied);
@@ -97,17 +97,17 @@ public class BuildingTests
     public void BuildModeDragMovesABuildingToAnotherTile()
     {
         Manager manager = FarmWithShopBuilding("Bench", 40, 100, out BuildingData bench);
-        FarmSetup.Click(2, 2);
+        GameScene.Click(2, 2);
         Transform placed = Tile(manager, 2, 2).buildRef;
 
         manager.BuildModeButton();
-        FarmSetup.Point(2, 2);
+        GameScene.Point(2, 2);
         Input.SetKey(KeyCode.Mouse0, true);
         GameScene.Frames(2);
-        FarmSetup.Point(4, 2);           // dragged more than half a tile: the move starts
+        GameScene.Point(4, 2);           // dragged more than half a tile: the move starts
         Input.SetKey(KeyCode.Mouse0, false);
         GameScene.Frames(1);
-        FarmSetup.Click(4, 4);           // the next click puts it down
+        GameScene.Click(4, 4);           // the next click puts it down
 
         Assert.False(Tile(manager, 2, 2).isOccupied);
         Assert.True(Tile(manager, 4, 4).isOccupied);
@@ -120,11 +120,11 @@ public class BuildingTests
     public void DestructionModeClickQueuesTheBuildingAndConfirmRefundsIt()
     {
         Manager manager = FarmWithShopBuilding("Bench", 40, 100, out BuildingData bench);
-        FarmSetup.Click(2, 2);
+        GameScene.Click(2, 2);
         GameObject placed = Tile(manager, 2, 2).buildRef.gameObject;
 
         manager.DestructionModeButton();
-        FarmSetup.Click(2, 2);
+        GameScene.Click(2, 2);
         manager.DestroyAllBuildingsInDestructionList();
         GameScene.Frames(1);
 
@@ -139,11 +139,11 @@ public class BuildingTests
     {
         Manager manager = FarmWithShopBuilding("Storage", 0, 100, out BuildingData storage);
         manager.storage = storage;
-        FarmSetup.Click(2, 2);
+        GameScene.Click(2, 2);
         Assert.Single(manager.markets);
 
         manager.DestructionModeButton();
-        FarmSetup.Click(2, 2);
+        GameScene.Click(2, 2);
         manager.DestroyAllBuildingsInDestructionList();
         GameScene.Frames(1);
 
@@ -155,17 +155,17 @@ public class BuildingTests
     public void SortingLayerDimsTheOtherLayersUntilSortingIsOff()
     {
         Manager manager = FarmWithShopBuilding("Bench", 40, 100, out BuildingData bench);
-        FarmSetup.Click(2, 2);
+        GameScene.Click(2, 2);
         SpriteRenderer benchSprite = Tile(manager, 2, 2).buildRef.GetComponent<SpriteRenderer>();
         SaveManager.instance.key_quickSort1.keycode = KeyCode.Alpha2;
         SaveManager.instance.key_sortVisibilityToggle.keycode = KeyCode.V;
 
-        FarmSetup.Press(KeyCode.Alpha2);
+        GameScene.Press(KeyCode.Alpha2);
         Assert.Equal(0.1f, benchSprite.color.a);
         Assert.Equal(1f, manager.flooringTilemap.color.a);
         Assert.Equal(0.1f, manager.buildingTilemap.color.a);
 
-        FarmSetup.Press(KeyCode.V);
+        GameScene.Press(KeyCode.V);
         Assert.Equal(1f, benchSprite.color.a);
         Assert.Equal(1f, manager.buildingTilemap.color.a);
     }
@@ -180,8 +180,9 @@ static class FarmSetup
 {
     public static Item NewItem(string id, int cost = 0, int value = 1)
     {
-        var item = new Item { name = id, itemName = id, cost = cost, value = value, purchasable = cost > 0 };
-        typeof(Item).GetField("<Id>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(item, id);
+        Item item = GameScene.NewItem(id, cost);
+        item.value = value;
+        item.purchasable = cost > 0;
         return item;
     }
 
@@ -232,24 +233,4 @@ static class FarmSetup
 
     public static async Task Done(Awaitable a) => await a;
 
-    public static void Point(int x, int y)
-    {
-        Input.mousePosition = Manager.mainCamera.WorldToScreenPoint(new Vector3(x + 0.5f, y + 0.5f, 0f));
-        GameScene.Frames(2);
-    }
-
-    /// <summary>The mouse over the middle of tile (x, y), the button pressed for a frame, then released.</summary>
-    public static void Click(int x, int y, int button = 0)
-    {
-        Point(x, y);
-        Press(KeyCode.Mouse0 + button);
-    }
-
-    public static void Press(KeyCode key)
-    {
-        Input.SetKey(key, true);
-        GameScene.Frames(1);
-        Input.SetKey(key, false);
-        GameScene.Frames(1);
-    }
 }

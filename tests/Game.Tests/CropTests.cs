@@ -21,13 +21,6 @@ public static class CropFarm
     // Drop prefabs are scene objects, which a fresh scene clears: they are made when the farm starts.
     static readonly List<(PlantData plant, Item output)> drops = new();
 
-    public static Item NewItem(string id, int cost = 0)
-    {
-        var item = new Item { name = id, itemName = id, cost = cost };
-        typeof(Item).GetField("<Id>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(item, id);
-        return item;
-    }
-
     /// <summary>A drop prefab: an object whose ItemRef names the item, on an inactive shelf as prefab assets are.</summary>
     public static GameObject Drop(Item item)
     {
@@ -63,7 +56,7 @@ public static class CropFarm
 
     public static Item Seed(PlantData plant, int cost = 2)
     {
-        Item seed = NewItem(plant.name + "Seed", cost);
+        Item seed = GameScene.NewItem(plant.name + "Seed", cost);
         seed.forPlanting = true;
         seed.linkedPlant = new[] { plant };
         return seed;
@@ -130,30 +123,6 @@ public static class CropFarm
     /// <summary>Frames for the given growth ticks: crops grow every 25th fixed step, by 0.5 s.</summary>
     public static int GrowthTicks(int ticks) => ticks * 25;
 
-    /// <summary>The pointer moves onto the tile, then the button is held for the given frames and released.</summary>
-    public static void Click(int x, int y, int button = 0, int holdFrames = 2)
-    {
-        Point(x, y);
-        Input.SetKey(KeyCode.Mouse0 + button, true);
-        GameScene.Frames(holdFrames);
-        Input.SetKey(KeyCode.Mouse0 + button, false);
-        GameScene.Frames(2);
-    }
-
-    public static void Point(int x, int y)
-    {
-        Input.mousePosition = Manager.mainCamera.WorldToScreenPoint(new Vector3(x + 0.5f, y + 0.5f, 0f));
-        GameScene.Frames(2);
-    }
-
-    public static void Press(KeyCode key)
-    {
-        Input.SetKey(key, true);
-        GameScene.Frames(1);
-        Input.SetKey(key, false);
-        GameScene.Frames(1);
-    }
-
     /// <summary>The dropped objects in the world that carry the item.</summary>
     public static int Dropped(Item item)
     {
@@ -175,7 +144,7 @@ public class CropTests
 
         manager.SelectPlant(manager.AvailableSeeds[0]);
         Assert.Same(seed, manager.plantToPlant.itemRef);
-        CropFarm.Click(1, 1);
+        GameScene.Click(1, 1);
 
         Manager.FarmTileData tile = manager.GetFarmTileAt(1, 1);
         Assert.Same(carrot, tile.cropData);
@@ -216,11 +185,11 @@ public class CropTests
         Manager manager = CropFarm.Start(4, new[] { (seed, 0) });
         Assert.Equal(0, manager.plantToPlant.amountInStack);
 
-        CropFarm.Click(0, 0);
+        GameScene.Click(0, 0);
         Assert.NotNull(manager.GetFarmTileAt(0, 0).cropData);
         Assert.Equal(1, manager.GoldCurrency);
 
-        CropFarm.Click(2, 2);
+        GameScene.Click(2, 2);
         Assert.Null(manager.GetFarmTileAt(2, 2).cropData);
         Assert.Equal(1, manager.GoldCurrency);
         Assert.NotNull(PopupController.instance.spawnedPopups[0]);
@@ -235,13 +204,13 @@ public class CropTests
         Manager manager = CropFarm.Start(0, new[] { (seed, 5), (lilySeed, 5) });
         manager.SelectPlant(manager.AvailableSeeds.Find(i => i.itemRef == seed));
 
-        CropFarm.Click(1, 1);
-        CropFarm.Click(2, 1);
-        CropFarm.Click(1, 1);
+        GameScene.Click(1, 1);
+        GameScene.Click(2, 1);
+        GameScene.Click(1, 1);
         Assert.Equal(3, manager.plantToPlant.amountInStack);
 
         manager.SelectPlant(manager.AvailableSeeds.Find(i => i.itemRef == lilySeed));
-        CropFarm.Click(3, 3);
+        GameScene.Click(3, 3);
         Assert.Null(manager.GetFarmTileAt(3, 3).cropData);
         Assert.Equal(5, manager.plantToPlant.amountInStack);
     }
@@ -270,7 +239,7 @@ public class CropTests
     public void HighQualityFertilizerPlacedOnACropDoublesItsGrowth()
     {
         PlantData plant = CropFarm.Plant("Leek", 100f);
-        Item fertilizer = CropFarm.NewItem("GoodFertilizer");
+        Item fertilizer = GameScene.NewItem("GoodFertilizer");
         var data = new BuildingData
         {
             name = "GoodFertilizer", buildingName = "Good Fertilizer", isTile = true, tile_Fertilizer = true,
@@ -283,7 +252,7 @@ public class CropTests
             crops: new[] { new CropFarm.Crop(1, 1, plant, 0f), new CropFarm.Crop(2, 2, plant, 0f) });
 
         manager.SelectBuilding(data);
-        CropFarm.Click(1, 1);
+        GameScene.Click(1, 1);
         Manager.FarmTileData fertilized = manager.GetFarmTileAt(1, 1), plain = manager.GetFarmTileAt(2, 2);
         Assert.True(fertilized.isFertilized);
         Assert.DoesNotContain(manager.inventory, i => i.itemRef == fertilizer && i.amountInStack > 0);

@@ -17,7 +17,7 @@ public class DeliveryTests
         return new AnimalPurchaseData
         {
             name = "Chicken", basePurchasePrice = price, hatchable = true, hatchTimeInSeconds = hatchTime,
-            prefabToSpawn = egg, prefabAnimal = AnimalTests.Kind(FarmHands.NewItem("Egg")).prefabAnimal,
+            prefabToSpawn = egg, prefabAnimal = AnimalTests.Kind(GameScene.NewItem("Egg")).prefabAnimal,
         };
     }
 

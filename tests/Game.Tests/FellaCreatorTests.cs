@@ -50,7 +50,7 @@ public class FellaCreatorTests
     public void LockedInCreatorBuildsANewWorkerFromTheDeliveredMaterials()
     {
         Manager manager = SmallFarm.Start();
-        Item gear = SmallFarm.NewItem("gear"), wheat = SmallFarm.NewItem("wheat");
+        Item gear = GameScene.NewItem("gear"), wheat = GameScene.NewItem("wheat");
         PersonCreator creator = PlaceCreator(manager, gear, Fella(manager, GuyType.Wheat, wheat, 5));
         Assert.Contains(creator, manager.allPersonCreators);
 
@@ -89,7 +89,7 @@ public class FellaCreatorTests
             for (int i = 0; i < workers; i++) save.saveLittleGuysList.Add(new SaveManager.SaveLittleGuyInfo { type = GuyType.Starter, guyName = "Pip" + i });
         });
         Assert.Equal(workers, manager.littleGuys.Count);
-        Item gear = SmallFarm.NewItem("gear"), wheat = SmallFarm.NewItem("wheat");
+        Item gear = GameScene.NewItem("gear"), wheat = GameScene.NewItem("wheat");
         PersonCreator creator = PlaceCreator(manager, gear, Fella(manager, GuyType.Wheat, wheat, 5));
 
         creator.LockIn();
@@ -102,7 +102,7 @@ public class FellaCreatorTests
     public void UnlockingDropsWhatWasDeliveredAndAStrayItemBouncesOut()
     {
         Manager manager = SmallFarm.Start();
-        Item gear = SmallFarm.NewItem("gear"), wheat = SmallFarm.NewItem("wheat"), potato = SmallFarm.NewItem("potato");
+        Item gear = GameScene.NewItem("gear"), wheat = GameScene.NewItem("wheat"), potato = GameScene.NewItem("potato");
         PersonCreator creator = PlaceCreator(manager, gear, Fella(manager, GuyType.Wheat, wheat, 5));
         creator.LockIn();
 
@@ -128,10 +128,10 @@ public class FellaCreatorTests
     public void NextWorkerTypeCyclesThroughTheUnlockedOnes()
     {
         Manager manager = SmallFarm.Start();
-        Item gear = SmallFarm.NewItem("gear");
-        LittleGuyRequirements wheat = Fella(manager, GuyType.Wheat, SmallFarm.NewItem("wheat"), 5);
-        LittleGuyRequirements wood = Fella(manager, GuyType.Wood, SmallFarm.NewItem("wood"), 5, unlocked: false);
-        LittleGuyRequirements kale = Fella(manager, GuyType.Kale, SmallFarm.NewItem("kale"), 5);
+        Item gear = GameScene.NewItem("gear");
+        LittleGuyRequirements wheat = Fella(manager, GuyType.Wheat, GameScene.NewItem("wheat"), 5);
+        LittleGuyRequirements wood = Fella(manager, GuyType.Wood, GameScene.NewItem("wood"), 5, unlocked: false);
+        LittleGuyRequirements kale = Fella(manager, GuyType.Kale, GameScene.NewItem("kale"), 5);
         PersonCreator creator = PlaceCreator(manager, gear, wheat, wood, kale);
         Assert.Same(wheat, creator.currentGuyType);
 

@@ -87,7 +87,7 @@ public class FishingTests : IDisposable
         game.allLevelDetails.Add(new FishingLevelDetails { areaType = FishingAreaType.River, allPossibleFish = new List<FishData>() });
         Manager.instance.riverTilemap.SetTile(new Vector3Int(-3, 1, 0), new UnityEngine.Tilemaps.Tile());
 
-        FarmSetup.Click(-3, 1);
+        GameScene.Click(-3, 1);
 
         Assert.True(Manager.instance.fishingMiniGameOpen);
         Assert.True(game.minigameVisualHolder.activeSelf);

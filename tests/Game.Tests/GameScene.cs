@@ -66,6 +66,40 @@ public static class GameScene
             }
     }
 
+    /// <summary>An item asset with the given id, name and cost.</summary>
+    public static Item NewItem(string id, int cost = 0)
+    {
+        var item = new Item { name = id, itemName = id, cost = cost };
+        typeof(Item).GetField("<Id>k__BackingField", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(item, id);
+        return item;
+    }
+
+    /// <summary>The pointer over the middle of tile (x, y), for two frames.</summary>
+    public static void Point(int x, int y)
+    {
+        Input.mousePosition = Manager.mainCamera.WorldToScreenPoint(new Vector3(x + 0.5f, y + 0.5f, 0f));
+        Frames(2);
+    }
+
+    /// <summary>The pointer moves onto the tile, then the button is held for the given frames and released.</summary>
+    public static void Click(int x, int y, int button = 0, int holdFrames = 2)
+    {
+        Point(x, y);
+        Input.SetKey(KeyCode.Mouse0 + button, true);
+        Frames(holdFrames);
+        Input.SetKey(KeyCode.Mouse0 + button, false);
+        Frames(2);
+    }
+
+    /// <summary>The key pressed for a frame, then released.</summary>
+    public static void Press(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        Frames(1);
+        Input.SetKey(key, false);
+        Frames(1);
+    }
+
     /// <summary>A scene object holding a T (a placeholder, as the start's own scene objects are).</summary>
     public static T SceneObject<T>() where T : Component => SceneBuilder.Create(typeof(T))[0].GetComponent<T>();
 

@@ -6,16 +6,16 @@ public class HarvestTests
     [Fact]
     public void SickleHeldOverARipeCropHarvestsItsYield()
     {
-        Item carrot = CropFarm.NewItem("Carrot");
+        Item carrot = GameScene.NewItem("Carrot");
         PlantData plant = CropFarm.Plant("Carrot", 1f, carrot);
         Manager manager = CropFarm.Start(0, crops: new CropFarm.Crop(1, 1, plant, 1f));
         GameScene.Frames(CropFarm.GrowthTicks(1));
         Manager.FarmTileData tile = manager.GetFarmTileAt(1, 1);
         Assert.True(tile.isHarvestable);
 
-        CropFarm.Press(CropFarm.SickleKey);
+        GameScene.Press(CropFarm.SickleKey);
         Assert.True(manager.sickleTool);
-        CropFarm.Click(1, 1, holdFrames: 60);
+        GameScene.Click(1, 1, holdFrames: 60);
 
         Assert.Null(tile.cropData);
         Assert.False(tile.isPlanted);
@@ -25,18 +25,18 @@ public class HarvestTests
     [Fact]
     public void SickleHarvestsOnlyAfterASecondsHoldAndRightClickPutsItAway()
     {
-        Item bean = CropFarm.NewItem("Bean");
+        Item bean = GameScene.NewItem("Bean");
         Manager manager = CropFarm.Start(0, crops: new CropFarm.Crop(1, 1, CropFarm.Plant("Bean", 1f, bean), 1f));
         GameScene.Frames(CropFarm.GrowthTicks(1));
         Manager.FarmTileData tile = manager.GetFarmTileAt(1, 1);
 
-        CropFarm.Press(CropFarm.SickleKey);
-        CropFarm.Click(1, 1, holdFrames: 30);
+        GameScene.Press(CropFarm.SickleKey);
+        GameScene.Click(1, 1, holdFrames: 30);
         Assert.NotNull(tile.cropData);
 
-        CropFarm.Click(1, 1, button: 1);
+        GameScene.Click(1, 1, button: 1);
         Assert.False(manager.sickleTool);
-        CropFarm.Click(1, 1, holdFrames: 60);
+        GameScene.Click(1, 1, holdFrames: 60);
         Assert.NotNull(tile.cropData);
         Assert.Equal(0, CropFarm.Dropped(bean));
     }
@@ -44,12 +44,12 @@ public class HarvestTests
     [Fact]
     public void SickleClearsAnUnripeCropForOrganicsWithoutItsYield()
     {
-        Item corn = CropFarm.NewItem("Corn"), organics = CropFarm.NewItem("Organics");
+        Item corn = GameScene.NewItem("Corn"), organics = GameScene.NewItem("Organics");
         Manager manager = CropFarm.Start(0, crops: new CropFarm.Crop(1, 1, CropFarm.Plant("Corn", 10f, corn), 1f));
         manager.organicsItem = CropFarm.Drop(organics);
 
-        CropFarm.Press(CropFarm.SickleKey);
-        CropFarm.Click(1, 1, holdFrames: 60);
+        GameScene.Press(CropFarm.SickleKey);
+        GameScene.Click(1, 1, holdFrames: 60);
 
         Assert.Null(manager.GetFarmTileAt(1, 1).cropData);
         Assert.Equal(0, CropFarm.Dropped(corn));
@@ -59,7 +59,7 @@ public class HarvestTests
     [Fact]
     public void ARegrowingCropStaysAfterItsHarvestUntilItsLastOne()
     {
-        Item berry = CropFarm.NewItem("Berry");
+        Item berry = GameScene.NewItem("Berry");
         PlantData bush = CropFarm.Plant("Berry", 1f, berry, regrowths: 1);
         Manager manager = CropFarm.Start(0, crops: new CropFarm.Crop(1, 1, bush, 1f));
         GameScene.Frames(CropFarm.GrowthTicks(1));
@@ -102,7 +102,7 @@ public class HarvestTests
     {
         Item seed = CropFarm.Seed(CropFarm.Plant("Rye", 5f));
         Manager manager = CropFarm.Start(0, new[] { (seed, 5) });
-        CropFarm.Press(CropFarm.AreaKey);
+        GameScene.Press(CropFarm.AreaKey);
         Assert.True(manager.areaPlant);
 
         Drag(0, 0, 1, 1, 0);
@@ -125,7 +125,7 @@ public class HarvestTests
     {
         Item seed = CropFarm.Seed(CropFarm.Plant("Flax", 5f), cost: 2);
         Manager manager = CropFarm.Start(5, new[] { (seed, 1) });
-        CropFarm.Press(CropFarm.AreaKey);
+        GameScene.Press(CropFarm.AreaKey);
 
         Drag(0, 0, 1, 1, 0);
         manager.AP_ConfirmPlant();
@@ -144,7 +144,7 @@ public class HarvestTests
     [Fact]
     public void PullingAWeedDropsItsYieldAndClearsIt()
     {
-        Item weedItem = CropFarm.NewItem("Thistle");
+        Item weedItem = GameScene.NewItem("Thistle");
         PlantData weed = CropFarm.Plant("Thistle", 5f, weedItem, folder: "Weeds");
         weed.yield_Main_Min = 1;
         Manager manager = CropFarm.Start(0, crops: new CropFarm.Crop(2, 2, null, 0f, weed));
@@ -163,7 +163,7 @@ public class HarvestTests
     [Fact]
     public void AHarvestedTreeFallsAndThenDropsItsYield()
     {
-        Item log = CropFarm.NewItem("Log");
+        Item log = GameScene.NewItem("Log");
         PlantData tree = CropFarm.Plant("Oak", 1f, log);
         tree.pollenType = Manager.PollenType.Tree;
         tree.hasTrunk = tree.hasShadow = true;
@@ -183,10 +183,10 @@ public class HarvestTests
     /// <summary>A drag with the given mouse button from one tile to another, then its release.</summary>
     static void Drag(int x0, int y0, int x1, int y1, int button)
     {
-        CropFarm.Point(x0, y0);
+        GameScene.Point(x0, y0);
         Input.SetKey(KeyCode.Mouse0 + button, true);
         GameScene.Frames(2);
-        CropFarm.Point(x1, y1);
+        GameScene.Point(x1, y1);
         Input.SetKey(KeyCode.Mouse0 + button, false);
         GameScene.Frames(3);
     }

@@ -21,7 +21,7 @@ public class InventoryTests
         SaveManager.instance.key_inventory.keycode = KeyCode.I;
         manager.AddItems(Held(apple, apple));
 
-        FarmSetup.Press(KeyCode.I);
+        GameScene.Press(KeyCode.I);
 
         Assert.True(manager.openInventory);
         Assert.Equal(1f, manager.inventoryMain.GetComponent<CanvasGroup>().alpha);
@@ -114,12 +114,12 @@ public class InventoryTests
         Manager manager = Farm();
         SaveManager.instance.key_hideHud.keycode = KeyCode.H;
 
-        FarmSetup.Press(KeyCode.H);
+        GameScene.Press(KeyCode.H);
         GameScene.Frames(120);
         Assert.Equal(0f, manager.fadeOutGroup.alpha);
         Assert.False(manager.fadeOutGroup.blocksRaycasts);
 
-        FarmSetup.Press(KeyCode.H);
+        GameScene.Press(KeyCode.H);
         GameScene.Frames(120);
         Assert.Equal(1f, manager.fadeOutGroup.alpha);
         Assert.True(manager.fadeOutGroup.blocksRaycasts);

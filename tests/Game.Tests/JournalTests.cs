@@ -15,13 +15,6 @@ public class JournalTests : IDisposable
         ((System.Collections.IDictionary)typeof(Journal).GetField("achieveReRoute", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
     }
 
-    static Item NewItem(string id)
-    {
-        var item = new Item { name = id, itemName = id };
-        typeof(Item).GetField("<Id>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(item, id);
-        return item;
-    }
-
     static Achievement Achieve(string id, int target, Item reward = null) => new Achievement
     {
         a_ID = id, a_Name = id + " name", a_StatToUse = AchievementStat.itemsSold, a_StatTarget = target,
@@ -70,7 +63,7 @@ public class JournalTests : IDisposable
     [Fact]
     public void AchievementUnlocksWhenItsStatIsReached()
     {
-        Item hat = NewItem("hat");
+        Item hat = GameScene.NewItem("hat");
         Manager manager = StartFarm(new[] { Achieve("seller", 3, hat) });
         Journal journal = Journal.instance;
         Journal.AchieveHold hold = journal.allAchievementButtons[0];
@@ -91,7 +84,7 @@ public class JournalTests : IDisposable
     [Fact]
     public void SecondAchievementWaitsForTheFirstPopup()
     {
-        Item hat = NewItem("hat"), scarf = NewItem("scarf");
+        Item hat = GameScene.NewItem("hat"), scarf = GameScene.NewItem("scarf");
         Manager manager = StartFarm(new[] { Achieve("first", 1, hat), Achieve("second", 2, scarf) });
         Journal journal = Journal.instance;
         Journal.AchieveHold first = journal.allAchievementButtons[0], second = journal.allAchievementButtons[1];
@@ -110,7 +103,7 @@ public class JournalTests : IDisposable
     [Fact]
     public void AchievementUnlockedInTheSaveIsNotGrantedAgain()
     {
-        Item hat = NewItem("hat");
+        Item hat = GameScene.NewItem("hat");
         Manager manager = StartFarm(new[] { Achieve("seller", 3, hat) }, save =>
         {
             save.saveAchievementStats = new List<SaveManager.AchieveStat> { new SaveManager.AchieveStat { statToTrack = AchievementStat.itemsSold, currentStat = 5 } };

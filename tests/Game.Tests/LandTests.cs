@@ -14,9 +14,9 @@ public class LandTests
         Assert.True(bought.purchasable);
         Assert.False(beyond.purchasable);
 
-        CropFarm.Press(CropFarm.AxeKey);
+        GameScene.Press(CropFarm.AxeKey);
         Assert.True(manager.axeTool);
-        CropFarm.Click(2, 1);
+        GameScene.Click(2, 1);
 
         Assert.False(bought.locked);
         Assert.Same(manager.farm_Empty, manager.farmTilemap.GetTile(new Vector3Int(2, 1, 0)));
@@ -42,8 +42,8 @@ public class LandTests
     public void AxeRefusesLandWhenGoldIsShort()
     {
         Manager manager = CropFarm.Start(4, owned: WestHalf);
-        CropFarm.Press(CropFarm.AxeKey);
-        CropFarm.Click(2, 1);
+        GameScene.Press(CropFarm.AxeKey);
+        GameScene.Click(2, 1);
 
         Assert.True(manager.GetFarmTileAt(2, 1).locked);
         Assert.Equal(4, manager.GoldCurrency);
@@ -55,13 +55,13 @@ public class LandTests
     public void AxeRefusesLandAwayFromOwnedLandAndRightClickPutsItAway()
     {
         Manager manager = CropFarm.Start(10, owned: WestHalf);
-        CropFarm.Press(CropFarm.AxeKey);
-        CropFarm.Click(3, 1);
+        GameScene.Press(CropFarm.AxeKey);
+        GameScene.Click(3, 1);
         Assert.True(manager.GetFarmTileAt(3, 1).locked);
 
-        CropFarm.Click(3, 1, button: 1);
+        GameScene.Click(3, 1, button: 1);
         Assert.False(manager.axeTool);
-        CropFarm.Click(2, 1);
+        GameScene.Click(2, 1);
         Assert.True(manager.GetFarmTileAt(2, 1).locked);
         Assert.Equal(10, manager.GoldCurrency);
     }

@@ -30,8 +30,7 @@ public class ProductionTests
     /// <summary>An item asset, known to the game as Resources "Items" are, and unlocked when asked.</summary>
     static Item NewItem(Manager manager, string id, bool unlocked = false)
     {
-        var item = new Item { name = id, itemName = id };
-        typeof(Item).GetField("<Id>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(item, id);
+        Item item = GameScene.NewItem(id);
         SaveManager.allLoadedItemsFromResources.Add(item);
         if (unlocked) manager.CheckItemForUnlocked(item);
         return item;

@@ -13,8 +13,8 @@ public class ProgressTests : System.IDisposable
 
     static Item NewItem(string id)
     {
-        var item = new Item { name = id, itemName = id, purchasable = true };
-        typeof(Item).GetField("<Id>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(item, id);
+        Item item = GameScene.NewItem(id);
+        item.purchasable = true;
         return item;
     }
 

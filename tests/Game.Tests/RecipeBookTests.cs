@@ -11,8 +11,8 @@ public class RecipeBookTests
 
     static Item NewItem(string id, params Item.CraftingRecipe[] recipes)
     {
-        var item = new Item { name = id, itemName = id, recipes = recipes.ToList() };
-        typeof(Item).GetField("<Id>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(item, id);
+        Item item = GameScene.NewItem(id);
+        item.recipes = recipes.ToList();
         return item;
     }
 

@@ -18,14 +18,6 @@ public class SettingsTests
 
     static void WriteMenuFile(SaveManager.SaveObject save) => SaveSystem.SaveAsync(SaveManager.SaveType.Menu, save, MenuFile, true).Wait();
 
-    static void Press(KeyCode key)
-    {
-        Input.SetKey(key, true);
-        GameScene.Frames(1);
-        Input.SetKey(key, false);
-        GameScene.Frames(1);
-    }
-
     [Fact]
     public void RebindTakesTheNextKeyPressedAndTheGameThenAnswersIt()
     {
@@ -34,14 +26,14 @@ public class SettingsTests
 
         KeyBoardRebind.instance.StartChangeOfKey((int)KeyID.inventory);
         Assert.Equal("_", saveManager.key_inventory.textRef.text);
-        Press(KeyCode.Alpha7);
+        GameScene.Press(KeyCode.Alpha7);
 
         Assert.Equal(KeyCode.Alpha7, saveManager.key_inventory.keycode);
         Assert.Equal("7", saveManager.key_inventory.textRef.text);
         Assert.False(KeyBoardRebind.instance.hotKeyCheckActive);
 
         bool open = manager.openInventory;
-        Press(KeyCode.Alpha7);
+        GameScene.Press(KeyCode.Alpha7);
         Assert.NotEqual(open, manager.openInventory);
     }
 

@@ -25,7 +25,7 @@ public class ShopTests
         Manager manager = FarmWithShopItem(carrot, 100);
         SaveManager.instance.key_shop.keycode = KeyCode.B;
 
-        FarmSetup.Press(KeyCode.B);
+        GameScene.Press(KeyCode.B);
         Assert.True(manager.openShopMenu);
         Slot(manager, carrot).slotRef.GetComponent<Button>().onClick.Invoke();
         GameScene.Frames(2);

@@ -14,13 +14,6 @@ public static class FarmHands
     public static object Get(object o, string field) => o.GetType().GetField(field, Any).GetValue(o);
     public static void Set(object o, string field, object value) => o.GetType().GetField(field, Any).SetValue(o, value);
 
-    public static Item NewItem(string id)
-    {
-        var item = new Item { name = id, itemName = id };
-        typeof(Item).GetField("<Id>k__BackingField", Any).SetValue(item, id);
-        return item;
-    }
-
     /// <summary>A drop prefab: an inactive object whose ItemRef names the item.</summary>
     public static GameObject Drop(Item item)
     {
@@ -78,7 +71,7 @@ public class WorkerTests
     {
         Manager m = FarmHands.Farm();
         LittleGuy guy = m.littleGuys[0];
-        Item egg = FarmHands.NewItem("Egg");
+        Item egg = GameScene.NewItem("Egg");
 
         m.SpawnItemWithBounce(0, new Vector3(-2, 1, 0), 0.2f, null, egg);
         GameScene.RunUntil(() => FarmHands.Owned(m, egg) > 0);
@@ -95,7 +88,7 @@ public class WorkerTests
     {
         // focused on watering until the four items have landed, then set to carry
         Manager m = FarmHands.Farm(guy: new SaveManager.SaveLittleGuyInfo { type = GuyType.Starter, lu_CryUpLvl = carryUpgrades, f_W = true });
-        Item egg = FarmHands.NewItem("Egg");
+        Item egg = GameScene.NewItem("Egg");
         for (int i = 0; i < 4; i++) m.SpawnItemWithBounce(0, new Vector3(-2, 1, 0), 0.2f, null, egg);
         GameScene.RunUntil(() => m.itemsToCarry.Count == 4);
         m.littleGuys[0].SetFocus("carry", new GameObject("box").AddComponent<Image>());
@@ -111,7 +104,7 @@ public class WorkerTests
     {
         Manager m = FarmHands.Farm(guy: new SaveManager.SaveLittleGuyInfo { type = GuyType.Starter, f_W = true });
         LittleGuy guy = m.littleGuys[0];
-        Item egg = FarmHands.NewItem("Egg");
+        Item egg = GameScene.NewItem("Egg");
         m.SpawnItemWithBounce(0, new Vector3(-2, 1, 0), 0.2f, null, egg);
 
         GameScene.Frames(600);
@@ -194,7 +187,7 @@ public class WorkerTests
     public void AnUnlockedHatIsWornFromTheInventoryAndTakenOffAgain()
     {
         var hat = new CosmeticData { name = "TopHat", cosmeticName = "TopHat", cosmeticType = Manager.CosmeticType.Hat, idNum = 4 };
-        Item hatItem = FarmHands.NewItem("TopHatItem");
+        Item hatItem = GameScene.NewItem("TopHatItem");
         hatItem.linkedCosmetic = hat;
         hat.linkedItem = hatItem;
         Manager m = FarmHands.Farm(save =>
