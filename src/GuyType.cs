@@ -8,6 +8,7 @@ using UnityEngine;
 public enum GuyType
 {
     Undefined,
+    None = Undefined, // the name the worker list's sort uses for "all types"
     Starter,
     Wheat,
     Wood,

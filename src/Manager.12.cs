@@ -343,7 +343,7 @@ public partial class Manager : MonoBehaviour
     /// </summary>
     private void LGH_SetupTab(GuyType type, LittleGuy guy = null)
     {
-        if (type == GuyType.Undefined || type == GuyType.Starter)
+        if (type == GuyType.None || type == GuyType.Starter)
             return;
 
         if (lgh_guyTabs.Find(x => x.type == type) == null)
@@ -434,7 +434,7 @@ public partial class Manager : MonoBehaviour
         {
             LittleGuy guy = viableLittleGuys[i];
 
-            if (type == GuyType.Undefined || guy.type == type)
+            if (type == GuyType.None || guy.type == type)
             {
                 if (!guy.focus_Carry)
                     allFocusCarry = false;
@@ -449,7 +449,7 @@ public partial class Manager : MonoBehaviour
             }
         }
 
-        string text = type == GuyType.Undefined || type == GuyType.Starter ? "All" : type.ToString();
+        string text = type == GuyType.None || type == GuyType.Starter ? "All" : type.ToString();
 
         // Converting the bool to an int picks the sprite, with index 0 for off and 1 for on, so
         // focusButtonCheckBoxes needs at least two entries.
@@ -484,7 +484,7 @@ public partial class Manager : MonoBehaviour
         for (int i = 0; i < littleGuys.Count; i++)
         {
             LittleGuy temp = littleGuys[i];
-            if (lgh_currentSortGuyType == GuyType.Undefined || temp.type == lgh_currentSortGuyType)
+            if (lgh_currentSortGuyType == GuyType.None || temp.type == lgh_currentSortGuyType)
                 temp.focus_Carry = lgh_focusCarry;
         }
 
@@ -498,7 +498,7 @@ public partial class Manager : MonoBehaviour
         for (int i = 0; i < littleGuys.Count; i++)
         {
             LittleGuy temp = littleGuys[i];
-            if (lgh_currentSortGuyType == GuyType.Undefined || temp.type == lgh_currentSortGuyType)
+            if (lgh_currentSortGuyType == GuyType.None || temp.type == lgh_currentSortGuyType)
                 temp.focus_Harvest = lgh_focusHarvest;
         }
 
@@ -512,7 +512,7 @@ public partial class Manager : MonoBehaviour
         for (int i = 0; i < littleGuys.Count; i++)
         {
             LittleGuy temp = littleGuys[i];
-            if (lgh_currentSortGuyType == GuyType.Undefined || temp.type == lgh_currentSortGuyType)
+            if (lgh_currentSortGuyType == GuyType.None || temp.type == lgh_currentSortGuyType)
                 temp.focus_Plant = lgh_focusPlant;
         }
 
@@ -526,7 +526,7 @@ public partial class Manager : MonoBehaviour
         for (int i = 0; i < littleGuys.Count; i++)
         {
             LittleGuy temp = littleGuys[i];
-            if (lgh_currentSortGuyType == GuyType.Undefined || temp.type == lgh_currentSortGuyType)
+            if (lgh_currentSortGuyType == GuyType.None || temp.type == lgh_currentSortGuyType)
                 temp.focus_Water = lgh_focusWater;
         }
 
@@ -540,7 +540,7 @@ public partial class Manager : MonoBehaviour
         for (int i = 0; i < littleGuys.Count; i++)
         {
             LittleGuy temp = littleGuys[i];
-            if (lgh_currentSortGuyType == GuyType.Undefined || temp.type == lgh_currentSortGuyType)
+            if (lgh_currentSortGuyType == GuyType.None || temp.type == lgh_currentSortGuyType)
                 temp.enable_Fishing = lgh_enableFishing;
         }
 

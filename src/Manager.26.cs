@@ -150,7 +150,7 @@ public partial class Manager : MonoBehaviour {
             LittleGuy tempLG = littleGuys[i];
             AddLittleGuySlot(tempLG, i);
             // None and Starter workers get a slot but no type tab.
-            if (tempLG.type != GuyType.Undefined && tempLG.type != GuyType.Starter) {
+            if (tempLG.type != GuyType.None && tempLG.type != GuyType.Starter) {
                 LGH_SetupTab(tempLG.type, tempLG);
             }
 
