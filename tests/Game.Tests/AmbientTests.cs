@@ -7,18 +7,6 @@ using Xunit;
 // ParticleHandlerJob, the sprite overseer's water reflections and the vine sway.
 public class AmbientTests
 {
-    static void SetField(object target, string name, object value) =>
-        target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
-
-    // A prefab as the scene's assets hold it: an active object on an inactive shelf.
-    static GameObject Prefab(string name)
-    {
-        var shelf = new GameObject("prefabs");
-        shelf.SetActive(false);
-        var prefab = new GameObject(name);
-        prefab.transform.SetParent(shelf.transform);
-        return prefab;
-    }
 
     // A 2x2 farm of watered dirt, each tile growing a crop, with the given number of plants counted.
     static Manager PlantedFarm(int plants)
@@ -45,8 +33,8 @@ public class AmbientTests
             plant.dataRef = manager.GetFarmTileAt(i % 2, i / 2 % 2);
             manager.allPlants.Add(plant);
         }
-        var butterfly = Prefab("Butterfly");
-        SetField(butterfly.AddComponent<Butterfly>(), "anim", butterfly.AddComponent<Animator>());
+        var butterfly = GameScene.Prefab("Butterfly");
+        GameScene.SetField(butterfly.AddComponent<Butterfly>(), "anim", butterfly.AddComponent<Animator>());
         butterfly.AddComponent<SpriteRenderer>();
         manager.prefabButterfly = butterfly;
         return manager;
@@ -91,7 +79,7 @@ public class AmbientTests
         var render = go.AddComponent<SpriteRenderer>();
         go.SetActive(false);
         var worm = go.AddComponent<Worm>();
-        SetField(worm, "wormRender", render);
+        GameScene.SetField(worm, "wormRender", render);
         worm.wormSprites = new[] { new Sprite(), new Sprite(), new Sprite() };
         go.SetActive(true);
 
@@ -112,8 +100,8 @@ public class AmbientTests
         body.SetParent(go.transform);
         go.SetActive(false);
         var bug = go.AddComponent<LadyBug>();
-        SetField(bug, "anim", go.AddComponent<Animator>());
-        SetField(bug, "bugTransform", body);
+        GameScene.SetField(bug, "anim", go.AddComponent<Animator>());
+        GameScene.SetField(bug, "bugTransform", body);
         go.SetActive(true);
 
         bool moved = false;

@@ -13,10 +13,7 @@ public class AnimalTests
         var data = new AnimalData { name = "a_Chicken", produceTime = produceTime, foodChunksToFullGrown = mealsToGrow };
         data.growthStages_0 = new[] { new RuntimeAnimatorController(), new RuntimeAnimatorController() };
         data.itemToProduce = new[] { FarmHands.Drop(product) };
-        var shelf = new GameObject("prefabs");
-        shelf.SetActive(false);
-        var prefab = new GameObject("Chicken");
-        prefab.transform.SetParent(shelf.transform);
+        var prefab = GameScene.Prefab("Chicken");
         var animal = prefab.AddComponent<Animal>();
         animal.data = data;
         animal.anim = prefab.AddComponent<Animator>();

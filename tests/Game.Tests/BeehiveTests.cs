@@ -41,11 +41,11 @@ public class BeehiveTests
             hive.beeOnFrameMovementMask.Add(new Rect(0, 0, 10, 10));
         }
         for (int i = 0; i < 2; i++) hive.slideUIs.Add(TestPrefab.Part(prefab, "slide" + i));
-        hive.beePrefabObject = TestPrefab.New("bee");
+        hive.beePrefabObject = GameScene.Prefab("bee");
         TestPrefab.Add<Bee>(hive.beePrefabObject).beeSprites = new Sprite[2];
         foreach (var (type, honey) in honeys)
         {
-            GameObject honeyObject = TestPrefab.New(honey.name);
+            GameObject honeyObject = GameScene.Prefab(honey.name);
             honeyObject.AddComponent<ItemRef>().itemRef = honey;
             hive.honeyPrefabs.Add(new Beehive.HoneyPrefab { type = type, prefabHoney = honeyObject });
         }
@@ -278,19 +278,10 @@ static class SmallFarm
 /// </summary>
 static class TestPrefab
 {
-    public static GameObject New(string name)
-    {
-        var shelf = new GameObject("prefabs");
-        shelf.SetActive(false);
-        var prefab = new GameObject(name);
-        prefab.transform.SetParent(shelf.transform);
-        return prefab;
-    }
-
     /// <summary>The data's building prefab: a new prefab holding a BuildingRef that points back at the data.</summary>
     public static GameObject Building(BuildingData data)
     {
-        data.prefabBuildingObject = New(data.name);
+        data.prefabBuildingObject = GameScene.Prefab(data.name);
         data.isObject = true;
         Add<BuildingRef>(data.prefabBuildingObject).dataRef = data;
         return data.prefabBuildingObject;

@@ -191,10 +191,8 @@ static class FarmSetup
     public static BuildingData NewBuilding(string name, int cost)
     {
         var data = new BuildingData { name = name, buildingName = name, cost = cost, isObject = true };
-        var shelf = new GameObject("prefabs");
-        shelf.SetActive(false);
-        var prefab = new GameObject(name) { tag = "Building", layer = LayerMask.NameToLayer("Buildings") };
-        prefab.transform.SetParent(shelf.transform);
+        var prefab = GameScene.Prefab(name);
+        prefab.tag = "Building"; prefab.layer = LayerMask.NameToLayer("Buildings");
         prefab.AddComponent<SpriteRenderer>();
         prefab.AddComponent<BoxCollider2D>();
         prefab.AddComponent<BuildingRef>().dataRef = data;
@@ -220,10 +218,7 @@ static class FarmSetup
         Manager.instance.autoSaveFrequency = 300f;
         PopupController.instance.spawnedPopups = new List<PopupController.Popup> { null, null, null, null };
         ItemTracker tracker = GameScene.SceneObject<ItemTracker>();
-        var shelf = new GameObject("prefabs");
-        shelf.SetActive(false);
-        var prefab = new GameObject("Item");
-        prefab.transform.SetParent(shelf.transform);
+        var prefab = GameScene.Prefab("Item");
         ItemRef itemRef = prefab.AddComponent<ItemRef>();
         itemRef.obRef = prefab;
         itemRef.transRef = prefab.transform;

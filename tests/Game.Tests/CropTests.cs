@@ -24,10 +24,7 @@ public static class CropFarm
     /// <summary>A drop prefab: an object whose ItemRef names the item, on an inactive shelf as prefab assets are.</summary>
     public static GameObject Drop(Item item)
     {
-        var shelf = new GameObject("prefabs");
-        shelf.SetActive(false);
-        var ob = new GameObject(item.name);
-        ob.transform.SetParent(shelf.transform);
+        var ob = GameScene.Prefab(item.name);
         ob.AddComponent<ItemRef>().itemRef = item;
         return ob;
     }

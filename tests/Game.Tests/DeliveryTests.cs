@@ -9,10 +9,7 @@ public class DeliveryTests
     /// <summary>A hatchable chicken for sale: its egg prefab (an asset holding a HatchingScript) hatches into the chick.</summary>
     static AnimalPurchaseData Chicken(int price = 1000, float hatchTime = 1f)
     {
-        var shelf = new GameObject("prefabs");
-        shelf.SetActive(false);
-        var egg = new GameObject("Egg");
-        egg.transform.SetParent(shelf.transform);
+        var egg = GameScene.Prefab("Egg");
         egg.AddComponent<HatchingScript>();
         return new AnimalPurchaseData
         {

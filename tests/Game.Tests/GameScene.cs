@@ -100,6 +100,20 @@ public static class GameScene
         Frames(1);
     }
 
+    /// <summary>A prefab as the scene's assets hold it: an active object on an inactive shelf, so it runs only in its copies.</summary>
+    public static GameObject Prefab(string name)
+    {
+        var shelf = new GameObject("prefabs");
+        shelf.SetActive(false);
+        var prefab = new GameObject(name);
+        prefab.transform.SetParent(shelf.transform);
+        return prefab;
+    }
+
+    /// <summary>Sets a field the scene would hold, public or private, as its file sets it.</summary>
+    public static void SetField(object target, string name, object value) =>
+        target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+
     /// <summary>A scene object holding a T (a placeholder, as the start's own scene objects are).</summary>
     public static T SceneObject<T>() where T : Component => SceneBuilder.Create(typeof(T))[0].GetComponent<T>();
 

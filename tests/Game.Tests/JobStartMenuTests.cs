@@ -63,12 +63,7 @@ public class JobStartMenuTests
         for (int i = 0; i < 3; i++) cards.Add(GameScene.SceneObject<UnityEngine.UI.Image>().gameObject);
         Object.FindAnyObjectByType<SaveManager>().saveSlotsRef = cards;
         var seeds = new List<Item>();
-        for (int i = 0; i < 4; i++)
-        {
-            var seed = new Item();
-            typeof(Item).GetProperty("Id").SetValue(seed, "seed" + i);
-            seeds.Add(seed);
-        }
+        for (int i = 0; i < 4; i++) seeds.Add(GameScene.NewItem("seed" + i));
         Journal.instance.allPlantSeeds = seeds;
         SaveLoadTests.WriteSave(1, save =>
         {

@@ -9,22 +9,12 @@ using Xunit;
 public class OutOfTreeTests
 {
     const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-    static void SetField(object target, string name, object value) => target.GetType().GetField(name, Any).SetValue(target, value);
 
     // The game's creatures (Resources/Creatures), registered once for the run, before the first test.
     static readonly FoundCreatureData[] creatures = { new FoundCreatureData { name = "Snail", ID = 7 }, new FoundCreatureData { name = "Frog", ID = 8 } };
     static OutOfTreeTests()
     {
         foreach (var c in creatures) Resources.Register("Creatures", c);
-    }
-
-    static GameObject Prefab(string name)
-    {
-        var shelf = new GameObject("prefabs");
-        shelf.SetActive(false);
-        var prefab = new GameObject(name);
-        prefab.transform.SetParent(shelf.transform);
-        return prefab;
     }
 
     // A 4x4 farm of dry dirt; the scene's weather and autosave intervals are long, so neither runs during the test
@@ -52,11 +42,11 @@ public class OutOfTreeTests
     {
         Manager manager = Farm();
         CreatureSearchManager search = CreatureSearchManager.instance;
-        GameObject prefab = Prefab("Creature");
+        GameObject prefab = GameScene.Prefab("Creature");
         prefab.layer = LayerMask.NameToLayer("Interactibles");
         prefab.AddComponent<BoxCollider2D>().size = Vector2.one;
-        SetField(search, "creaturePrefab", prefab);
-        SetField(manager, "mask", (LayerMask)LayerMask.GetMask("Interactibles", "Buildings"));
+        GameScene.SetField(search, "creaturePrefab", prefab);
+        GameScene.SetField(manager, "mask", (LayerMask)LayerMask.GetMask("Interactibles", "Buildings"));
 
         search.SpawnFindableCreature(new PlantData(), new Vector2(1.5f, 1.5f)); // a hand shake's 1% find
         GameObject found = Assert.Single(GameObject.FindGameObjectsWithTag("Creature"));
@@ -77,8 +67,8 @@ public class OutOfTreeTests
     {
         GameScene.Start();
         CreatureSearchManager search = CreatureSearchManager.instance;
-        GameObject prefab = Prefab("Creature");
-        SetField(search, "creaturePrefab", prefab);
+        GameObject prefab = GameScene.Prefab("Creature");
+        GameScene.SetField(search, "creaturePrefab", prefab);
         search.allFoundCreatures.Add(creatures[0]);
 
         search.SpawnFindableCreature(new PlantData(), Vector2.zero);
@@ -96,9 +86,9 @@ public class OutOfTreeTests
     {
         GameScene.Start();
         PondDetailManager ponds = PondDetailManager.Instance;
-        SetField(ponds, "objectChancePerTile", 1f);
-        var lily = Prefab("Lily");
-        SetField(ponds, "pondObjectPrefabs", new List<GameObject> { lily });
+        GameScene.SetField(ponds, "objectChancePerTile", 1f);
+        var lily = GameScene.Prefab("Lily");
+        GameScene.SetField(ponds, "pondObjectPrefabs", new List<GameObject> { lily });
 
         ponds.CheckPondTile(new Vector3Int(0, 0, 0)); // what placing a pond tile calls
         ponds.CheckPondTile(new Vector3Int(2, 0, 0));
@@ -122,8 +112,8 @@ public class OutOfTreeTests
     {
         GameScene.Start();
         PondDetailManager ponds = PondDetailManager.Instance;
-        var lily = Prefab("Lily");
-        SetField(ponds, "pondObjectPrefabs", new List<GameObject> { Prefab("Reed"), lily });
+        var lily = GameScene.Prefab("Lily");
+        GameScene.SetField(ponds, "pondObjectPrefabs", new List<GameObject> { GameScene.Prefab("Reed"), lily });
         var saved = new SaveManager.InternalPondObject
         {
             tilePos = new Vector3Int(3, 1, 0),
@@ -176,16 +166,16 @@ public class OutOfTreeTests
         Manager manager = Farm();
         // The scene's pool of dropped items.
         ItemTracker pool = GameScene.SceneObject<ItemTracker>();
-        GameObject itemPrefab = Prefab("Item");
+        GameObject itemPrefab = GameScene.Prefab("Item");
         ItemRef itemRef = itemPrefab.AddComponent<ItemRef>();
         itemRef.obRef = itemPrefab;
         itemRef.transRef = itemPrefab.transform;
         itemRef.renderRef = itemPrefab.AddComponent<SpriteRenderer>();
-        SetField(pool, "emptyItemRef", itemRef);
+        GameScene.SetField(pool, "emptyItemRef", itemRef);
         Item Fish(string id, float rarity)
         {
-            var fish = new Item { name = id, itemName = id, linkedFishData = new FishData { rarity = rarity } };
-            typeof(Item).GetField("<Id>k__BackingField", Any).SetValue(fish, id);
+            Item fish = GameScene.NewItem(id);
+            fish.linkedFishData = new FishData { rarity = rarity };
             return fish;
         }
         Item never = Fish("Carp", 0f), always = Fish("Trout", 1f);
@@ -194,7 +184,7 @@ public class OutOfTreeTests
         var trap = go.AddComponent<FishTrap>();
         var popup = new GameObject("Popup");
         popup.SetActive(false);
-        SetField(trap, "popupMain", popup);
+        GameScene.SetField(trap, "popupMain", popup);
         trap.catchableFish.Add(never);
         trap.catchableFish.Add(always);
 
@@ -218,7 +208,7 @@ public class OutOfTreeTests
         Manager manager = Farm();
         var data = new AnimalData { name = "a_Duck" };
         data.growthStages_0 = new[] { new RuntimeAnimatorController(), new RuntimeAnimatorController() };
-        GameObject duck = Prefab("Duck");
+        GameObject duck = GameScene.Prefab("Duck");
         var animal = duck.AddComponent<Animal>();
         animal.data = data;
         animal.anim = duck.AddComponent<Animator>();

@@ -12,7 +12,6 @@ public static class FarmHands
 {
     const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
     public static object Get(object o, string field) => o.GetType().GetField(field, Any).GetValue(o);
-    public static void Set(object o, string field, object value) => o.GetType().GetField(field, Any).SetValue(o, value);
 
     /// <summary>A drop prefab: an inactive object whose ItemRef names the item.</summary>
     public static GameObject Drop(Item item)
@@ -45,7 +44,7 @@ public static class FarmHands
         m.autoSaveFrequency = 300;
         foreach (LittleGuy g in m.littleGuys)
         {
-            Set(g, "rb2D", g.GetComponent<Rigidbody2D>());
+            GameScene.SetField(g, "rb2D", g.GetComponent<Rigidbody2D>());
             g.anim.runtimeAnimatorController = new RuntimeAnimatorController();
         }
         var itemPrefab = new GameObject("item");
@@ -55,7 +54,7 @@ public static class FarmHands
         itemRef.transRef = itemPrefab.transform;
         itemRef.renderRef = itemPrefab.AddComponent<SpriteRenderer>();
         var pool = new GameObject("items").AddComponent<ItemTracker>();
-        Set(pool, "emptyItemRef", itemRef);
+        GameScene.SetField(pool, "emptyItemRef", itemRef);
         pool.itemHolder = pool.transform;
         PopupController.instance.spawnedPopups.AddRange(new PopupController.Popup[4]);
         return m;
