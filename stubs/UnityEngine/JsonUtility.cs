@@ -1,11 +1,9 @@
-// Stand-in for the Unity engine's JsonUtility and PlayerPrefs: JSON by Unity's field rules (public or [SerializeField] instance fields; [Serializable] nested classes, lists and arrays; Unity's value types by their components) and preferences kept in memory.
+// Stand-in for the Unity engine's JsonUtility and PlayerPrefs: JSON read by Unity's field rules (public or [SerializeField] instance fields; [Serializable] nested classes, lists and arrays; Unity's value types by their components) and preferences kept in memory.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Reflection;
-using System.Text;
 using System.Text.Json;
 
 namespace UnityEngine
@@ -27,14 +25,6 @@ namespace UnityEngine
             if (string.IsNullOrEmpty(json)) return default;
             using JsonDocument doc = JsonDocument.Parse(json);
             return (T)ReadObject(doc.RootElement, typeof(T));
-        }
-
-        public static string ToJson(object obj)
-        {
-            if (obj == null) return "";
-            var stream = new MemoryStream();
-            using (var w = new Utf8JsonWriter(stream)) WriteObject(w, obj);
-            return Encoding.UTF8.GetString(stream.ToArray());
         }
 
         // The members Unity serializes: public or [SerializeField] instance fields, not readonly or [NonSerialized].
@@ -98,35 +88,6 @@ namespace UnityEngine
                 return array;
             }
             return e.ValueKind == JsonValueKind.Object ? ReadObject(e, t) : Activator.CreateInstance(t, true);
-        }
-
-        static void WriteObject(Utf8JsonWriter w, object obj)
-        {
-            w.WriteStartObject();
-            foreach (MemberInfo m in Members(obj.GetType()))
-            {
-                w.WritePropertyName(m.Name);
-                Write(w, m is FieldInfo f ? f.GetValue(obj) : ((PropertyInfo)m).GetValue(obj), MemberType(m));
-            }
-            w.WriteEndObject();
-        }
-
-        static void Write(Utf8JsonWriter w, object value, Type t)
-        {
-            if (t == typeof(string)) w.WriteStringValue((string)value ?? "");
-            else if (t == typeof(bool)) w.WriteBooleanValue((bool)value);
-            else if (t.IsEnum) w.WriteNumberValue(Convert.ToInt64(value));
-            else if (t == typeof(float)) w.WriteNumberValue((float)value);
-            else if (t == typeof(double)) w.WriteNumberValue((double)value);
-            else if (t == typeof(ulong)) w.WriteNumberValue((ulong)value);
-            else if (t.IsPrimitive) w.WriteNumberValue(Convert.ToInt64(value));
-            else if (ElementType(t) is Type et)
-            {
-                w.WriteStartArray();
-                if (value != null) foreach (object item in (IEnumerable)value) Write(w, item, et);
-                w.WriteEndArray();
-            }
-            else WriteObject(w, value ?? Activator.CreateInstance(t, true));
         }
     }
 

@@ -150,7 +150,8 @@ public class SaveLoadTests
     /// <summary>The old ".txt" form, written as the game wrote it: JSON, rotated, Base64, hex.</summary>
     static string EncodeLegacy(SaveManager.SaveObject save)
     {
-        string json = JsonUtility.ToJson(save);
+        string json = System.Text.Json.JsonSerializer.Serialize(save,
+            new System.Text.Json.JsonSerializerOptions { IncludeFields = true, IgnoreReadOnlyProperties = true });
         // Rot39 is undone by a rotation of 55 over the 94 printable characters; Rot47 and Rot13 undo themselves.
         var chars = json.ToCharArray();
         for (int i = 0; i < chars.Length; i++)
