@@ -12,10 +12,9 @@ public static class GameScene
     /// <summary>The start's own scene (load-time methods and scene objects), then the given frames.</summary>
     public static Manager Start(int frames = 5)
     {
-        PlayerLoopRunner.Reset();
+        FreshProcess();
         SaveFolder = Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", SaveFolder);
-        Manager.currentWeather = Manager.WeatherType.Sunny; // a static, as a fresh process has it
         Program.Start();
         // The scene's weather check interval: blank here, it would roll the weather every frame.
         typeof(Manager).GetField("weatherChangeCheckTimeInSeconds", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
@@ -23,6 +22,23 @@ public static class GameScene
         Frames(frames);
         return Manager.instance;
     }
+
+    /// <summary>
+    /// No objects and the game's statics as a fresh process has them, where an earlier test's scene leaves them set: no
+    /// save running, no quit under way, the initial load not done, sunshine.
+    /// </summary>
+    public static void FreshProcess()
+    {
+        PlayerLoopRunner.Reset();
+        SaveManager.saving = false;
+        SaveManager.doneWithInitialLoad = false;
+        foreach (string name in new[] { "saveCompleted", "saveStarted", "readyToQuit" })
+            SetStatic(typeof(QuitSafeSaver), name, false);
+        Manager.currentWeather = Manager.WeatherType.Sunny;
+    }
+
+    static void SetStatic(Type type, string name, object value) =>
+        type.GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, value);
 
     /// <summary>
     /// The scene with a farm loaded from a save in slot 0, as CloudTransitions.CloseMainMenu loads one, until the

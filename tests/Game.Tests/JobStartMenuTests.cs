@@ -7,12 +7,6 @@ using Xunit;
 /// <summary>Job 1: the start (main menu with its forest, save-slot cards), continuing a farm, going back to the menu.</summary>
 public class JobStartMenuTests
 {
-    public JobStartMenuTests()
-    {
-        SaveManager.saving = false;
-        SaveManager.doneWithInitialLoad = false;
-    }
-
     /// <summary>
     /// The scene up to its first frame, with the scene content the menu start reads: the main menu's painted
     /// tilemap (a strip of forest tiles), the six forest tree kinds the menu forest draws from, and the four

@@ -10,8 +10,6 @@ public class LocalizationTests
 {
     public LocalizationTests()
     {
-        SaveManager.saving = false;
-        SaveManager.doneWithInitialLoad = false;
         PlayerPrefs.SetInt("language", 0);
     }
 

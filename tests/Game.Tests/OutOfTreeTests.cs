@@ -21,7 +21,6 @@ public class OutOfTreeTests
     // (and no save is left running from an earlier test's scene).
     static Manager Farm(System.Action<SaveManager.SaveObject> fill = null) => GameScene.StartFarm(save =>
     {
-        SaveManager.saving = false;
         Manager.instance.autoSaveFrequency = 600f;
         GameScene.PaintFarm(save, 4);
         fill?.Invoke(save);

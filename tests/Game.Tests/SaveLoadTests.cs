@@ -10,7 +10,6 @@ using Xunit;
 public class SaveLoadTests
 {
     // A save still running when a test ends is cut off by the next test's fresh loop, leaving the static flag set.
-    public SaveLoadTests() => SaveManager.saving = false;
 
     internal static string SlotFile(int slot) => Path.Combine(GameScene.SaveFolder, (slot == 0 ? "" : slot + "_") + "gamesavefileEn.dat");
 
@@ -108,43 +107,21 @@ public class SaveLoadTests
         Manager manager = Farm(save => save.saveGoldAmount = 75);
         manager.GoldCurrency = 90;
         SaveManager.saving = true;
-        try
-        {
-            GameScene.RunUntil(SaveManager.DoSave(SaveManager.SaveType.Main));
-        }
-        finally
-        {
-            SaveManager.saving = false;
-        }
+        GameScene.RunUntil(SaveManager.DoSave(SaveManager.SaveType.Main));
         Assert.Equal(75, SavedGold(0));
     }
 
     [Fact]
     public void QuitIsHeldBackUntilTheFarmIsSaved()
     {
-        SetQuitState(false);
-        try
-        {
-            Manager manager = Farm(save => save.saveGoldAmount = 75);
-            manager.GoldCurrency = 250;
+        Manager manager = Farm(save => save.saveGoldAmount = 75);
+        manager.GoldCurrency = 250;
 
-            Application.Quit();
-            Assert.False(PlayerLoopRunner.QuitRequested);
-            GameScene.RunUntil(() => PlayerLoopRunner.QuitRequested, 200);
+        Application.Quit();
+        Assert.False(PlayerLoopRunner.QuitRequested);
+        GameScene.RunUntil(() => PlayerLoopRunner.QuitRequested, 200);
 
-            Assert.Equal(250, SavedGold(0));
-        }
-        finally
-        {
-            SetQuitState(false);
-        }
-    }
-
-    /// <summary>QuitSafeSaver keeps its quit state in statics (a process quits once); each quit test starts clean.</summary>
-    static void SetQuitState(bool value)
-    {
-        foreach (string name in new[] { "saveCompleted", "saveStarted", "readyToQuit" })
-            typeof(QuitSafeSaver).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
+        Assert.Equal(250, SavedGold(0));
     }
 
     /// <summary>The old ".txt" form, written as the game wrote it: JSON, rotated, Base64, hex.</summary>

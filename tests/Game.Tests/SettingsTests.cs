@@ -9,8 +9,6 @@ public class SettingsTests
 {
     public SettingsTests()
     {
-        SaveManager.saving = false;
-        SaveManager.doneWithInitialLoad = false;
         Manager.audioManagerSet = false;
     }
 

@@ -12,7 +12,7 @@ public class StartTests
     {
         string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", folder);
-        PlayerLoopRunner.Reset();
+        GameScene.FreshProcess();
 
         Program.Run(30);
 

@@ -159,7 +159,6 @@ public class WindowTests : IDisposable
         GameScene.Frames(3);
         Assert.Same(manager.focusButtonCheckBoxes[1], manager.topMostCheckBox.sprite);
 
-        SaveManager.saving = false; // no save is left running from an earlier test's scene
         GameScene.RunUntil(SaveManager.DoSave(SaveManager.SaveType.Menu));
         Assert.True(SaveSystem.Load(Path.Combine(GameScene.SaveFolder, "main_gamesavefileEn.dat")).saveTopMost);
     }
