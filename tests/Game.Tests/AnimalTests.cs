@@ -211,9 +211,9 @@ public class AnimalTests
         starved.HungerBar = 0f;
 
         GameScene.RunUntil(() => m.itemsToCarry.Count > 0, 400);
-        Vector3 laid = m.itemsToCarry[0].lastKnownPosition;
         Assert.Single(m.itemsToCarry);
-        Assert.True(Vector3.Distance(laid, fed.transform.position) < Vector3.Distance(laid, starved.transform.position));
+        // The fed hen laid it: its count started again, while the starved one's still runs.
+        Assert.True((float)FarmHands.Get(fed, "proTimer") < (float)FarmHands.Get(starved, "proTimer"));
         GameScene.RunUntil(() => m.itemsToCarry.Count > 1, 40);
     }
 }
