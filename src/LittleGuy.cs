@@ -507,6 +507,7 @@ public class LittleGuy : MonoBehaviour
         }
         localShadowPos = shadowObject.transform.localPosition;
         sortingGroup = GetComponent<SortingGroup>();
+        rb2D = GetComponent<Rigidbody2D>();
 
 
         // Hat and Emotion

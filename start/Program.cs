@@ -18,7 +18,7 @@ public static class Program
         typeof(DeliveryHolder), typeof(SpriteOverseer), typeof(SettingsHolder), typeof(BuildControlManager),
         typeof(VineSwayManager), typeof(ReactionManager), typeof(TutorialHandler), typeof(WindSystem),
         typeof(WeatherFogController), typeof(CloudManager), typeof(AOTDummySerializer), typeof(AstarPath),
-        typeof(MobileOfflineManager), typeof(LanguageHandler), typeof(TransparentWindow), typeof(RecipeGridSelector),
+        typeof(MobileOfflineManager), typeof(TransparentWindow), typeof(RecipeGridSelector),
         typeof(SortingHandler), typeof(PondDetailManager), typeof(RiverDetailManager), typeof(CreatureSearchManager),
         typeof(TaskDragListHolder), typeof(PlantShakeRunner), typeof(FontManager), typeof(ManageTime),
         typeof(TreeAnimalHandler), typeof(ItemTracker),
@@ -58,13 +58,13 @@ public static class Program
         RunInitializers(RuntimeInitializeLoadType.AfterSceneLoad);
     }
 
-    /// <summary>The scene: the main camera and the event system, then one object for each scene-level class.</summary>
+    /// <summary>The scene: the main camera and the event system, then one object for each scene-level class, laid out by StartScene.</summary>
     static void LoadScene()
     {
         var camera = new GameObject("Main Camera") { tag = "MainCamera" };
         camera.AddComponent<Camera>();
         new GameObject("EventSystem").AddComponent<EventSystem>();
-        SceneBuilder.Create(SceneTypes);
+        SceneBuilder.Create(SceneTypes, StartScene.Layout);
         Debug.Log($"Scene loaded: {SceneTypes.Length} scene objects.");
     }
 

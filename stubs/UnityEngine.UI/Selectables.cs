@@ -40,7 +40,8 @@ namespace UnityEngine.UI
     {
         float m_Value;
         public float value { get => m_Value; set => m_Value = Mathf.Clamp01(value); }
-        public RectTransform handleRect { get; set; }
+        [SerializeField] RectTransform m_HandleRect;
+        public RectTransform handleRect { get => m_HandleRect; set => m_HandleRect = value; }
 
         public void SetValueWithoutNotify(float input) { m_Value = Mathf.Clamp01(input); }
     }

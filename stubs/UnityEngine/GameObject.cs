@@ -96,7 +96,7 @@ namespace UnityEngine
 
         public bool TryGetComponent<T>(out T component)
         {
-            component = GetComponent<T>();
+            component = Get(typeof(T), false) is T c ? c : default;
             return component != null;
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's JsonUtility and PlayerPrefs: JSON read by Unity's field rules (public or [SerializeField] instance fields; [Serializable] nested classes, lists and arrays; Unity's value types by their components) and preferences kept in memory.
+// Stand-in for the Unity engine's JsonUtility and PlayerPrefs: JSON read by Unity's field rules (public or [SerializeField] instance fields; [Serializable] nested classes, lists and arrays; Unity's value types by their components) and preferences kept in a file.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -91,11 +91,32 @@ namespace UnityEngine
         }
     }
 
+    // Kept as "key=value" lines in a file of the persistent data folder, so they last from one run to the next.
     public static class PlayerPrefs
     {
-        static readonly Dictionary<string, int> ints = new Dictionary<string, int>();
+        static string FilePath => System.IO.Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt");
 
-        public static int GetInt(string key) => ints.TryGetValue(key, out int v) ? v : 0;
-        public static void SetInt(string key, int value) => ints[key] = value;
+        static Dictionary<string, int> Read()
+        {
+            var ints = new Dictionary<string, int>();
+            if (System.IO.File.Exists(FilePath))
+                foreach (string line in System.IO.File.ReadAllLines(FilePath))
+                {
+                    int eq = line.LastIndexOf('=');
+                    if (eq > 0) ints[line.Substring(0, eq)] = int.Parse(line.Substring(eq + 1), CultureInfo.InvariantCulture);
+                }
+            return ints;
+        }
+
+        public static int GetInt(string key) => Read().TryGetValue(key, out int v) ? v : 0;
+
+        public static void SetInt(string key, int value)
+        {
+            var ints = Read();
+            ints[key] = value;
+            var lines = new List<string>();
+            foreach (var kv in ints) lines.Add(kv.Key + "=" + kv.Value.ToString(CultureInfo.InvariantCulture));
+            System.IO.File.WriteAllLines(FilePath, lines);
+        }
     }
 }

@@ -9,7 +9,8 @@ namespace UnityEngine
     /// Creates scene objects for game classes. Each serialized reference still null (public or [SerializeField]
     /// field of a UnityEngine.Object type) gets a blank placeholder, the scene's existing instance for a game
     /// MonoBehaviour type it already holds; null serialized lists, arrays and strings get empty ones.
-    /// A placeholder GameObject asked for a component or a child it lacks gains a blank one then and keeps it.
+    /// A reference the editor leaves None (hidden or read-only in the inspector, or cleared by the game) stays null. A placeholder GameObject asked for a component
+    /// or a child it lacks gains a blank one then and keeps it.
     /// </summary>
     public static class SceneBuilder
     {
@@ -17,7 +18,13 @@ namespace UnityEngine
         static readonly Dictionary<Type, Type> concrete = new Dictionary<Type, Type>();
 
         /// <summary>Creates one scene GameObject per component type; all are created and filled before any Awake runs.</summary>
-        public static GameObject[] Create(params Type[] componentTypes)
+        public static GameObject[] Create(params Type[] componentTypes) => Create(componentTypes, null);
+
+        /// <summary>
+        /// As Create, and layout then sets the scene's content, as a scene file does, before any Awake runs: the objects
+        /// it makes with Add are part of the scene and wake with it.
+        /// </summary>
+        public static GameObject[] Create(Type[] componentTypes, Action<GameObject[]> layout)
         {
             PlayerLoopRunner.EnsureContext();
             var objects = new GameObject[componentTypes.Length];
@@ -30,10 +37,25 @@ namespace UnityEngine
                 objects[i].Attach(components[i]);
             }
             foreach (var c in components) Fill(c);
+            var all = new List<GameObject>(objects);
+            laidOut = all;
+            try { layout?.Invoke(objects); }
+            finally { laidOut = null; }
             // The whole scene is active before the first Awake, as in Unity: an Awake finds every scene object.
-            foreach (var go in objects) go.activeSelfRaw = true;
-            foreach (var go in objects) PlayerLoopRunner.Activate(go);
+            foreach (var go in all) go.activeSelfRaw = true;
+            foreach (var go in all) PlayerLoopRunner.Activate(go);
             return objects;
+        }
+
+        static List<GameObject> laidOut;
+
+        /// <summary>A scene object holding a T, under parent if given; made by a layout, it wakes with the scene.</summary>
+        public static T Add<T>(string name, Transform parent = null) where T : Component
+        {
+            GameObject go = NewObject(name);
+            if (parent != null) go.transform.SetParent(parent);
+            else if (laidOut != null) { go.activeSelfRaw = false; laidOut.Add(go); }
+            return go.GetComponent<T>();
         }
 
         internal static bool IsSerialized(FieldInfo f)
@@ -42,6 +64,34 @@ namespace UnityEngine
             if (f.IsPublic) return true;
             foreach (var a in f.CustomAttributes) if (a.AttributeType.Name == "SerializeField") return true;
             return false;
+        }
+
+        // A reference the editor leaves None: one the inspector hides or shows read-only, or one the game's own code
+        // clears (its run-time state: a held animal, a hovered home, the building to place).
+        static bool RunTimeOnly(FieldInfo f)
+        {
+            foreach (var a in f.CustomAttributes) if (a.AttributeType.Name is "HideInInspector" or "ReadOnlyAttribute") return true;
+            return Cleared(f.Module).Contains(f);
+        }
+
+        static readonly Dictionary<Module, HashSet<FieldInfo>> cleared = new Dictionary<Module, HashSet<FieldInfo>>();
+
+        // The fields that some method of the module sets to null (IL: ldnull, stfld field).
+        static HashSet<FieldInfo> Cleared(Module module)
+        {
+            if (cleared.TryGetValue(module, out var set)) return set;
+            set = cleared[module] = new HashSet<FieldInfo>();
+            const BindingFlags all = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+            foreach (Type t in module.GetTypes())
+                foreach (MethodBase m in t.GetMethods(all))
+                {
+                    byte[] il = m.GetMethodBody()?.GetILAsByteArray();
+                    for (int i = 0; il != null && i + 6 <= il.Length; i++)
+                        if (il[i] == 0x14 && il[i + 1] == 0x7D)
+                            try { set.Add(module.ResolveField(BitConverter.ToInt32(il, i + 2), t.IsGenericType ? t.GetGenericArguments() : null, null)); }
+                            catch (ArgumentException) { }
+                }
+            return set;
         }
 
         // [Serializable] classes and UnityEvents are what Unity writes inside a scene object (never null there).
@@ -58,7 +108,7 @@ namespace UnityEngine
             {
                 for (Type t = type; t != null && t != typeof(object) && !PlayerLoopRunner.IsCoreType(t); t = t.BaseType)
                     foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                        if (IsSerialized(f) && f.GetValue(target) == null)
+                        if (IsSerialized(f) && f.GetValue(target) == null && !(typeof(Object).IsAssignableFrom(f.FieldType) && RunTimeOnly(f)))
                         {
                             object blank = Blank(f.FieldType, f.Name);
                             if (blank != null) f.SetValue(target, blank);

@@ -13,7 +13,6 @@ public class AmbientTests
     {
         Manager manager = GameScene.StartFarm(save =>
         {
-            Manager.instance.autoSaveFrequency = 600f; // the scene's autosave interval
             GameScene.PaintFarm(save, 2);
         });
         var crop = new PlantData { name = "Seed_Carrot", growthTimeInSeconds = 1000f };
@@ -118,7 +117,7 @@ public class AmbientTests
     [Fact]
     public void LeafParticlesDriftDownLandFadeAndAreParked()
     {
-        GameScene.Start();
+        GameScene.StartMenu(); // the menu's settings load parks every particle
         SettingsHolder.instance.particles = true;
         ParticleHandler handler = ParticleHandler.instance;
         var leaf = new GameObject("Leaf");
@@ -162,7 +161,7 @@ public class AmbientTests
     [Fact]
     public void SpritesGetOneUpsideDownHalfClearReflection()
     {
-        Manager manager = GameScene.StartFarm(save => Manager.instance.autoSaveFrequency = 600f);
+        Manager manager = GameScene.StartFarm();
         SpriteOverseer overseer = SpriteOverseer.instance;
         overseer.avoidLayer = 9; // the scene's layer for what is not mirrored
         var tree = new GameObject("Tree");

@@ -39,8 +39,6 @@ public class AnimalTests
         SaveManager sm = SaveManager.instance;
         sm.allAnimals.Add(Kind(product, produceTime));
         save.saveAnimalInfos.AddRange(animals);
-        sm.allTiles[0] = m.farm_Unwatered;
-        sm.allTiles[1] = m.farm_Watered;
         GameScene.PaintFarm(save, 3);
     }, storage: false);
 
@@ -164,7 +162,6 @@ public class AnimalTests
         GameObject prefab = SaveManager.instance.allAnimals[0].prefabAnimal;
         Animal first = UnityEngine.Object.Instantiate(prefab).GetComponent<Animal>();
         Animal second = UnityEngine.Object.Instantiate(prefab).GetComponent<Animal>();
-        m.animalNameMenuMain.gameObject.SetActive(false);
 
         m.RequestAnimalNamePopup(first);
         GameScene.Frames(30);

@@ -17,11 +17,7 @@ public class AudioTests
     static Manager Farm()
     {
         Manager.audioManagerSet = false;
-        return GameScene.StartFarm(save =>
-        {
-            // The scene's autosave interval: long, so no save runs by itself.
-            Manager.instance.autoSaveFrequency = 600f;
-        });
+        return GameScene.StartFarm();
     }
 
     [Fact]

@@ -51,15 +51,13 @@ public class BeehiveTests
         }
     }
 
-    /// <summary>Half-grown watered flowers of the given pollen on the farm tiles from (1,1) up but the hive's (3,3), and the map's cells painted on the debug tilemap the bees pick from.</summary>
+    /// <summary>Half-grown watered flowers of the given pollen on the farm tiles from (1,1) up but the hive's (3,3).</summary>
     static void FlowerBed(Manager manager, Manager.PollenType pollen)
     {
         var flower = new PlantData { name = "flower", pollenType = pollen, growthTimeInSeconds = 1000, growthSprites = new Sprite[4], growthSpriteLength = 4, waterAmount = 1 };
-        var cell = new UnityEngine.Tilemaps.Tile();
         for (int x = 0; x < 8; x++)
             for (int y = 0; y < 8; y++)
             {
-                manager.debugTilemap.SetTile(new Vector3Int(x, y, 0), cell);
                 if (x == 0 || y == 0 || (x == 3 && y == 3)) continue;
                 Manager.FarmTileData tile = manager.GetFarmTileAt(x, y);
                 manager.CreateGrownPlant(tile, flower, new Vector3(x + 0.5f, y + 0.5f), true, 0.02f, forceGrowthAmount: 0.5f);
@@ -235,19 +233,13 @@ static class SmallFarm
 {
     /// <summary>
     /// A farm of 8x8 owned dirt tiles from (0,0) loaded from its save, with the given gold and inventory stacks (seeds
-    /// also in the shop), after fill sets the save's other fields. The scene content its jobs read and the start's
-    /// scene doesn't give is set: the farm tile art, the first tutorial (planting ends it),
-    /// the notice list's four slots, and an autosave every 300 s (the scene's interval is blank: it saves every frame).
+    /// also in the shop), after fill sets the save's other fields.
     /// </summary>
     public static Manager Start(int gold = 0, Action<SaveManager.SaveObject> fill = null, params (Item item, int amount)[] inventory)
     {
         Manager manager = GameScene.StartFarm(save =>
         {
             fill?.Invoke(save);
-            SaveManager saveManager = SaveManager.instance;
-            saveManager.allTiles[0] = Manager.instance.farm_Unwatered;
-            saveManager.allTiles[1] = Manager.instance.farm_Watered;
-            saveManager.tutorials.Add(new SaveManager.Tutorials { data = new TutorialDetails() });
             foreach (var (item, amount) in inventory)
             {
                 SaveManager.allLoadedItemsFromResources.Add(item);
@@ -257,8 +249,6 @@ static class SmallFarm
             save.saveGoldAmount = gold;
             GameScene.PaintFarm(save, 8);
         });
-        PopupController.instance.spawnedPopups = new List<PopupController.Popup> { null, null, null, null };
-        manager.autoSaveFrequency = 300;
         return manager;
     }
 

@@ -13,7 +13,6 @@ public class BuildingTests
     static Manager FarmWithShopBuilding(string name, int cost, int gold, out BuildingData building, bool floor = false)
     {
         Manager manager = GameScene.StartFarm(save => { FarmSetup.Farm(save); save.saveGoldAmount = gold; });
-        FarmSetup.SceneContent();
         BuildingData data = building = floor ? FarmSetup.NewFloor(name, cost) : FarmSetup.NewBuilding(name, cost);
         manager.availableBuildingsForShop.Add(data);
         GameScene.RunUntil(FarmSetup.Done(manager.UpdateAndRefreshShopOptionsAsync()));
@@ -157,15 +156,12 @@ public class BuildingTests
         Manager manager = FarmWithShopBuilding("Bench", 40, 100, out BuildingData bench);
         GameScene.Click(2, 2);
         SpriteRenderer benchSprite = Tile(manager, 2, 2).buildRef.GetComponent<SpriteRenderer>();
-        SaveManager.instance.key_quickSort1.keycode = KeyCode.Alpha2;
-        SaveManager.instance.key_sortVisibilityToggle.keycode = KeyCode.V;
-
-        GameScene.Press(KeyCode.Alpha2);
+        GameScene.Press(SaveManager.instance.key_quickSort1.keycode);
         Assert.Equal(0.1f, benchSprite.color.a);
         Assert.Equal(1f, manager.flooringTilemap.color.a);
         Assert.Equal(0.1f, manager.buildingTilemap.color.a);
 
-        GameScene.Press(KeyCode.V);
+        GameScene.Press(SaveManager.instance.key_sortVisibilityToggle.keycode);
         Assert.Equal(1f, benchSprite.color.a);
         Assert.Equal(1f, manager.buildingTilemap.color.a);
     }
@@ -207,23 +203,7 @@ static class FarmSetup
     /// <summary>A save whose farm is a size x size square of owned grass at (0, 0).</summary>
     public static void Farm(SaveManager.SaveObject save, int size = 6)
     {
-        GameScene.PaintFarm(save, size, 3);
-    }
-
-    /// <summary>The scene's autosave interval (a save left running would outlast the test), the notices' four slots
-    /// as the scene wires them, and the pool dropped items come from, whose item prefab refers to its own object,
-    /// transform and sprite (as the editor's Autofill wires it).</summary>
-    public static void SceneContent()
-    {
-        Manager.instance.autoSaveFrequency = 300f;
-        PopupController.instance.spawnedPopups = new List<PopupController.Popup> { null, null, null, null };
-        ItemTracker tracker = GameScene.SceneObject<ItemTracker>();
-        var prefab = GameScene.Prefab("Item");
-        ItemRef itemRef = prefab.AddComponent<ItemRef>();
-        itemRef.obRef = prefab;
-        itemRef.transRef = prefab.transform;
-        itemRef.renderRef = prefab.AddComponent<SpriteRenderer>();
-        typeof(ItemTracker).GetField("emptyItemRef", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(tracker, itemRef);
+        GameScene.PaintFarm(save, size, 2);
     }
 
     public static async Task Done(Awaitable a) => await a;

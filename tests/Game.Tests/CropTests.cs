@@ -7,16 +7,17 @@ using Xunit;
 
 /// <summary>
 /// Test data for the crop, harvest and land tests: items, plants and a farm loaded from a save whose tiles are owned
-/// dirt or locked forest, some with crops, and the scene content the farm's code reads that no scene gives here: no
-/// held building, the notices' four slots, the tile list's dirt and forest entries, one tutorial, a
-/// possible weed, the autosave period and the tool keys.
+/// dirt or locked forest, some with crops.
 /// </summary>
 public static class CropFarm
 {
     /// <summary>A crop in the save: sown on watered dirt at (X, Y), grown for Growth seconds, with a weed if any.</summary>
     public readonly record struct Crop(int X, int Y, PlantData Plant, float Growth, PlantData Weed = null);
 
-    public const KeyCode SickleKey = KeyCode.R, AxeKey = KeyCode.T, AreaKey = KeyCode.G;
+    // The scene's tool keys.
+    public static KeyCode SickleKey => SaveManager.instance.key_sickleTool.keycode;
+    public static KeyCode AxeKey => SaveManager.instance.key_axeTool.keycode;
+    public static KeyCode AreaKey => SaveManager.instance.key_plantingMethod.keycode;
     static int plants;
     // Drop prefabs are scene objects, which a fresh scene clears: they are made when the farm starts.
     static readonly List<(PlantData plant, Item output)> drops = new();
@@ -68,23 +69,10 @@ public static class CropFarm
     {
         return GameScene.StartFarm(save =>
         {
-            Manager m = Manager.instance;
-            SaveManager sm = SaveManager.instance;
-            m.autoSaveFrequency = 300f;
             // No dew: DayNightHandler waters a random dry tile now and then, which would water the crops under test.
             typeof(DayNightHandler).GetField("waterTime", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(DayNightHandler.instance, float.MaxValue);
-            m.buildingToPlace = null;
-            PopupController.instance.spawnedPopups = new List<PopupController.Popup> { null, null, null, null };
             foreach (var (plant, output) in drops) plant.output_Main = Drop(output);
             drops.Clear();
-            sm.allTiles[0] = m.farm_Unwatered;
-            sm.allTiles[1] = m.farm_Watered;
-            sm.allTiles[3] = sm.forestTile = m.forestTile;
-            sm.tutorials.Add(new SaveManager.Tutorials { data = new TutorialDetails() });
-            sm.key_sickleTool.keycode = SickleKey;
-            sm.key_axeTool.keycode = AxeKey;
-            sm.key_plantingMethod.keycode = AreaKey;
-            m.allPossibleWeeds.Add(Plant("Weed", 10f, folder: "Weeds"));
             foreach (var (item, amount) in inventory ?? new (Item, int)[0])
             {
                 SaveManager.allLoadedItemsFromResources.Add(item);

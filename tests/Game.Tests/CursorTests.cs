@@ -22,11 +22,7 @@ public class CursorTests
         return texts;
     }
 
-    static Manager Farm() => GameScene.StartFarm(save =>
-    {
-        Manager.instance.autoSaveFrequency = 600f; // the scene's autosave interval
-        GameScene.PaintFarm(save, 4);
-    });
+    static Manager Farm() => GameScene.StartFarm(save => GameScene.PaintFarm(save, 4));
 
     // The menu with the scene's side bar where it sits at the start: hidden (so its slide-out, which closes
     // popups while it runs, ends at once).

@@ -94,7 +94,6 @@ public class DeliveryTests
         });
         DeliverUI slot = DeliveryHolder.instance.deliverySlots[0];
         DeliveryMan courier = Assert.Single(Couriers());
-        m.eggPopup.SetActive(false);
 
         GameScene.RunUntil(() => courier.arrived, 60);
         Assert.True(Vector2.Distance(courier.targetPos, courier.transform.position) < 0.001f);
@@ -112,7 +111,6 @@ public class DeliveryTests
     public void APlacedEggHatchesIntoTheChickWhichAsksForAName()
     {
         Manager m = Farm(1000, 1);
-        m.animalNameMenuMain.gameObject.SetActive(false);
         m.PurchaseAnimal(Chicken(hatchTime: 1f));
         HatchingScript egg = Couriers()[0].GetComponentInChildren<HatchingScript>();
 

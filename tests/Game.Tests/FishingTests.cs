@@ -16,24 +16,18 @@ public class FishingTests : IDisposable
     };
 
     /// <summary>
-    /// A farm where fishing is unlocked (goal "two" done), with the scene content the minigame reads: the pond's
-    /// level details with one fish (the catchable list as Start builds it from them), one boost game, the six
-    /// upgrade labels, the autosave period; the save's fishing upgrades and held fish are set by upgrades.
+    /// A farm where fishing is unlocked (goal "two" done), with the fish in the scene's level of its area (and in the
+    /// catchable list, as Start builds it from them) and one boost game; the save's fishing upgrades and held fish are
+    /// set by upgrades.
     /// </summary>
     static FishingMinigame StartFarm(FishData fish, int gold = 0, Action<SaveManager.SaveObject> upgrades = null)
     {
         GameScene.StartFarm(save =>
         {
             FishingMinigame game = FishingMinigame.instance;
-            Manager.instance.autoSaveFrequency = 300;
-            game.allLevelDetails.Add(new FishingLevelDetails { areaType = FishingAreaType.Pond, allPossibleFish = new List<FishData> { fish } });
+            game.allLevelDetails.Find(level => level.areaType == fish.fellaAreaType).allPossibleFish.Add(fish);
             game.allCatchableFish.Add(fish);
             game.boostGameObs.Add(GameScene.SceneObject<Image>().gameObject);
-            // Hidden in the scene: the bite notice and the fishing inventory and shop.
-            game.outsideGameNotification.SetActive(false);
-            game.inventoryMenu.gameObject.SetActive(false);
-            game.shopMenu.gameObject.SetActive(false);
-            for (int i = 0; i < 6; i++) game.upgradeTranslators.Add(GameScene.SceneObject<Translator>());
             save.convertedProgressGoalToNewSaveType = true;
             save.saveProgressIdsCompleted = new List<string> { "two" };
             save.saveGoldAmount = gold;
@@ -84,7 +78,6 @@ public class FishingTests : IDisposable
     public void AClickOnTheRiverOffTheFarmOpensRiverFishing()
     {
         FishingMinigame game = StartFarm(Fish("salmon", FishingAreaType.River));
-        game.allLevelDetails.Add(new FishingLevelDetails { areaType = FishingAreaType.River, allPossibleFish = new List<FishData>() });
         Manager.instance.riverTilemap.SetTile(new Vector3Int(-3, 1, 0), new UnityEngine.Tilemaps.Tile());
 
         GameScene.Click(-3, 1);

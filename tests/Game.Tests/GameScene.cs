@@ -16,9 +16,6 @@ public static class GameScene
         SaveFolder = Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", SaveFolder);
         Program.Start();
-        // The scene's weather check interval: blank here, it would roll the weather every frame.
-        typeof(Manager).GetField("weatherChangeCheckTimeInSeconds", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-            .SetValue(Manager.instance, 1000f);
         Frames(frames);
         return Manager.instance;
     }
@@ -40,20 +37,22 @@ public static class GameScene
     static void SetStatic(Type type, string name, object value) =>
         type.GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, value);
 
+    /// <summary>The start's scene until its main menu has loaded and its camera has come to rest on the menu forest.</summary>
+    public static Manager StartMenu()
+    {
+        Manager manager = Start();
+        RunUntil(() => SaveManager.doneWithInitialLoad, 300);
+        Frames(60);
+        return manager;
+    }
+
     /// <summary>
-    /// The scene with a farm loaded from a save in slot 0, as CloudTransitions.CloseMainMenu loads one, until the
-    /// game has started. The scene content the load reads and no scene file gives here is set first: the starter
-    /// worker, and the shop's four sell and buy amount buttons. The save's lists are empty unless fill sets them.
+    /// The scene with a farm loaded from a save in slot 0, as CloudTransitions.CloseMainMenu loads one once the menu is
+    /// up, until the game has started. The save's lists are empty unless fill sets them.
     /// </summary>
     public static Manager StartFarm(Action<SaveManager.SaveObject> fill = null)
     {
-        Manager manager = Start();
-        SceneObject<LittleGuy>().type = GuyType.Starter;
-        for (int i = 0; i < 4; i++)
-        {
-            manager.sellValueButtons.Add(SceneObject<Button>());
-            manager.buyValueButtons.Add(SceneObject<Button>());
-        }
+        Manager manager = StartMenu();
         var save = new SaveManager.SaveObject();
         foreach (var f in typeof(SaveManager.SaveObject).GetFields())
             if (f.GetValue(save) == null && f.FieldType != typeof(string))

@@ -6,22 +6,16 @@ public class InventoryTests
 {
     static List<LittleGuy.ItemHeld> Held(params Item[] items) => new List<Item>(items).ConvertAll(i => new LittleGuy.ItemHeld { item = i });
 
-    static Manager Farm()
-    {
-        Manager manager = GameScene.StartFarm();
-        FarmSetup.SceneContent();
-        return manager;
-    }
+    static Manager Farm() => GameScene.StartFarm();
 
     [Fact]
     public void InventoryKeyOpensTheInventoryShowingTheItemsGathered()
     {
         Manager manager = Farm();
         Item apple = FarmSetup.NewItem("apple");
-        SaveManager.instance.key_inventory.keycode = KeyCode.I;
         manager.AddItems(Held(apple, apple));
 
-        GameScene.Press(KeyCode.I);
+        GameScene.Press(SaveManager.instance.key_inventory.keycode);
 
         Assert.True(manager.openInventory);
         Assert.Equal(1f, manager.inventoryMain.GetComponent<CanvasGroup>().alpha);
@@ -92,17 +86,17 @@ public class InventoryTests
     public void AdjustKeyAndWheelSetTheSellAmountInTheInventoryAndTheBuyAmountInTheShop()
     {
         Manager manager = Farm();
-        SaveManager.instance.key_adjustMode.keycode = KeyCode.LeftShift;
+        KeyCode adjustKey = SaveManager.instance.key_adjustMode.keycode;
         int sell = manager.amountOfItemsToSell, buy = manager.amountOfItemsToBuy;
 
         manager.OpenInventory();
-        Input.SetKey(KeyCode.LeftShift, true);
+        Input.SetKey(adjustKey, true);
         Input.mouseScrollDelta = new Vector2(0f, 3f);
         GameScene.Frames(1);
         manager.OpenShopMenu();
         GameScene.Frames(1);
         Input.mouseScrollDelta = Vector2.zero;
-        Input.SetKey(KeyCode.LeftShift, false);
+        Input.SetKey(adjustKey, false);
 
         Assert.Equal(sell + 3, manager.amountOfItemsToSell);
         Assert.Equal(buy + 3, manager.amountOfItemsToBuy);
@@ -112,14 +106,14 @@ public class InventoryTests
     public void HideHudKeyFadesTheHudOutAndBackIn()
     {
         Manager manager = Farm();
-        SaveManager.instance.key_hideHud.keycode = KeyCode.H;
+        KeyCode hideKey = SaveManager.instance.key_hideHud.keycode;
 
-        GameScene.Press(KeyCode.H);
+        GameScene.Press(hideKey);
         GameScene.Frames(120);
         Assert.Equal(0f, manager.fadeOutGroup.alpha);
         Assert.False(manager.fadeOutGroup.blocksRaycasts);
 
-        GameScene.Press(KeyCode.H);
+        GameScene.Press(hideKey);
         GameScene.Frames(120);
         Assert.Equal(1f, manager.fadeOutGroup.alpha);
         Assert.True(manager.fadeOutGroup.blocksRaycasts);

@@ -7,29 +7,8 @@ using Xunit;
 /// <summary>Job 1: the start (main menu with its forest, save-slot cards), continuing a farm, going back to the menu.</summary>
 public class JobStartMenuTests
 {
-    /// <summary>
-    /// The scene up to its first frame, with the scene content the menu start reads: the main menu's painted
-    /// tilemap (a strip of forest tiles), the six forest tree kinds the menu forest draws from, and the four
-    /// mute-on-unfocus buttons the menu file's settings are shown on.
-    /// </summary>
-    internal static Manager StartMenu()
-    {
-        Manager manager = GameScene.Start(0);
-        MenuSceneContent(manager);
-        return manager;
-    }
-
-    static void MenuSceneContent(Manager manager)
-    {
-        manager.audioMuteButtons = new List<UnityEngine.UI.Image>();
-        for (int i = 0; i < 4; i++) manager.audioMuteButtons.Add(GameScene.SceneObject<UnityEngine.UI.Image>());
-        for (int x = 0; x < 6; x++)
-            for (int y = 0; y < 3; y++)
-                manager.mainMenuTilemap.SetTile(new Vector3Int(x, y, 0), manager.forestTile);
-        manager.forestPlants = new List<PlantData>();
-        for (int i = 0; i < 6; i++)
-            manager.forestPlants.Add(new PlantData { growthTimeInSeconds = 10, growthSprites = new Sprite[4], growthSpriteLength = 4, forest = true });
-    }
+    /// <summary>The start's scene up to its first frame.</summary>
+    internal static Manager StartMenu() => GameScene.Start(0);
 
     static string CardText(GameObject card, string path) => card.transform.Find(path).GetComponent<TMP_Text>().text;
 
@@ -41,7 +20,7 @@ public class JobStartMenuTests
 
         Assert.True(manager.displayingMainMenu);
         Assert.True(manager.menuForestSetup);
-        Assert.Equal(new Vector3(3, 1, 0), manager.treeMenuCenter);
+        Assert.Equal(new Vector3(-9, 1, 0), manager.treeMenuCenter); // the middle of the scene's forest strip
         Assert.True(manager.menuTreeHolder.childCount > 0);
         Assert.Equal(50, Application.targetFrameRate);   // the third rate, forced without a save
         Assert.False(SplashScreenHandler.firstLoadHold);
@@ -53,9 +32,7 @@ public class JobStartMenuTests
     public void SaveSlotCardsShowEachSlotsFile()
     {
         Manager manager = StartMenu();
-        var cards = new List<GameObject>();
-        for (int i = 0; i < 3; i++) cards.Add(GameScene.SceneObject<UnityEngine.UI.Image>().gameObject);
-        Object.FindAnyObjectByType<SaveManager>().saveSlotsRef = cards;
+        List<GameObject> cards = Object.FindAnyObjectByType<SaveManager>().saveSlotsRef;
         var seeds = new List<Item>();
         for (int i = 0; i < 4; i++) seeds.Add(GameScene.NewItem("seed" + i));
         Journal.instance.allPlantSeeds = seeds;
@@ -89,7 +66,6 @@ public class JobStartMenuTests
     public void ContinueLoadsTheSlotBehindTheCloudsAndBackToMenuSavesAndReloads()
     {
         Manager manager = StartMenu();
-        SaveLoadTests.FarmSceneContent(manager);
         SaveLoadTests.WriteSave(0, save => save.saveGoldAmount = 75);
         GameScene.RunUntil(() => SaveManager.doneWithInitialLoad, 300);
         CloudTransitions clouds = CloudTransitions.instance;
@@ -116,7 +92,6 @@ public class JobStartMenuTests
         Assert.True(File.Exists(Path.Combine(GameScene.SaveFolder, "main_gamesavefileEn.dat")));
         // The reloaded scene opens on the menu again.
         Manager reloaded = Manager.instance;
-        MenuSceneContent(reloaded);
         GameScene.Frames(5);
         Assert.True(reloaded.menuForestSetup);
         Assert.False(reloaded.Started);
@@ -127,9 +102,6 @@ public class JobStartMenuTests
     {
         Manager manager = StartMenu();
         GameScene.RunUntil(() => SaveManager.doneWithInitialLoad, 300);
-        // The scene's menu panels start hidden.
-        foreach (RectTransform panel in new[] { manager.controlsMenuMain, manager.settingsMenuMain, manager.exitMenuMain, manager.saveResetConfirmMenuMain, manager.otherMenuMain, manager.deleteSavesMenuMain, manager.saveSlotsMenuMain })
-            panel.gameObject.SetActive(false);
         manager.Settings_CloseSaveSlots();
         Assert.True(manager.saveSlotsMenuActive);
 

@@ -23,7 +23,7 @@ public class JournalTests : IDisposable
 
     /// <summary>
     /// A farm whose journal has the scene content it reads: the achievements (Resources "Achievements"), the tracked
-    /// sold-items stat, the item notices' four slots, the autosave period, the helper tab it clones and
+    /// sold-items stat, the helper tab it clones and
     /// a plants and an achievements tab. The achievements are unregistered afterwards. The journal is then started
     /// as the world build would start it (Manager.InitializeGameWorldAsync, which nothing in this tree calls).
     /// </summary>
@@ -34,8 +34,6 @@ public class JournalTests : IDisposable
         {
             Manager manager = GameScene.StartFarm(save =>
             {
-                PopupController.instance.spawnedPopups = new List<PopupController.Popup> { null, null, null, null };
-                Manager.instance.autoSaveFrequency = 300;
                 Journal.instance.guySelectorObs = new List<Journal.GuyInfo> { new Journal.GuyInfo { tab = GameScene.SceneObject<Image>().transform } };
                 Journal.instance.tabs = new List<Journal.JournalTab> { Tab(Journal.tabNames.Plant), Tab(Journal.tabNames.Achievement) };
                 SaveManager.instance.achievementStatsToTrack = new List<SaveManager.AchieveStat> { new SaveManager.AchieveStat { statToTrack = AchievementStat.itemsSold } };
@@ -120,15 +118,12 @@ public class JournalTests : IDisposable
     [Fact]
     public void JournalKeyOpensTheFirstTabAndTheAchievementTabChecksAtOnce()
     {
-        Manager manager = StartFarm(new[] { Achieve("seller", 3) }, save =>
-        {
-            SaveManager.instance.key_journal.keycode = KeyCode.J;
-            Manager.instance.journalMenuMain.gameObject.SetActive(false); // closed in the scene
-        });
+        Manager manager = StartFarm(new[] { Achieve("seller", 3) });
         Journal journal = Journal.instance;
-        Input.SetKey(KeyCode.J, true);
+        KeyCode journalKey = SaveManager.instance.key_journal.keycode;
+        Input.SetKey(journalKey, true);
         GameScene.Frames(3);
-        Input.SetKey(KeyCode.J, false);
+        Input.SetKey(journalKey, false);
         Assert.True(Journal.journalOpen);
         Assert.Equal(0, journal.selectedTab);
         Assert.True(journal.tabs[0].mainObj.activeSelf);

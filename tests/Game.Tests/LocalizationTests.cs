@@ -8,11 +8,6 @@ using Xunit;
 /// <summary>Job 28: localization (LanguageHandler lookup and fallback, Translator labels, the language from the system).</summary>
 public class LocalizationTests
 {
-    public LocalizationTests()
-    {
-        PlayerPrefs.SetInt("language", 0);
-    }
-
     static TMP_Text Label(string baseKey, string partTwoKey)
     {
         var go = new GameObject("Label");
@@ -47,7 +42,6 @@ public class LocalizationTests
         finally
         {
             File.Delete(german);
-            PlayerPrefs.SetInt("language", 0);
         }
     }
 
@@ -69,23 +63,23 @@ public class LocalizationTests
         finally
         {
             CultureInfo.CurrentUICulture = before;
-            PlayerPrefs.SetInt("language", 0);
         }
     }
 
     [Fact]
-    public void TheChosenLanguageIsAppliedWhenTheFarmStarts()
+    public void TheLanguageChosenInOneRunIsAppliedWhenTheFarmStartsInTheNext()
     {
-        PlayerPrefs.SetInt("language", (int)LanguageType.French);
-        try
-        {
-            SaveLoadTests.Farm();
-            GameScene.Frames(5);
-            Assert.Equal(LanguageType.French, LanguageHandler.Instance.CurrentLanguageType);
-        }
-        finally
-        {
-            PlayerPrefs.SetInt("language", 0);
-        }
+        GameScene.Start();
+        LanguageHandler.Instance.ChangeLanguage((int)LanguageType.French);
+        SaveLoadTests.WriteSave(0, null);
+
+        GameScene.FreshProcess(); // the next run, on the same save folder
+        Program.Start();
+        GameScene.Frames(5);
+        GameScene.RunUntil(SaveManager.instance.Load(0));
+        GameScene.RunUntil(() => Manager.instance.Started);
+        GameScene.Frames(5);
+
+        Assert.Equal(LanguageType.French, LanguageHandler.Instance.CurrentLanguageType);
     }
 }

@@ -17,11 +17,9 @@ public class OutOfTreeTests
         foreach (var c in creatures) Resources.Register("Creatures", c);
     }
 
-    // A 4x4 farm of dry dirt; the scene's weather and autosave intervals are long, so neither runs during the test
-    // (and no save is left running from an earlier test's scene).
+    // A 4x4 farm of dry dirt.
     static Manager Farm(System.Action<SaveManager.SaveObject> fill = null) => GameScene.StartFarm(save =>
     {
-        Manager.instance.autoSaveFrequency = 600f;
         GameScene.PaintFarm(save, 4);
         fill?.Invoke(save);
     });
@@ -220,7 +218,6 @@ public class OutOfTreeTests
         egg.transform.position = new Vector3(2, 1, 0);
         var hatching = egg.AddComponent<HatchingScript>();
         hatching.SetStart(1f, duck); // as the delivery sets it up
-        manager.animalNameMenuMain.gameObject.SetActive(false); // the naming popup is closed
 
         GameScene.Frames(100); // not placed yet: it waits
         Assert.True(egg != null);
@@ -237,19 +234,15 @@ public class OutOfTreeTests
     public void MoveKeysPanTheCameraWithinItsBoundsAndTheWheelZoomsWithinItsRange()
     {
         Manager manager = Farm();
-        Transform camera = Manager.mainCamera.transform;
-        manager.cameraTransform = camera; // the scene's camera rig
-        manager.cameraMoveSpeed = 5f;
-        manager.cameraClampX = new Vector2(-3f, 3f);
-        manager.cameraClampY = new Vector2(-3f, 3f);
+        Transform camera = manager.cameraTransform;
         manager.zoomSpeed = 1f;
-        camera.position = new Vector3(0, 0, -10);
+        camera.position = new Vector3(8, 8, -10);
 
         Input.SetAxisRaw("Horizontal", 1f);
-        GameScene.Frames(10); // 0.2 s at 5 a second
-        Assert.Equal(1f, camera.position.x, 3);
+        GameScene.Frames(10); // 0.2 s
+        Assert.Equal(8f + manager.cameraMoveSpeed * 0.2f, camera.position.x, 3);
         GameScene.Frames(50);
-        Assert.Equal(3f, camera.position.x, 3); // held at the edge
+        Assert.Equal(manager.cameraClampX.y, camera.position.x, 3); // held at the edge
         Input.SetAxisRaw("Horizontal", 0f);
 
         Manager.mainCamera.orthographicSize = 6f;

@@ -17,7 +17,6 @@ public class ProductionTests
     static Manager Farm()
     {
         Manager manager = GameScene.StartFarm();
-        manager.autoSaveFrequency = 300;
         CookingPot.allItemsWithRecipesOfThisType = null;
         Oven.allItemsWithRecipesOfThisType = null;
         JuiceBarrel.allItemsWithRecipesOfThisType = null;

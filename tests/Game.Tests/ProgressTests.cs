@@ -40,7 +40,6 @@ public class ProgressTests : System.IDisposable
         return GameScene.StartFarm(save =>
         {
             Manager m = Manager.instance;
-            m.autoSaveFrequency = 300;
             m.allProgressDatasNew = goals;
             m.progressRefHolder.requirements = new List<ProgressRefHolder.Slot> { Slot(), Slot() };
             m.progressRefHolder.rewards = new List<ProgressRefHolder.Slot> { Slot(), Slot() };
@@ -121,23 +120,20 @@ public class ProgressTests : System.IDisposable
     [Fact]
     public void ProgressKeyTogglesThePanel()
     {
-        Manager manager = GameScene.StartFarm(save =>
-        {
-            SaveManager.instance.key_progressGoal.keycode = KeyCode.G;
-            Manager.instance.autoSaveFrequency = 300;
-        });
+        Manager manager = GameScene.StartFarm();
         Transform panel = manager.progressRefHolder.transform;
+        KeyCode progressKey = SaveManager.instance.key_progressGoal.keycode;
 
-        Input.SetKey(KeyCode.G, true);
+        Input.SetKey(progressKey, true);
         GameScene.Frames(30);
-        Input.SetKey(KeyCode.G, false);
+        Input.SetKey(progressKey, false);
         Assert.Equal(-327f, panel.localPosition.x);
         Assert.True(manager.hasEverOpenedProgressButton);
         Assert.False(manager.shimmerProgress.activeSelf);
 
-        Input.SetKey(KeyCode.G, true);
+        Input.SetKey(progressKey, true);
         GameScene.Frames(30);
-        Input.SetKey(KeyCode.G, false);
+        Input.SetKey(progressKey, false);
         Assert.Equal(0f, panel.localPosition.x);
     }
 }

@@ -36,9 +36,6 @@ public class RecipeBookTests
         Manager manager = GameScene.StartFarm(save =>
         {
             RecipeBookHandler.allItemsWithRecipesOfThisType = null; // the static list is built once per run
-            SaveManager.instance.key_recipe.keycode = KeyCode.R;
-            Manager.instance.recipeMenuMain.gameObject.SetActive(false); // closed in the scene
-            Manager.instance.autoSaveFrequency = 300;
             SaveManager.allLoadedItemsFromResources.AddRange(new[] { wheat, egg, flour, bread, cake });
         });
         GameScene.RunUntil(Done(RecipeBookHandler.instance.UpdateAllRecipesForNewUnlocksAsync()));
@@ -61,9 +58,9 @@ public class RecipeBookTests
         Assert.Same(wheat, Of(flour).requiredItem);
         Assert.Same(mill, Of(flour).buildingThatMakesItem);
 
-        Input.SetKey(KeyCode.R, true);
+        Input.SetKey(SaveManager.instance.key_recipe.keycode, true);
         GameScene.Frames(2);
-        Input.SetKey(KeyCode.R, false);
+        Input.SetKey(SaveManager.instance.key_recipe.keycode, false);
         Assert.True(manager.recipeMenuActive);
         Assert.True(Shown(flour) && Shown(bread) && Shown(cake));
 

@@ -24,30 +24,14 @@ public class SaveLoadTests
         return save;
     }
 
-    /// <summary>
-    /// The scene with the content the farm load reads (as GameScene.StartFarm sets it: starter worker, shop
-    /// amount buttons) and the scene's autosave period (a blank 0 would save every frame); then write puts the
-    /// slot's file(s) in the save folder, and the farm in the slot is loaded as CloudTransitions does.
-    /// </summary>
+    /// <summary>The start's scene up to its main menu; then write puts the slot's file(s) in the save folder, and the farm in the slot is loaded as CloudTransitions does.</summary>
     internal static Manager LoadFarm(int slot, Action write)
     {
-        Manager manager = GameScene.Start();
-        FarmSceneContent(manager);
+        Manager manager = GameScene.StartMenu();
         write();
         GameScene.RunUntil(SaveManager.instance.Load(slot));
         GameScene.RunUntil(() => manager.Started);
         return manager;
-    }
-
-    internal static void FarmSceneContent(Manager manager)
-    {
-        GameScene.SceneObject<LittleGuy>().type = GuyType.Starter;
-        for (int i = 0; i < 4; i++)
-        {
-            manager.sellValueButtons.Add(GameScene.SceneObject<Button>());
-            manager.buyValueButtons.Add(GameScene.SceneObject<Button>());
-        }
-        manager.autoSaveFrequency = 300;
     }
 
     /// <summary>A farm loaded from slot 0, its save filled by fill.</summary>

@@ -58,7 +58,7 @@ public class SettingsTests
     {
         Manager manager = JobStartMenuTests.StartMenu();
         SaveManager saveManager = Object.FindAnyObjectByType<SaveManager>();
-        saveManager.key_shop.keycode = KeyCode.B;
+        KeyCode shopKey = saveManager.key_shop.keycode;
         var save = SaveLoadTests.NewSave(s =>
         {
             s.saveMasterVol = -20f;       // decibels from older files: 0.1
@@ -84,7 +84,7 @@ public class SettingsTests
         Assert.Equal(1f, audio.weatherVol);
         Assert.Equal(KeyCode.Alpha7, saveManager.key_inventory.keycode);
         Assert.Equal("7", saveManager.key_inventory.KeyName);
-        Assert.Equal(KeyCode.B, saveManager.key_shop.keycode);
+        Assert.Equal(shopKey, saveManager.key_shop.keycode);
         Assert.True(SettingsHolder.instance.wind);
         Assert.Equal(SettingsHolder.QualityLevel.High, SettingsHolder.instance.waterQuality);
         Assert.Equal(40, Application.targetFrameRate);

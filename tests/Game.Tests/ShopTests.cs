@@ -8,7 +8,6 @@ public class ShopTests
     static Manager FarmWithShopItem(Item item, int gold)
     {
         Manager manager = GameScene.StartFarm(save => save.saveGoldAmount = gold);
-        FarmSetup.SceneContent();
         manager.availableItemsForShop.Add(item);
         GameScene.RunUntil(FarmSetup.Done(manager.UpdateAndRefreshShopOptionsAsync()));
         return manager;
@@ -23,9 +22,7 @@ public class ShopTests
     {
         Item carrot = FarmSetup.NewItem("carrot", cost: 30);
         Manager manager = FarmWithShopItem(carrot, 100);
-        SaveManager.instance.key_shop.keycode = KeyCode.B;
-
-        GameScene.Press(KeyCode.B);
+        GameScene.Press(SaveManager.instance.key_shop.keycode);
         Assert.True(manager.openShopMenu);
         Slot(manager, carrot).slotRef.GetComponent<Button>().onClick.Invoke();
         GameScene.Frames(2);
@@ -75,7 +72,6 @@ public class ShopTests
         jam.setValueViaItem = setValue;
         jam.itemSetValue = 11;
         Manager manager = GameScene.StartFarm(save => save.saveGoldAmount = 10);
-        FarmSetup.SceneContent();
         manager.AddItems(new System.Collections.Generic.List<LittleGuy.ItemHeld> { new LittleGuy.ItemHeld { item = jam } }, true, 5);
         manager.ChangeAmountToSell(amount - manager.amountOfItemsToSell);
 

@@ -7,18 +7,14 @@ public class TutorialTests : System.IDisposable
     // The hint and seed popup flags are static and outlive the scene.
     public void Dispose() => Manager.tutorial_buildMoveDone = Manager.seedTutorialPart1 = Manager.seedTutorialPart2 = false;
 
-    // The scene's tutorial list (set in the inspector in the game) with its first tutorial, the start tutorial,
-    // and the scene's autosave period.
+    // The scene's first tutorial, the start tutorial, with its text.
     static Manager StartFarmWithFirstTutorial(bool savedFinished = false, bool forced = false)
     {
         return GameScene.StartFarm(save =>
         {
-            Manager.instance.autoSaveFrequency = 300;
-            TutorialHandler.instance.activeTut = null; // unset in the scene
             TutorialDetails first = TutorialHandler.instance.startTutorial;
             first.textToDisplay = "Plant a seed";
             first.forcedOnScreen = forced;
-            SaveManager.instance.tutorials = new List<SaveManager.Tutorials> { new SaveManager.Tutorials { data = first } };
             save.saveTutorialsCompleteList = new List<bool> { savedFinished };
         });
     }
@@ -74,8 +70,7 @@ public class TutorialTests : System.IDisposable
     [Fact]
     public void HintPopupHiddenOnceNeverShowsAgain()
     {
-        Manager manager = GameScene.StartFarm(save => Manager.instance.autoSaveFrequency = 300);
-        manager.tut_BuildMoveOb.SetActive(false); // hidden in the scene
+        Manager manager = GameScene.StartFarm();
         manager.Enable_Tutorial_BuildMove(true);
         Assert.True(manager.tut_BuildMoveOb.activeSelf);
 
@@ -89,7 +84,7 @@ public class TutorialTests : System.IDisposable
     [Fact]
     public void SeedPopupShowsPartTwoOnceTheSeedRunsOut()
     {
-        Manager manager = GameScene.StartFarm(save => Manager.instance.autoSaveFrequency = 300);
+        Manager manager = GameScene.StartFarm();
         manager.SeedPopupTutorial();
         Assert.True(manager.SeedTutorial_Popup.activeSelf);
         Assert.Equal("tutorial.seed.part1", manager.SeedTutorial_MainText.storeBaseKey);

@@ -9,17 +9,9 @@ public class WeatherTests
 {
     const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
 
-    // A farm of 4x4 unwatered dirt tiles; the weather check and autosave intervals are the scene's (set long, so only
-    // the test changes the weather, and no save runs).
-    static Manager DirtFarm()
-    {
-        Manager manager = GameScene.StartFarm(save =>
-        {
-            Manager.instance.autoSaveFrequency = 600f;
-            GameScene.PaintFarm(save, 4);
-        });
-        return manager;
-    }
+    // A farm of 4x4 unwatered dirt tiles; the scene's weather check interval is longer than a test, so only the test
+    // changes the weather.
+    static Manager DirtFarm() => GameScene.StartFarm(save => GameScene.PaintFarm(save, 4));
 
     static int Watered(Manager manager)
     {

@@ -23,11 +23,7 @@ public static class FarmHands
         return ob;
     }
 
-    /// <summary>
-    /// A farm whose save holds the starter worker (at the origin) and whose scene holds a storage at (3, 0). The
-    /// worker prefab's own rigidbody and animator controller, the item pool's item prefab and the four notice
-    /// slots are the scene content set here; autosave waits 5 minutes, as a player's setting does.
-    /// </summary>
+    /// <summary>A farm whose save holds the starter worker (at the origin) and whose scene holds a storage at (3, 0).</summary>
     public static Manager Farm(Action<SaveManager.SaveObject> fill = null, SaveManager.SaveLittleGuyInfo guy = null, bool storage = true)
     {
         Manager m = GameScene.StartFarm(save =>
@@ -41,22 +37,6 @@ public static class FarmHands
             save.saveLittleGuysList.Add(guy ?? new SaveManager.SaveLittleGuyInfo { type = GuyType.Starter, guyName = "Pip" });
             fill?.Invoke(save);
         });
-        m.autoSaveFrequency = 300;
-        foreach (LittleGuy g in m.littleGuys)
-        {
-            GameScene.SetField(g, "rb2D", g.GetComponent<Rigidbody2D>());
-            g.anim.runtimeAnimatorController = new RuntimeAnimatorController();
-        }
-        var itemPrefab = new GameObject("item");
-        itemPrefab.SetActive(false);
-        var itemRef = itemPrefab.AddComponent<ItemRef>();
-        itemRef.obRef = itemPrefab;
-        itemRef.transRef = itemPrefab.transform;
-        itemRef.renderRef = itemPrefab.AddComponent<SpriteRenderer>();
-        var pool = new GameObject("items").AddComponent<ItemTracker>();
-        GameScene.SetField(pool, "emptyItemRef", itemRef);
-        pool.itemHolder = pool.transform;
-        PopupController.instance.spawnedPopups.AddRange(new PopupController.Popup[4]);
         return m;
     }
 
@@ -218,7 +198,7 @@ public class WorkerTests
     {
         Manager m = FarmHands.Farm();
         LittleGuy guy = m.littleGuys[0];
-        KeyCode buildKey = SaveManager.instance.key_buildingMode.keycode = KeyCode.B;
+        KeyCode buildKey = SaveManager.instance.key_buildingMode.keycode;
 
         m.SelectLittleGuyNameInput();
         Input.SetKey(buildKey, true);

@@ -1,0 +1,131 @@
+// The start's scene: the settings and layout that the game's code reads from its scene, in their plainest working
+// form, set as a scene file sets them, before any Awake. Everything else a scene object references stays a blank
+// placeholder (stubs/UnityEngine/SceneBuilder.cs). Game data (items, plants, buildings, fish, ...) is not here.
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Tilemaps;
+using UnityEngine.UI;
+
+public static class StartScene
+{
+    /// <summary>The map: the cells from (0, 0) to (MapSize - 1, MapSize - 1).</summary>
+    public const int MapSize = 16;
+
+    /// <summary>The default key of each of SaveManager's hot keys (its field name without "key_").</summary>
+    public static readonly Dictionary<string, KeyCode> Keys = new Dictionary<string, KeyCode>
+    {
+        ["inventory"] = KeyCode.I, ["littleGuy"] = KeyCode.L, ["shop"] = KeyCode.P, ["plantingMethod"] = KeyCode.G,
+        ["buildingMode"] = KeyCode.B, ["destructionMode"] = KeyCode.X, ["sortVisibilityToggle"] = KeyCode.V,
+        ["progressGoal"] = KeyCode.O, ["hideHud"] = KeyCode.H, ["highlightGuys"] = KeyCode.Tab,
+        ["seedNext"] = KeyCode.E, ["seedPrevious"] = KeyCode.Q, ["quickSort0"] = KeyCode.Alpha1,
+        ["quickSort1"] = KeyCode.Alpha2, ["quickSort2"] = KeyCode.Alpha3, ["adjustMode"] = KeyCode.LeftShift,
+        ["animal"] = KeyCode.N, ["sickleTool"] = KeyCode.R, ["axeTool"] = KeyCode.T, ["journal"] = KeyCode.J,
+        ["recipe"] = KeyCode.K,
+    };
+
+    // The weed asset, under Resources "Weeds" as the save's loader finds weeds by name.
+    static readonly PlantData weed = NewPlant("Weed", false);
+
+    static StartScene() => Resources.Register("Weeds", weed);
+
+    static PlantData NewPlant(string name, bool forest) => new PlantData
+    {
+        name = name, growthTimeInSeconds = 10, growthSprites = new[] { new Sprite(), new Sprite(), new Sprite(), new Sprite() },
+        growthSpriteLength = 4, forest = forest,
+    };
+
+    /// <summary>Sets the content of the scene's objects (those of Program.SceneTypes, in order).</summary>
+    public static void Layout(GameObject[] objects)
+    {
+        Manager manager = Of<Manager>(objects);
+        SaveManager saveManager = Of<SaveManager>(objects);
+        manager.gameObject.AddComponent<LanguageHandler>();
+
+        // Timers and ranges.
+        manager.autoSaveFrequency = 300f;
+        Set(manager, "weatherChangeCheckTimeInSeconds", 120f);
+        Set(manager, "maxSortGroup", 2);
+        manager.cameraTransform = Camera.main.transform;
+        manager.cameraMoveSpeed = 10f;
+        manager.cameraClampX = manager.cameraClampY = new Vector2(0f, MapSize);
+        AudioManager audio = Of<AudioManager>(objects);
+        audio.masterVol = audio.musicVol = audio.sfxVol = audio.weatherVol = 1f;
+
+        // The main menu: its forest strip (6 x 3 cells left of the map) and the six tree kinds it draws from, the mute
+        // buttons, the save-slot cards, and the menu panels, hidden until opened.
+        for (int x = -12; x < -6; x++)
+            for (int y = 0; y < 3; y++)
+                manager.mainMenuTilemap.SetTile(new Vector3Int(x, y, 0), manager.forestTile);
+        manager.forestPlants = new List<PlantData>();
+        for (int i = 0; i < 6; i++) manager.forestPlants.Add(NewPlant("Forest tree " + i, true));
+        for (int i = 0; i < 4; i++) manager.audioMuteButtons.Add(SceneBuilder.Add<Image>("Mute button " + i));
+        for (int i = 0; i < 3; i++) saveManager.saveSlotsRef.Add(SceneBuilder.Add<Image>("Save slot " + i).gameObject);
+        foreach (RectTransform panel in new[]
+        {
+            manager.controlsMenuMain, manager.settingsMenuMain, manager.exitMenuMain, manager.saveResetConfirmMenuMain,
+            manager.otherMenuMain, manager.deleteSavesMenuMain, manager.saveSlotsMenuMain, manager.pauseMenuMain,
+            manager.creditsMenuMain, manager.journalMenuMain, manager.recipeMenuMain, manager.animalNameMenuMain,
+        })
+            panel.gameObject.SetActive(false);
+
+        // Key bindings.
+        foreach (var key in Keys)
+        {
+            var hotKey = (HotKey)typeof(SaveManager).GetField("key_" + key.Key).GetValue(saveManager);
+            hotKey.keycode = key.Value;
+            hotKey.KeyName = key.Value.ToString();
+        }
+
+        // The farm: the starter worker the load clones, the shop's amount buttons and tab badges, the notices' slots,
+        // the farm tiles of the save's tile list, the first tutorial (the start tutorial), the map's area, the weeds.
+        LittleGuy starter = SceneBuilder.Add<LittleGuy>("Starter");
+        starter.type = GuyType.Starter;
+        starter.anim.runtimeAnimatorController = new RuntimeAnimatorController();
+        for (int i = 0; i < 4; i++)
+        {
+            manager.sellValueButtons.Add(SceneBuilder.Add<Button>("Sell amount " + i));
+            manager.buyValueButtons.Add(SceneBuilder.Add<Button>("Buy amount " + i));
+            manager.shopTabNotifs.Add(new Manager.ShopTabNotifs
+            {
+                notifRef = SceneBuilder.Add<RectTransform>("Shop tab badge " + i),
+                notifTextAmount = SceneBuilder.Add<TextMeshProUGUI>("Shop tab badge text " + i),
+            });
+        }
+        Of<PopupController>(objects).spawnedPopups.AddRange(new PopupController.Popup[4]);
+        manager.eggPopup.SetActive(false);
+        manager.tut_BuildMoveOb.SetActive(false);
+        saveManager.allTiles[0] = manager.farm_Unwatered;
+        saveManager.allTiles[1] = manager.farm_Watered;
+        saveManager.allTiles[3] = saveManager.forestTile = manager.forestTile;
+        saveManager.tutorials.Add(new SaveManager.Tutorials { data = Of<TutorialHandler>(objects).startTutorial });
+        var cell = new Tile();
+        for (int x = 0; x < MapSize; x++)
+            for (int y = 0; y < MapSize; y++)
+                manager.debugTilemap.SetTile(new Vector3Int(x, y, 0), cell);
+        manager.allPossibleWeeds.Add(weed);
+        // The pool dropped items come from: its item prefab refers to its own object, transform and sprite (as the
+        // editor's OnValidate and Autofill fill them).
+        ItemTracker pool = Of<ItemTracker>(objects);
+        var item = (ItemRef)typeof(ItemTracker).GetField("emptyItemRef", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(pool);
+        item.obRef = item.gameObject;
+        item.transRef = item.transform;
+        item.renderRef = item.GetComponent<SpriteRenderer>();
+
+        // Fishing: the pond's and the river's levels (their fish are game data), the six upgrade labels, and the
+        // bite notice, inventory and shop, hidden until opened.
+        FishingMinigame fishing = Of<FishingMinigame>(objects);
+        foreach (FishingAreaType area in new[] { FishingAreaType.Pond, FishingAreaType.River })
+            fishing.allLevelDetails.Add(new FishingLevelDetails { name = area + " fishing", areaType = area });
+        for (int i = 0; i < 6; i++) fishing.upgradeTranslators.Add(SceneBuilder.Add<Translator>("Fishing upgrade " + i));
+        fishing.outsideGameNotification.SetActive(false);
+        fishing.inventoryMenu.gameObject.SetActive(false);
+        fishing.shopMenu.gameObject.SetActive(false);
+    }
+
+    static T Of<T>(GameObject[] objects) where T : Component =>
+        System.Array.Find(objects, o => o.TryGetComponent(out T _)).GetComponent<T>();
+
+    static void Set(object target, string field, object value) =>
+        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+}
