@@ -259,6 +259,11 @@ public partial class SaveManager : MonoBehaviour {
             savekey_quickSort0 = (int) key_quickSort0.keycode,
             savekey_quickSort1 = (int) key_quickSort1.keycode,
             savekey_quickSort2 = (int) key_quickSort2.keycode,
+            savekey_adjustMode = (int) key_adjustMode.keycode,
+            savekey_animal = (int) key_animal.keycode,
+            savekey_axetool = (int) key_axeTool.keycode,
+            savekey_sickletool = (int) key_sickleTool.keycode,
+            savekey_journal = (int) key_journal.keycode,
 
             // beginning options
             saveUIScale = cacheUIScale,

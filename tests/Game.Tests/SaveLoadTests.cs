@@ -150,4 +150,26 @@ public class SaveLoadTests
         });
         Assert.Equal(44, manager.GoldCurrency);
     }
+
+    [Theory]
+    [InlineData(true)]  // a farm saved earlier and not loaded: the menu record alone is built
+    [InlineData(false)] // no farm yet: the menu record is built with the farm's
+    public void KeysReboundAndSavedWithTheMenuComeBackOnTheNextStart(bool farmSaved)
+    {
+        JobStartMenuTests.StartMenu();
+        if (farmSaved) WriteSave(0, null);
+        GameScene.RunUntil(() => SaveManager.doneWithInitialLoad, 300);
+        SaveManager.instance.key_journal.keycode = KeyCode.F7;
+        SaveManager.instance.key_axeTool.keycode = KeyCode.F8;
+        GameScene.RunUntil(SaveManager.DoSave(SaveManager.SaveType.Menu));
+        byte[] menu = File.ReadAllBytes(Path.Combine(GameScene.SaveFolder, "main_gamesavefileEn.dat"));
+
+        JobStartMenuTests.StartMenu(); // a fresh start, its menu file the one saved
+        Directory.CreateDirectory(GameScene.SaveFolder);
+        File.WriteAllBytes(Path.Combine(GameScene.SaveFolder, "main_gamesavefileEn.dat"), menu);
+        GameScene.RunUntil(() => SaveManager.doneWithInitialLoad, 300);
+
+        Assert.Equal(KeyCode.F7, SaveManager.instance.key_journal.keycode);
+        Assert.Equal(KeyCode.F8, SaveManager.instance.key_axeTool.keycode);
+    }
 }
