@@ -301,9 +301,7 @@ public class ProgressUnlockManager : MonoBehaviour
             string baseText = lh.GetTranslation("progress.goalcomplete");
             string moreText = lh.GetTranslation("progress.unlockeditems");
 
-            // The translated heading inserts the raw list index, while the fallback below adds 1;
-            // for the first goal this shows 0 against "Goal 1".
-            string combinedBaseText = baseText.Replace("<>", $"{manager.allProgressDatasNew.IndexOf(currentUnlock)}");
+            string combinedBaseText = baseText.Replace("<>", $"{manager.allProgressDatasNew.IndexOf(currentUnlock) + 1}");
             string combinedMoreText = moreText.Replace("<>", $"{totalCount}");
 
             banner0Text.SetText(combinedBaseText);

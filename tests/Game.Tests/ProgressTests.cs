@@ -71,6 +71,18 @@ public class ProgressTests : System.IDisposable
         Assert.Contains(bread, manager.allUnlockedItems);
     }
 
+    [Fact]
+    public void TheFirstGoalsBannerReadsGoalOne()
+    {
+        Item wheat = NewItem("wheat");
+        StartFarm(wheat, 4, new List<ProgressLevelData> { Goal("one", wheat, 3, NewItem("jam")) });
+
+        GameScene.Frames(60);
+
+        RectTransform heading = TestPrefab.Field<RectTransform>(ProgressUnlockManager.instance, "text0Rect");
+        Assert.Equal("Goal 1 Completed!", heading.GetComponentInChildren<TMP_Text>().text);
+    }
+
     [Theory]
     [InlineData(2, true)]   // items short
     [InlineData(4, false)]  // a goal that unlocks nothing is never completed
