@@ -513,6 +513,16 @@ public partial class SaveManager : MonoBehaviour {
 
     async Awaitable SpawnCarryItemsInChunks(Dictionary<string, Item> allItemDict, List<SaveCarryItems> items,
         int count) {
+        for (int i = 0; i < count; i++) {
+            // An unknown id gives no item, and SpawnItem then spawns nothing. Loaded items land
+            // tagged Carry; AllStartStuff adds them to the carry lists.
+            allItemDict.TryGetValue(items[i].id, out var item);
+            manager.SpawnItemWithBounce(0f, items[i].pos, 0f, null, item, true);
+
+            if (i % 60 == 0) {
+                await Awaitable.NextFrameAsync();
+            }
+        }
     }
 
     /// <summary>Sets the load percentage global and then sets the display slider with that information.</summary>

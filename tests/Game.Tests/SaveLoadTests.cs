@@ -151,6 +151,22 @@ public class SaveLoadTests
         Assert.Equal(44, manager.GoldCurrency);
     }
 
+    [Fact]
+    public void ItemsLyingOnTheFarmAreOnTheGroundAgainAfterTheLoad()
+    {
+        Item apple = GameScene.NewItem("apple");
+        Manager manager = Farm(save =>
+        {
+            FarmSetup.SceneContent();
+            SaveManager.allLoadedItemsFromResources.Add(apple);
+            save.saveCarryItemsList.Add(new SaveManager.SaveCarryItems { id = apple.Id, pos = new Vector3(1f, 2f, 0f) });
+            save.saveCarryItemsList.Add(new SaveManager.SaveCarryItems { id = apple.Id, pos = new Vector3(3f, 2f, 0f) });
+        });
+
+        Assert.Equal(2, manager.itemsToCarry.FindAll(c => c.obToCarry.GetComponent<ItemRef>().itemRef == apple).Count);
+        Assert.Contains(manager.itemsToCarry, c => c.transRef.position == new Vector3(3f, 2f, 0f));
+    }
+
     [Theory]
     [InlineData(true)]  // a farm saved earlier and not loaded: the menu record alone is built
     [InlineData(false)] // no farm yet: the menu record is built with the farm's
