@@ -258,12 +258,19 @@ public class Animal : MonoBehaviour
         if (!isAdult) return;
 
         // The state machine goes: counting (neither flag set), then ready, then producing, then
-        // back to counting. Harvest-type animals stop at ready.
+        // back to counting. Harvest-type animals turn ready into readyToHarvest, which a worker's
+        // Harvest clears, and count again.
         if (!isProducing && !readyToProduce)
         {
             proTimer += Time.deltaTime * frameRate;
             if (proTimer >= GetProduceTime())
                 readyToProduce = true;
+        }
+        else if (!isProducing && readyToProduce && produceOnHarvest) // harvest
+        {
+            proTimer = 0;
+            readyToProduce = false;
+            readyToHarvest = true;
         }
         else if (!isProducing && readyToProduce && !produceOnHarvest) // timed
         {

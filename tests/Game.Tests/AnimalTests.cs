@@ -33,11 +33,13 @@ public class AnimalTests
     /// </summary>
     static Manager Farm(Item product, params SaveManager.SaveAnimalInfo[] animals) => Farm(product, 1f, animals);
 
-    static Manager Farm(Item product, float produceTime, params SaveManager.SaveAnimalInfo[] animals) => FarmHands.Farm(save =>
+    static Manager Farm(Item product, float produceTime, params SaveManager.SaveAnimalInfo[] animals) => Farm(() => Kind(product, produceTime), animals);
+
+    static Manager Farm(System.Func<AnimalData> kind, params SaveManager.SaveAnimalInfo[] animals) => FarmHands.Farm(save =>
     {
         Manager m = Manager.instance;
         SaveManager sm = SaveManager.instance;
-        sm.allAnimals.Add(Kind(product, produceTime));
+        sm.allAnimals.Add(kind());
         save.saveAnimalInfos.AddRange(animals);
         sm.allTiles[0] = m.farm_Unwatered;
         sm.allTiles[1] = m.farm_Watered;
@@ -215,5 +217,24 @@ public class AnimalTests
         // The fed hen laid it: its count started again, while the starved one's still runs.
         Assert.True((float)FarmHands.Get(fed, "proTimer") < (float)FarmHands.Get(starved, "proTimer"));
         GameScene.RunUntil(() => m.itemsToCarry.Count > 1, 40);
+    }
+
+    [Fact]
+    public void AWorkerShearsASheepWhenItsWoolIsReady()
+    {
+        Item wool = GameScene.NewItem("Wool");
+        Manager m = Farm(() =>
+        {
+            AnimalData sheep = Kind(wool);
+            sheep.produceOnHarvest = true; // its product is harvested, not laid
+            sheep.itemsOnHarvest = sheep.itemToProduce;
+            return sheep;
+        }, Saved("Woolly", 1f, 1f));
+        Animal woolly = m.animalSlots[0].animalRef;
+        GameScene.Frames(1);
+        woolly.CheckGrowth(); // grown: the stage is set on its next meal, as after a load
+
+        GameScene.RunUntil(() => SmallFarm.Dropped(wool) > 0, 1500);
+        Assert.False(woolly.readyToHarvest);
     }
 }
