@@ -470,11 +470,38 @@ public class ParticleHandler : MonoBehaviour
 
     public void MassSpawnParticles(int particleAmount, Vector3 pos, float height, float radius, bool underground, float velocity = 0f, PlantData dataRef = null)
     {
-        return;
+        // Each particle starts at a random point within radius of pos.
+        for (int i = 0; i < particleAmount; i++)
+        {
+            CreateParticle(pos + (Vector3)(UnityEngine.Random.insideUnitCircle * radius), height, velocity, underground, Color.white);
+        }
     }
+    /// <summary>
+    /// Starts a particle at pos, height above its shadow; a new one (sprite on the first child,
+    /// shadow on the second) joins particlesToMove.
+    /// </summary>
     public void CreateParticle(Vector3 pos, float height, float velocity, bool underground, Color passedInColor, Sprite passedInSprite = null)
     {
-        return;
+        if (manager == null) manager = Manager.instance;
+        GameObject ob = GetParticle(pos, underground, out bool usedOld, out _, out SpriteRenderer rendRef, out UnityEngine.Rendering.Universal.Light2D lightRef, out Particle part, out SortingGroup group);
+        if (!usedOld)
+        {
+            Transform shadow = ob.transform.GetChild(1);
+            part = new Particle { ob = ob, trans = rendRef.transform, shadowTrans = shadow, rend = rendRef, shadRend = shadow.GetComponent<SpriteRenderer>(), sortGroup = group, lightRef = lightRef, hasRenderer = true };
+            particleToIndexDict[part] = particlesToMove.Count;
+            particlesToMove.Add(part);
+        }
+        part.trans.position = pos;
+        part.shadowTrans.position = new Vector3(pos.x, pos.y - height, 0f);
+        part.shadRend.color = new Color(0f, 0f, 0f, shadowAlphaMax);
+        part.rend.color = passedInColor;
+        if (passedInSprite != null) part.rend.sprite = passedInSprite;
+        part.height = height;
+        part.velocity = velocity;
+        part.underground = underground;
+        part.cachedSortingLayerID = group.sortingLayerID = underground ? undergroundDefaultLayerID : defaultLayerID;
+        part.newlyActive = true;
+        part.active = true;
     }
     /// <summary>
     /// Reuses a queued inactive particle when one exists, resetting its fade and drop state;

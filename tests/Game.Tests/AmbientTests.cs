@@ -145,6 +145,23 @@ public class AmbientTests
     }
 
     [Fact]
+    public void TheMenuStartsWithItsLeavesAndAShakenPlantDropsMore()
+    {
+        Manager manager = PlantedFarm(1);
+        ParticleHandler handler = ParticleHandler.instance;
+        Assert.Equal(300, handler.particlesToMove.Count); // the menu's leaves, made at the scene's start
+
+        int Flying() => handler.particlesToMove.FindAll(p => p.active && p.ob.activeSelf).Count;
+        int before = Flying();
+        for (int i = 0; i < 10 && Flying() == before; i++)
+        {
+            manager.HitPlant(manager.allPlants[0].transform, null); // none, one or two leaves a shake
+            GameScene.Frames(60);
+        }
+        Assert.True(Flying() > before);
+    }
+
+    [Fact]
     public void ParticlesSettingParksEveryFlyingParticle()
     {
         GameScene.Start();
