@@ -259,6 +259,11 @@ public partial class SaveManager : MonoBehaviour {
             savekey_quickSort0 = (int) key_quickSort0.keycode,
             savekey_quickSort1 = (int) key_quickSort1.keycode,
             savekey_quickSort2 = (int) key_quickSort2.keycode,
+            savekey_adjustMode = (int) key_adjustMode.keycode,
+            savekey_animal = (int) key_animal.keycode,
+            savekey_axetool = (int) key_axeTool.keycode,
+            savekey_sickletool = (int) key_sickleTool.keycode,
+            savekey_journal = (int) key_journal.keycode,
 
             // beginning options
             saveUIScale = cacheUIScale,
@@ -508,6 +513,16 @@ public partial class SaveManager : MonoBehaviour {
 
     async Awaitable SpawnCarryItemsInChunks(Dictionary<string, Item> allItemDict, List<SaveCarryItems> items,
         int count) {
+        for (int i = 0; i < count; i++) {
+            // An unknown id gives no item, and SpawnItem then spawns nothing. Loaded items land
+            // tagged Carry; AllStartStuff adds them to the carry lists.
+            allItemDict.TryGetValue(items[i].id, out var item);
+            manager.SpawnItemWithBounce(0f, items[i].pos, 0f, null, item, true);
+
+            if (i % 60 == 0) {
+                await Awaitable.NextFrameAsync();
+            }
+        }
     }
 
     /// <summary>Sets the load percentage global and then sets the display slider with that information.</summary>
