@@ -141,7 +141,6 @@ public class SaveLoadTests
         Item apple = GameScene.NewItem("apple");
         Manager manager = Farm(save =>
         {
-            FarmSetup.SceneContent();
             SaveManager.allLoadedItemsFromResources.Add(apple);
             save.saveCarryItemsList.Add(new SaveManager.SaveCarryItems { id = apple.Id, pos = new Vector3(1f, 2f, 0f) });
             save.saveCarryItemsList.Add(new SaveManager.SaveCarryItems { id = apple.Id, pos = new Vector3(3f, 2f, 0f) });
