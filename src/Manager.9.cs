@@ -64,6 +64,8 @@ public partial class Manager : MonoBehaviour
             CheckFarmTileData();
             CheckPlayerMessages();
         }
+        await InitializeGameWorldAsync(watch);
+        await LoadAllBuildingsAndLGAsync(watch, loaded);
         await UnityEngine.Awaitable.MainThreadAsync();
     }
 

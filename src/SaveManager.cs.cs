@@ -2522,6 +2522,9 @@ public partial class SaveManager : MonoBehaviour
 		// off; it starts a fresh farm on this slot.
 		timeAtCurrentLoadORSave = Time.time;
 		currentSaveSlotSelected = currentFile;
-		await StartStuffNoSave(false, delta);
+		await manager.PreStartStuff(false);
+		await manager.InitialGraphScan(false);
+		manager.AllStartStuff(false, delta);
+		await manager.PostStartStuff();
 	}
 }

@@ -9,8 +9,8 @@ using UnityEngine.UI;
 
 public static class StartScene
 {
-    /// <summary>The map: the cells from (0, 0) to (MapSize - 1, MapSize - 1).</summary>
-    public const int MapSize = 16;
+    /// <summary>The map: the cells from (-MapRadius, -MapRadius) to (MapRadius - 1, MapRadius - 1), the new farm's market in its middle.</summary>
+    public const int MapRadius = 8;
 
     /// <summary>The default key of each of SaveManager's hot keys (its field name without "key_").</summary>
     public static readonly Dictionary<string, KeyCode> Keys = new Dictionary<string, KeyCode>
@@ -48,17 +48,26 @@ public static class StartScene
         Set(manager, "maxSortGroup", 2);
         manager.cameraTransform = Camera.main.transform;
         manager.cameraMoveSpeed = 10f;
-        manager.cameraClampX = manager.cameraClampY = new Vector2(0f, MapSize);
+        manager.cameraClampX = manager.cameraClampY = new Vector2(-MapRadius, MapRadius);
         AudioManager audio = Of<AudioManager>(objects);
         audio.masterVol = audio.musicVol = audio.sfxVol = audio.weatherVol = 1f;
 
-        // The main menu: its forest strip (6 x 3 cells left of the map) and the six tree kinds it draws from, the mute
-        // buttons, the save-slot cards, and the menu panels, hidden until opened.
-        for (int x = -12; x < -6; x++)
+        // The main menu: its forest strip (6 x 3 cells left of the map) and the six tree kinds it draws from (the
+        // farm's forest too, each with its details), the mute buttons, the save-slot cards, and the menu panels, hidden
+        // until opened.
+        for (int x = -20; x < -14; x++)
             for (int y = 0; y < 3; y++)
                 manager.mainMenuTilemap.SetTile(new Vector3Int(x, y, 0), manager.forestTile);
         manager.forestPlants = new List<PlantData>();
-        for (int i = 0; i < 6; i++) manager.forestPlants.Add(NewPlant("Forest tree " + i, true));
+        for (int i = 0; i < 6; i++)
+        {
+            PlantData tree = NewPlant("Forest tree " + i, true);
+            tree.treeName = i == 0 ? "TreeStar" : tree.name; // the star tree, whose holder the new farm's market takes
+            manager.forestPlants.Add(tree);
+            TreeWalkingDetails details = SceneBuilder.New<TreeWalkingDetails>();
+            details.data = tree;
+            manager.treeDetFromDataList.Add(details);
+        }
         for (int i = 0; i < 4; i++) manager.audioMuteButtons.Add(SceneBuilder.Add<Image>("Mute button " + i));
         for (int i = 0; i < 3; i++) saveManager.saveSlotsRef.Add(SceneBuilder.Add<Image>("Save slot " + i).gameObject);
         foreach (RectTransform panel in new[]
@@ -78,7 +87,8 @@ public static class StartScene
         }
 
         // The farm: the starter worker the load clones, the shop's amount buttons and tab badges, the notices' slots,
-        // the farm tiles of the save's tile list, the first tutorial (the start tutorial), the map's area, the weeds.
+        // the farm tiles of the save's tile list, the first tutorial (the start tutorial), the map (forest, which a
+        // new farm clears around its market) with its area on the debug tilemap, the weeds.
         LittleGuy starter = SceneBuilder.Add<LittleGuy>("Starter");
         starter.type = GuyType.Starter;
         starter.anim.runtimeAnimatorController = new RuntimeAnimatorController();
@@ -86,12 +96,14 @@ public static class StartScene
         {
             manager.sellValueButtons.Add(SceneBuilder.Add<Button>("Sell amount " + i));
             manager.buyValueButtons.Add(SceneBuilder.Add<Button>("Buy amount " + i));
-            manager.shopTabNotifs.Add(new Manager.ShopTabNotifs
-            {
-                notifRef = SceneBuilder.Add<RectTransform>("Shop tab badge " + i),
-                notifTextAmount = SceneBuilder.Add<TextMeshProUGUI>("Shop tab badge text " + i),
-            });
+            manager.shopTabNotifs.Add(SceneBuilder.New<Manager.ShopTabNotifs>());
         }
+        // The farm's market: a storage building that a loaded farm keeps (a new farm builds its own in the middle).
+        manager.storage.buildingName = "Storage";
+        BuildingRef market = SceneBuilder.Add<BuildingRef>("Storage");
+        market.dataRef = manager.storage;
+        market.transform.position = new Vector3(-4f, 0f, 0f);
+        manager.lgh_guyTabs.Add(SceneBuilder.New<Manager.LittleGuyTab>()); // the workers' first tab: all of them
         Of<PopupController>(objects).spawnedPopups.AddRange(new PopupController.Popup[4]);
         manager.eggPopup.SetActive(false);
         manager.tut_BuildMoveOb.SetActive(false);
@@ -100,9 +112,13 @@ public static class StartScene
         saveManager.allTiles[3] = saveManager.forestTile = manager.forestTile;
         saveManager.tutorials.Add(new SaveManager.Tutorials { data = Of<TutorialHandler>(objects).startTutorial });
         var cell = new Tile();
-        for (int x = 0; x < MapSize; x++)
-            for (int y = 0; y < MapSize; y++)
+        for (int x = -MapRadius; x < MapRadius; x++)
+            for (int y = -MapRadius; y < MapRadius; y++)
+            {
+                manager.farmTilemap.SetTile(new Vector3Int(x, y, 0), manager.forestTile);
+                manager.forestTilemap.SetTile(new Vector3Int(x, y, 0), cell);
                 manager.debugTilemap.SetTile(new Vector3Int(x, y, 0), cell);
+            }
         manager.allPossibleWeeds.Add(weed);
         // The pool dropped items come from: its item prefab refers to its own object, transform and sprite (as the
         // editor's OnValidate and Autofill fill them).
@@ -111,6 +127,19 @@ public static class StartScene
         item.obRef = item.gameObject;
         item.transRef = item.transform;
         item.renderRef = item.GetComponent<SpriteRenderer>();
+
+        // The journal: its tabs, the helper tab it clones, and the stats the achievements track.
+        Journal journal = Of<Journal>(objects);
+        foreach (Journal.tabNames name in new[] { Journal.tabNames.Plant, Journal.tabNames.Achievement, Journal.tabNames.Info, Journal.tabNames.Stats })
+        {
+            Journal.JournalTab tab = SceneBuilder.New<Journal.JournalTab>();
+            tab.tabName = name;
+            journal.tabs.Add(tab);
+        }
+        journal.guySelectorObs.Add(SceneBuilder.New<Journal.GuyInfo>());
+        foreach (AchievementStat stat in System.Enum.GetValues(typeof(AchievementStat)))
+            if (stat != AchievementStat.forceUnlockOnly)
+                saveManager.achievementStatsToTrack.Add(new SaveManager.AchieveStat { statToTrack = stat });
 
         // Fishing: the pond's and the river's levels (their fish are game data), the six upgrade labels, and the
         // bite notice, inventory and shop, hidden until opened.

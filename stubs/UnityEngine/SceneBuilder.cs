@@ -58,6 +58,14 @@ namespace UnityEngine
             return go.GetComponent<T>();
         }
 
+        /// <summary>A [Serializable] class as a scene holds it: its references blank placeholders, its lists empty.</summary>
+        public static T New<T>() where T : new()
+        {
+            var o = new T();
+            Fill(o);
+            return o;
+        }
+
         internal static bool IsSerialized(FieldInfo f)
         {
             if (f.IsStatic || f.IsInitOnly || f.IsLiteral || f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType)) return false;

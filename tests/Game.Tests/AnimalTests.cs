@@ -117,9 +117,9 @@ public class AnimalTests
 
         Drag(5, 2, 2, 6);
         Assert.Single(m.pastures);
-        Drag(6, 0, 13, 7);
+        Drag(4, 0, 7, 7);
         Assert.Equal(2, m.pastures.Count);
-        Assert.Equal(12, m.pastures[1].idealAnimalAmount);
+        Assert.Equal(5, m.pastures[1].idealAnimalAmount); // 3 x 7 cells, one animal per 4
     }
 
     /// <summary>Lets go of the held animal (as the left button's release does) with the pointer at the point.</summary>

@@ -12,10 +12,15 @@ public class BuildingTests
     /// <summary>A farm with the given gold whose shop sells the building, picked up from its shop slot.</summary>
     static Manager FarmWithShopBuilding(string name, int cost, int gold, out BuildingData building, bool floor = false)
     {
-        Manager manager = GameScene.StartFarm(save => { FarmSetup.Farm(save); save.saveGoldAmount = gold; });
-        BuildingData data = building = floor ? FarmSetup.NewFloor(name, cost) : FarmSetup.NewBuilding(name, cost);
-        manager.availableBuildingsForShop.Add(data);
-        GameScene.RunUntil(FarmSetup.Done(manager.UpdateAndRefreshShopOptionsAsync()));
+        BuildingData data = null;
+        Manager manager = GameScene.StartFarm(save =>
+        {
+            FarmSetup.Farm(save);
+            save.saveGoldAmount = gold;
+            data = floor ? FarmSetup.NewFloor(name, cost) : FarmSetup.NewBuilding(name, cost); // its prefab a scene object
+            Manager.instance.availableBuildingsForShop.Add(data); // the shop the load builds sells it
+        });
+        building = data;
         manager.shopItems.Find(s => s.buildRef == data).slotRef.GetComponent<Button>().onClick.Invoke();
         return manager;
     }
@@ -138,6 +143,8 @@ public class BuildingTests
     {
         Manager manager = FarmWithShopBuilding("Storage", 0, 100, out BuildingData storage);
         manager.storage = storage;
+        foreach (GameObject market in manager.markets) Object.Destroy(market); // the farm's storage is the one placed here
+        manager.markets.Clear();
         GameScene.Click(2, 2);
         Assert.Single(manager.markets);
 
@@ -205,7 +212,5 @@ static class FarmSetup
     {
         GameScene.PaintFarm(save, size, 2);
     }
-
-    public static async Task Done(Awaitable a) => await a;
 
 }

@@ -61,7 +61,7 @@ public static class CropFarm
     }
 
     /// <summary>
-    /// A farm of size x size tiles from (0,0): owned dirt where owned(x, y) holds, locked forest elsewhere, with the
+    /// A farm of size x size tiles from (0,0) on the scene's map: owned dirt where owned(x, y) holds, locked forest elsewhere, with the
     /// given crops. Seeds are in the shop and the inventory holds the given stacks.
     /// </summary>
     public static Manager Start(int gold, (Item item, int amount)[] inventory = null, Func<int, int, bool> owned = null,
@@ -81,21 +81,13 @@ public static class CropFarm
                     save.saveInventoryInfoList.Add(new SaveManager.SaveInventoryInfo { id = item.Id, amount = amount });
             }
             save.saveGoldAmount = gold;
-            save.hasSavedBounds = true;
-            save.saveCurrentBounds = new BoundsInt(Vector3Int.zero, new Vector3Int(size, size, 1));
-            for (int x = 0; x < size; x++)
-                for (int y = 0; y < size; y++)
-                {
-                    bool mine = owned == null || owned(x, y);
-                    int crop = Array.FindIndex(crops, c => c.X == x && c.Y == y);
-                    save.saveFilledTilesList.Add(1);
-                    save.saveCropTilesList.Add(crop + 1);
-                    save.saveTileDatasList.Add(new SaveManager.SaveTileInfo
-                    {
-                        tilePos = new Vector2Int(x, y), fa_I = !mine ? 3 : crop >= 0 ? 1 : 0, wa_A = crop >= 0 ? 1 : 0,
-                        fl_I = -1, bu_I = -1, locked = !mine,
-                    });
-                }
+            int CropAt(int x, int y) => Array.FindIndex(crops, c => c.X == x && c.Y == y);
+            GameScene.PaintMap(save, (x, y) =>
+            {
+                bool mine = x < size && y < size && (owned == null || owned(x, y));
+                int crop = CropAt(x, y);
+                return new SaveManager.SaveTileInfo { fa_I = !mine ? 3 : crop >= 0 ? 1 : 0, wa_A = crop >= 0 ? 1 : 0, fl_I = -1, bu_I = -1, locked = !mine };
+            }, (x, y) => CropAt(x, y) + 1);
             foreach (Crop c in crops)
                 save.savePlantDatasList.Add(new SaveManager.SavePlantInfo
                 {

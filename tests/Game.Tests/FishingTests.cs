@@ -78,9 +78,10 @@ public class FishingTests : IDisposable
     public void AClickOnTheRiverOffTheFarmOpensRiverFishing()
     {
         FishingMinigame game = StartFarm(Fish("salmon", FishingAreaType.River));
-        Manager.instance.riverTilemap.SetTile(new Vector3Int(-3, 1, 0), new UnityEngine.Tilemaps.Tile());
+        Manager.instance.riverTilemap.SetTile(new Vector3Int(-10, 1, 0), new UnityEngine.Tilemaps.Tile()); // left of the map
+        Manager.instance.cameraTransform.position = new Vector3(-8, 1, -10); // in view
 
-        GameScene.Click(-3, 1);
+        GameScene.Click(-10, 1);
 
         Assert.True(Manager.instance.fishingMiniGameOpen);
         Assert.True(game.minigameVisualHolder.activeSelf);

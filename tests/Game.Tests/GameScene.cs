@@ -50,34 +50,46 @@ public static class GameScene
     /// The scene with a farm loaded from a save in slot 0, as CloudTransitions.CloseMainMenu loads one once the menu is
     /// up, until the game has started. The save's lists are empty unless fill sets them.
     /// </summary>
-    public static Manager StartFarm(Action<SaveManager.SaveObject> fill = null)
+    public static Manager StartFarm(Action<SaveManager.SaveObject> fill = null) => LoadFarm(0, () => SaveLoadTests.WriteSave(0, fill));
+
+    /// <summary>
+    /// The start's scene up to its main menu; then write puts the slot's file(s) in the save folder, and the farm in the
+    /// slot is loaded as CloudTransitions does. The load puts the camera at a random point near the market; the player
+    /// then looks at the farm from (4, 4).
+    /// </summary>
+    public static Manager LoadFarm(int slot, Action write)
     {
         Manager manager = StartMenu();
-        var save = new SaveManager.SaveObject();
-        foreach (var f in typeof(SaveManager.SaveObject).GetFields())
-            if (f.GetValue(save) == null && f.FieldType != typeof(string))
-                f.SetValue(save, f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType));
-        fill?.Invoke(save);
-        SaveSystem.SaveAsync(SaveManager.SaveType.Main, save, Path.Combine(SaveFolder, "gamesavefileEn.dat"), true).Wait();
-        RunUntil(SaveManager.instance.Load(0));
+        write();
+        RunUntil(SaveManager.instance.Load(slot));
         RunUntil(() => manager.Started);
+        manager.cameraTransform.position = new Vector3(4, 4, -10);
         return manager;
     }
 
     /// <summary>
-    /// Paints the save's farm: size x size owned tiles from (0, 0), each the save's tile list entry at index tile (0
-    /// dry dirt), with no crop, floor or building.
+    /// Paints the save's farm over the scene's map, as the game saves it: size x size owned tiles from (0, 0), each the
+    /// save's tile list entry at index tile (0 dry dirt), with no crop, floor or building; the rest locked forest.
     /// </summary>
-    public static void PaintFarm(SaveManager.SaveObject save, int size, int tile = 0)
+    public static void PaintFarm(SaveManager.SaveObject save, int size, int tile = 0) =>
+        PaintMap(save, (x, y) => x < size && y < size
+            ? new SaveManager.SaveTileInfo { fa_I = tile, fl_I = -1, bu_I = -1 }
+            : new SaveManager.SaveTileInfo { fa_I = 3, fl_I = -1, bu_I = -1, locked = true });
+
+    /// <summary>Fills the save's tile lists over the scene's map (its farm tilemap's cells, column by column), each tile as tileAt gives it.</summary>
+    public static void PaintMap(SaveManager.SaveObject save, Func<int, int, SaveManager.SaveTileInfo> tileAt, Func<int, int, int> cropAt = null)
     {
+        BoundsInt map = Manager.instance.farmTilemap.cellBounds;
         save.hasSavedBounds = true;
-        save.saveCurrentBounds = new BoundsInt(Vector3Int.zero, new Vector3Int(size, size, 1));
-        for (int x = 0; x < size; x++)
-            for (int y = 0; y < size; y++)
+        save.saveCurrentBounds = map;
+        for (int x = map.xMin; x < map.xMax; x++)
+            for (int y = map.yMin; y < map.yMax; y++)
             {
+                SaveManager.SaveTileInfo info = x >= 0 && y >= 0 ? tileAt(x, y) : new SaveManager.SaveTileInfo { fa_I = 3, fl_I = -1, bu_I = -1, locked = true };
+                info.tilePos = new Vector2Int(x, y);
                 save.saveFilledTilesList.Add(1);
-                save.saveCropTilesList.Add(0);
-                save.saveTileDatasList.Add(new SaveManager.SaveTileInfo { tilePos = new Vector2Int(x, y), fa_I = tile, fl_I = -1, bu_I = -1 });
+                save.saveCropTilesList.Add(cropAt?.Invoke(x, y) ?? 0);
+                save.saveTileDatasList.Add(info);
             }
     }
 

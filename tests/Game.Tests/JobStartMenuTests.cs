@@ -20,7 +20,7 @@ public class JobStartMenuTests
 
         Assert.True(manager.displayingMainMenu);
         Assert.True(manager.menuForestSetup);
-        Assert.Equal(new Vector3(-9, 1, 0), manager.treeMenuCenter); // the middle of the scene's forest strip
+        Assert.Equal(new Vector3(-17, 1, 0), manager.treeMenuCenter); // the middle of the scene's forest strip
         Assert.True(manager.menuTreeHolder.childCount > 0);
         Assert.Equal(50, Application.targetFrameRate);   // the third rate, forced without a save
         Assert.False(SplashScreenHandler.firstLoadHold);

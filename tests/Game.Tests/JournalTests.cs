@@ -22,10 +22,8 @@ public class JournalTests : IDisposable
     };
 
     /// <summary>
-    /// A farm whose journal has the scene content it reads: the achievements (Resources "Achievements"), the tracked
-    /// sold-items stat, the helper tab it clones and
-    /// a plants and an achievements tab. The achievements are unregistered afterwards. The journal is then started
-    /// as the world build would start it (Manager.InitializeGameWorldAsync, which nothing in this tree calls).
+    /// A farm with the given achievements (Resources "Achievements", unregistered afterwards), whose journal the load
+    /// starts.
     /// </summary>
     static Manager StartFarm(Achievement[] achievements, Action<SaveManager.SaveObject> fill = null)
     {
@@ -34,13 +32,9 @@ public class JournalTests : IDisposable
         {
             Manager manager = GameScene.StartFarm(save =>
             {
-                Journal.instance.guySelectorObs = new List<Journal.GuyInfo> { new Journal.GuyInfo { tab = GameScene.SceneObject<Image>().transform } };
-                Journal.instance.tabs = new List<Journal.JournalTab> { Tab(Journal.tabNames.Plant), Tab(Journal.tabNames.Achievement) };
-                SaveManager.instance.achievementStatsToTrack = new List<SaveManager.AchieveStat> { new SaveManager.AchieveStat { statToTrack = AchievementStat.itemsSold } };
                 foreach (var a in achievements) if (a.a_UnlockItem != null) SaveManager.allLoadedItemsFromResources.Add(a.a_UnlockItem.itemRef);
                 fill?.Invoke(save);
             });
-            Journal.instance.StartStuff();
             return manager;
         }
         finally
@@ -50,11 +44,7 @@ public class JournalTests : IDisposable
         }
     }
 
-    static Journal.JournalTab Tab(Journal.tabNames name) => new Journal.JournalTab
-    {
-        tabName = name, tabObj = GameScene.SceneObject<Image>().gameObject, mainObj = GameScene.SceneObject<Image>().gameObject,
-        scrollableRect = GameScene.SceneObject<Image>().rectTransform, scrollBar = new Manager.MenuScrollbar(),
-    };
+    static int Sold() => SaveManager.instance.achievementStatsToTrack.Find(s => s.statToTrack == AchievementStat.itemsSold).currentStat;
 
     static int Held(Manager m, Item item) => m.inventory.Find(i => i.itemRef == item)?.amountInStack ?? 0;
 
@@ -73,7 +63,7 @@ public class JournalTests : IDisposable
         Journal.UpAchievementStat(AchievementStat.itemsSold, 1);
         GameScene.Frames(150);
 
-        Assert.Equal(3, SaveManager.instance.achievementStatsToTrack[0].currentStat);
+        Assert.Equal(3, Sold());
         Assert.True(hold.completedUnlock);
         Assert.Equal(2, Held(manager, hat));
         Assert.True(journal.achievementUnlockInProgress);
@@ -109,7 +99,7 @@ public class JournalTests : IDisposable
         });
         GameScene.Frames(150);
 
-        Assert.Equal(5, SaveManager.instance.achievementStatsToTrack[0].currentStat);
+        Assert.Equal(5, Sold());
         Assert.True(Journal.instance.allAchievementButtons[0].completedUnlock);
         Assert.False(Journal.instance.achievementUnlockInProgress);
         Assert.Equal(0, Held(manager, hat));

@@ -236,11 +236,11 @@ public class OutOfTreeTests
         Manager manager = Farm();
         Transform camera = manager.cameraTransform;
         manager.zoomSpeed = 1f;
-        camera.position = new Vector3(8, 8, -10);
+        camera.position = new Vector3(0, 0, -10);
 
         Input.SetAxisRaw("Horizontal", 1f);
         GameScene.Frames(10); // 0.2 s
-        Assert.Equal(8f + manager.cameraMoveSpeed * 0.2f, camera.position.x, 3);
+        Assert.Equal(manager.cameraMoveSpeed * 0.2f, camera.position.x, 3);
         GameScene.Frames(50);
         Assert.Equal(manager.cameraClampX.y, camera.position.x, 3); // held at the edge
         Input.SetAxisRaw("Horizontal", 0f);

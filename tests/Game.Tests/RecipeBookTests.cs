@@ -22,9 +22,8 @@ public class RecipeBookTests
     Item wheat, egg, flour, bread, cake;
 
     /// <summary>
-    /// A farm with the recipe key bound and the autosave period set, whose item data holds three recipes: flour from wheat at the mill (75 s), bread from flour and an egg
-    /// in the oven (30 s), cake from flour in the oven (120 s). The book is then built as the world build would build
-    /// it (Manager.InitializeGameWorldAsync, which nothing in this tree calls).
+    /// A farm whose item data holds three recipes: flour from wheat at the mill (75 s), bread from flour and an egg in
+    /// the oven (30 s), cake from flour in the oven (120 s); the load builds the book.
     /// </summary>
     Manager StartFarm()
     {
@@ -38,11 +37,8 @@ public class RecipeBookTests
             RecipeBookHandler.allItemsWithRecipesOfThisType = null; // the static list is built once per run
             SaveManager.allLoadedItemsFromResources.AddRange(new[] { wheat, egg, flour, bread, cake });
         });
-        GameScene.RunUntil(Done(RecipeBookHandler.instance.UpdateAllRecipesForNewUnlocksAsync()));
         return manager;
     }
-
-    static async System.Threading.Tasks.Task Done(Awaitable a) => await a;
 
     static RecipeBookHandler.RecipeData Of(Item output) => RecipeBookHandler.instance.allSpawnedRecipes.Find(r => r.outputItem == output);
 

@@ -24,19 +24,6 @@ public class SaveLoadTests
         return save;
     }
 
-    /// <summary>The start's scene up to its main menu; then write puts the slot's file(s) in the save folder, and the farm in the slot is loaded as CloudTransitions does.</summary>
-    internal static Manager LoadFarm(int slot, Action write)
-    {
-        Manager manager = GameScene.StartMenu();
-        write();
-        GameScene.RunUntil(SaveManager.instance.Load(slot));
-        GameScene.RunUntil(() => manager.Started);
-        return manager;
-    }
-
-    /// <summary>A farm loaded from slot 0, its save filled by fill.</summary>
-    internal static Manager Farm(Action<SaveManager.SaveObject> fill = null) => LoadFarm(0, () => WriteSave(0, fill));
-
     internal static void WriteSave(int slot, Action<SaveManager.SaveObject> fill) =>
         SaveSystem.SaveAsync(SaveManager.SaveType.Main, NewSave(fill), SlotFile(slot), true).Wait();
 
@@ -45,7 +32,7 @@ public class SaveLoadTests
     [Fact]
     public void SaveButtonWritesTheFarmAndTheMenuFile()
     {
-        Manager manager = Farm(save => save.saveGoldAmount = 75);
+        Manager manager = GameScene.StartFarm(save => save.saveGoldAmount = 75);
         manager.GoldCurrency = 420;
 
         manager.SaveViaButton();
@@ -60,7 +47,7 @@ public class SaveLoadTests
     [Fact]
     public void AutosaveWritesTheFarmOnlyWhenSavingIsOn()
     {
-        Manager manager = Farm(save => save.saveGoldAmount = 75);
+        Manager manager = GameScene.StartFarm(save => save.saveGoldAmount = 75);
         manager.autoSaveFrequency = 0.2f;
         manager.GoldCurrency = 300;
         manager.noSave = true;
@@ -75,7 +62,7 @@ public class SaveLoadTests
     [Fact]
     public void SaveGoesToTheLoadedSlotsFile()
     {
-        Manager manager = LoadFarm(2, () => WriteSave(2, save => save.saveGoldAmount = 60));
+        Manager manager = GameScene.LoadFarm(2, () => WriteSave(2, save => save.saveGoldAmount = 60));
         Assert.Equal(60, manager.GoldCurrency);
         manager.GoldCurrency = 61;
 
@@ -88,7 +75,7 @@ public class SaveLoadTests
     [Fact]
     public void SaveIsRefusedWhileAnotherIsRunning()
     {
-        Manager manager = Farm(save => save.saveGoldAmount = 75);
+        Manager manager = GameScene.StartFarm(save => save.saveGoldAmount = 75);
         manager.GoldCurrency = 90;
         SaveManager.saving = true;
         GameScene.RunUntil(SaveManager.DoSave(SaveManager.SaveType.Main));
@@ -98,7 +85,7 @@ public class SaveLoadTests
     [Fact]
     public void QuitIsHeldBackUntilTheFarmIsSaved()
     {
-        Manager manager = Farm(save => save.saveGoldAmount = 75);
+        Manager manager = GameScene.StartFarm(save => save.saveGoldAmount = 75);
         manager.GoldCurrency = 250;
 
         Application.Quit();
@@ -124,10 +111,10 @@ public class SaveLoadTests
     [Fact]
     public void OldTextSaveLoadsAndTheBinarySaveWinsOverIt()
     {
-        Manager manager = LoadFarm(0, () => File.WriteAllText(Path.Combine(GameScene.SaveFolder, "gamesavefile.txt"), EncodeLegacy(NewSave(save => save.saveGoldAmount = 33))));
+        Manager manager = GameScene.LoadFarm(0, () => File.WriteAllText(Path.Combine(GameScene.SaveFolder, "gamesavefile.txt"), EncodeLegacy(NewSave(save => save.saveGoldAmount = 33))));
         Assert.Equal(33, manager.GoldCurrency);
 
-        manager = LoadFarm(0, () =>
+        manager = GameScene.LoadFarm(0, () =>
         {
             File.WriteAllText(Path.Combine(GameScene.SaveFolder, "gamesavefile.txt"), EncodeLegacy(NewSave(save => save.saveGoldAmount = 33)));
             WriteSave(0, save => save.saveGoldAmount = 44);
@@ -139,15 +126,15 @@ public class SaveLoadTests
     public void ItemsLyingOnTheFarmAreOnTheGroundAgainAfterTheLoad()
     {
         Item apple = GameScene.NewItem("apple");
-        Manager manager = Farm(save =>
+        Manager manager = GameScene.StartFarm(save =>
         {
             SaveManager.allLoadedItemsFromResources.Add(apple);
             save.saveCarryItemsList.Add(new SaveManager.SaveCarryItems { id = apple.Id, pos = new Vector3(1f, 2f, 0f) });
             save.saveCarryItemsList.Add(new SaveManager.SaveCarryItems { id = apple.Id, pos = new Vector3(3f, 2f, 0f) });
         });
 
-        Assert.Equal(2, manager.itemsToCarry.FindAll(c => c.obToCarry.GetComponent<ItemRef>().itemRef == apple).Count);
-        Assert.Contains(manager.itemsToCarry, c => c.transRef.position == new Vector3(3f, 2f, 0f));
+        // Both are on the farm, or the starter worker has already carried one to the storage.
+        Assert.Equal(2, CropFarm.Dropped(apple) + FarmHands.Owned(manager, apple));
     }
 
     [Theory]

@@ -19,7 +19,7 @@ public class SettingsTests
     [Fact]
     public void RebindTakesTheNextKeyPressedAndTheGameThenAnswersIt()
     {
-        Manager manager = SaveLoadTests.Farm();
+        Manager manager = GameScene.StartFarm();
         SaveManager saveManager = SaveManager.instance;
 
         KeyBoardRebind.instance.StartChangeOfKey((int)KeyID.inventory);

@@ -4,14 +4,13 @@ using Xunit;
 
 public class ShopTests
 {
-    /// <summary>A farm with the given gold whose shop sells the item (its slot built as the load builds the shop).</summary>
-    static Manager FarmWithShopItem(Item item, int gold)
+    /// <summary>A farm with the given gold whose saved shop sells the item (its slot built by the load).</summary>
+    static Manager FarmWithShopItem(Item item, int gold) => GameScene.StartFarm(save =>
     {
-        Manager manager = GameScene.StartFarm(save => save.saveGoldAmount = gold);
-        manager.availableItemsForShop.Add(item);
-        GameScene.RunUntil(FarmSetup.Done(manager.UpdateAndRefreshShopOptionsAsync()));
-        return manager;
-    }
+        SaveManager.allLoadedItemsFromResources.Add(item);
+        save.saveAvailableItemsInShop.Add(item.Id);
+        save.saveGoldAmount = gold;
+    });
 
     static Manager.SlotCheck Slot(Manager manager, Item item) => manager.shopItems.Find(s => s.itemRef == item);
 

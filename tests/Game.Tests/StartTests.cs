@@ -55,4 +55,43 @@ public class StartTests
         Assert.DoesNotContain("[Exception]", log);
         Assert.DoesNotContain("[Error]", log);
     }
+
+    [Fact]
+    public void AFarmLoadsWithASlotForEachWorkerAndTheForestAroundTheMap()
+    {
+        Manager manager = GameScene.StartFarm(save =>
+        {
+            save.saveLittleGuysList.Add(new SaveManager.SaveLittleGuyInfo { type = GuyType.Starter, guyName = "Pip" });
+            save.saveLittleGuysList.Add(new SaveManager.SaveLittleGuyInfo { type = GuyType.Starter, guyName = "Fern" });
+        });
+
+        Assert.Equal(2, manager.littleGuys.Count);
+        Assert.Equal(new[] { "Pip", "Fern" }, manager.littleGuySlots.ConvertAll(s => s.guyRef.playerSetName));
+        BoundsInt map = manager.farmTilemap.cellBounds;
+        TREEPOS[] trees = UnityEngine.Object.FindObjectsByType<TREEPOS>(FindObjectsSortMode.None);
+        Assert.NotEmpty(trees);
+        Assert.All(trees, t => Assert.False(map.Contains(Vector3Int.FloorToInt(t.transform.position))));
+    }
+
+    [Fact]
+    public void AnEmptySlotStartsANewFarmWithItsMarketInTheClearedMiddle()
+    {
+        Manager manager = null;
+        string log = Log(() =>
+        {
+            manager = GameScene.StartMenu();
+            GameScene.RunUntil(SaveManager.instance.Load(1));
+            GameScene.Frames(60);
+        });
+
+        Assert.True(manager.Started);
+        Assert.Equal("Untitled Terrace", manager.currentSetFarmName);
+        Assert.Equal(10, manager.GoldCurrency);
+        Assert.Equal(new Vector3(0, 1, 0), Assert.Single(manager.markets).transform.position);
+        Assert.False(manager.GetFarmTileAt(0, 0).locked);
+        Assert.True(manager.GetFarmTileAt(-8, -8).locked);
+        Assert.Single(manager.littleGuySlots);
+        Assert.DoesNotContain("[Exception]", log);
+        Assert.DoesNotContain("[Error]", log);
+    }
 }
