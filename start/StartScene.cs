@@ -128,6 +128,13 @@ public static class StartScene
         item.transRef = item.transform;
         item.renderRef = item.GetComponent<SpriteRenderer>();
 
+        // The progress panel's two requirement and two reward slots.
+        for (int i = 0; i < 2; i++)
+        {
+            manager.progressRefHolder.requirements.Add(SceneBuilder.New<ProgressRefHolder.Slot>());
+            manager.progressRefHolder.rewards.Add(SceneBuilder.New<ProgressRefHolder.Slot>());
+        }
+
         // The journal: its tabs, the helper tab it clones, and the stats the achievements track.
         Journal journal = Of<Journal>(objects);
         foreach (Journal.tabNames name in new[] { Journal.tabNames.Plant, Journal.tabNames.Achievement, Journal.tabNames.Info, Journal.tabNames.Stats })
@@ -141,12 +148,13 @@ public static class StartScene
             if (stat != AchievementStat.forceUnlockOnly)
                 saveManager.achievementStatsToTrack.Add(new SaveManager.AchieveStat { statToTrack = stat });
 
-        // Fishing: the pond's and the river's levels (their fish are game data), the six upgrade labels, and the
-        // bite notice, inventory and shop, hidden until opened.
+        // Fishing: the pond's and the river's levels (their fish are game data), the six upgrade labels, one boost
+        // game, and the bite notice, inventory and shop, hidden until opened.
         FishingMinigame fishing = Of<FishingMinigame>(objects);
         foreach (FishingAreaType area in new[] { FishingAreaType.Pond, FishingAreaType.River })
             fishing.allLevelDetails.Add(new FishingLevelDetails { name = area + " fishing", areaType = area });
         for (int i = 0; i < 6; i++) fishing.upgradeTranslators.Add(SceneBuilder.Add<Translator>("Fishing upgrade " + i));
+        fishing.boostGameObs.Add(SceneBuilder.Add<Image>("Boost game").gameObject);
         fishing.outsideGameNotification.SetActive(false);
         fishing.inventoryMenu.gameObject.SetActive(false);
         fishing.shopMenu.gameObject.SetActive(false);

@@ -17,8 +17,7 @@ public class FishingTests : IDisposable
 
     /// <summary>
     /// A farm where fishing is unlocked (goal "two" done), with the fish in the scene's level of its area (and in the
-    /// catchable list, as Start builds it from them) and one boost game; the save's fishing upgrades and held fish are
-    /// set by upgrades.
+    /// catchable list, as Start builds it from them); the save's fishing upgrades and held fish are set by upgrades.
     /// </summary>
     static FishingMinigame StartFarm(FishData fish, int gold = 0, Action<SaveManager.SaveObject> upgrades = null)
     {
@@ -27,7 +26,6 @@ public class FishingTests : IDisposable
             FishingMinigame game = FishingMinigame.instance;
             game.allLevelDetails.Find(level => level.areaType == fish.fellaAreaType).allPossibleFish.Add(fish);
             game.allCatchableFish.Add(fish);
-            game.boostGameObs.Add(GameScene.SceneObject<Image>().gameObject);
             save.convertedProgressGoalToNewSaveType = true;
             save.saveProgressIdsCompleted = new List<string> { "two" };
             save.saveGoldAmount = gold;

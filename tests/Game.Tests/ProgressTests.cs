@@ -27,13 +27,9 @@ public class ProgressTests : System.IDisposable
         return goal;
     }
 
-    static ProgressRefHolder.Slot Slot() =>
-        new ProgressRefHolder.Slot { displayImage = GameScene.SceneObject<Image>(), progressText = GameScene.SceneObject<TextMeshProUGUI>() };
-
     /// <summary>
-    /// A farm whose goals (the scene's goal list) are the given ones, with the progress panel's two requirement and
-    /// reward slots and the autosave period, holding the given
-    /// amount of the goals' required item; finished goals are in the save.
+    /// A farm whose goals (the scene's goal list) are the given ones, holding the given amount of the goals' required
+    /// item; finished goals are in the save.
     /// </summary>
     static Manager StartFarm(Item needed, int held, List<ProgressLevelData> goals, params string[] finished)
     {
@@ -41,8 +37,6 @@ public class ProgressTests : System.IDisposable
         {
             Manager m = Manager.instance;
             m.allProgressDatasNew = goals;
-            m.progressRefHolder.requirements = new List<ProgressRefHolder.Slot> { Slot(), Slot() };
-            m.progressRefHolder.rewards = new List<ProgressRefHolder.Slot> { Slot(), Slot() };
             SaveManager.allLoadedItemsFromResources.Add(needed);
             save.saveInventoryInfoList.Add(new SaveManager.SaveInventoryInfo { id = needed.Id, amount = held });
             save.convertedProgressGoalToNewSaveType = true;
