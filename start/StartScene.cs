@@ -2,7 +2,6 @@
 // form, set as a scene file sets them, before any Awake. Everything else a scene object references stays a blank
 // placeholder (stubs/UnityEngine/SceneBuilder.cs). Game data (items, plants, buildings, fish, ...) is not here.
 using System.Collections.Generic;
-using TMPro;
 using UnityEngine;
 using UnityEngine.Tilemaps;
 using UnityEngine.UI;
