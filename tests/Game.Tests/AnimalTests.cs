@@ -28,8 +28,7 @@ public class AnimalTests
 
     /// <summary>
     /// A farm of 3 x 3 dirt tiles from (0, 0) whose save holds the given animals, of one kind making the given item
-    /// (the scene's SaveManager lists the kind; its tile list's first entries are the dirt tiles). It has no storage,
-    /// so the worker leaves the animals' products where they lie.
+    /// (the scene's SaveManager lists the kind; its tile list's first entries are the dirt tiles).
     /// </summary>
     static Manager Farm(Item product, params SaveManager.SaveAnimalInfo[] animals) => Farm(product, 1f, animals);
 
@@ -37,12 +36,13 @@ public class AnimalTests
 
     static Manager Farm(System.Func<AnimalData> kind, params SaveManager.SaveAnimalInfo[] animals) => FarmHands.Farm(save =>
     {
-        Manager m = Manager.instance;
-        SaveManager sm = SaveManager.instance;
-        sm.allAnimals.Add(kind());
+        SaveManager.instance.allAnimals.Add(kind());
         save.saveAnimalInfos.AddRange(animals);
         GameScene.PaintFarm(save, 3);
-    }, storage: false);
+    });
+
+    /// <summary>The items of the kind laid: on the ground, carried by the worker, or in the market's stock.</summary>
+    static int Laid(Manager m, Item product) => CropFarm.Dropped(product) + FarmHands.Owned(m, product);
 
     static SaveManager.SaveAnimalInfo Saved(string name, float growth, float hunger, float x = 1.5f) =>
         new SaveManager.SaveAnimalInfo { animalName = name, id = 0, pos = new Vector3(x, 1.5f, 0), growth = growth, hunger = hunger };
@@ -63,8 +63,7 @@ public class AnimalTests
         Assert.True(hen.HungerBar > 0.9f);
         Assert.NotEmpty(m.spawnedBugs);
 
-        GameScene.RunUntil(() => m.itemsToCarry.Count > 0, 200);
-        Assert.Same(egg, m.itemsToCarry[0].obToCarry.GetComponent<ItemRef>().itemRef);
+        GameScene.RunUntil(() => Laid(m, egg) > 0, 200);
     }
 
     [Fact]
@@ -201,7 +200,8 @@ public class AnimalTests
     [Fact]
     public void AStarvingHenLaysMoreSlowlyThanAFedOne()
     {
-        Manager m = Farm(GameScene.NewItem("Egg"), 3f, Saved("Fed", 1f, 1f, 0.5f), Saved("Starved", 1f, 1f, 2.5f));
+        Item egg = GameScene.NewItem("Egg");
+        Manager m = Farm(egg, 3f, Saved("Fed", 1f, 1f, 0.5f), Saved("Starved", 1f, 1f, 2.5f));
         Animal fed = m.animalSlots[0].animalRef, starved = m.animalSlots[1].animalRef;
         GameScene.Frames(1);
         // grown hens: the stage is set on their next meal, as after a load
@@ -209,11 +209,11 @@ public class AnimalTests
         starved.CheckGrowth();
         starved.HungerBar = 0f;
 
-        GameScene.RunUntil(() => m.itemsToCarry.Count > 0, 400);
-        Assert.Single(m.itemsToCarry);
+        GameScene.RunUntil(() => Laid(m, egg) > 0, 400);
+        Assert.Equal(1, Laid(m, egg));
         // The fed hen laid it: its count started again, while the starved one's still runs.
         Assert.True((float)FarmHands.Get(fed, "proTimer") < (float)FarmHands.Get(starved, "proTimer"));
-        GameScene.RunUntil(() => m.itemsToCarry.Count > 1, 40);
+        GameScene.RunUntil(() => Laid(m, egg) > 1, 40);
     }
 
     [Fact]

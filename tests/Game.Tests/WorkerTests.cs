@@ -5,8 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Test data for the worker, animal and delivery tests: a farm loaded from a save with the starter worker and a
-/// storage, and the scene content those jobs read that the start's scene doesn't hold.
+/// Test data for the worker, animal and delivery tests: a farm loaded from a save with the starter worker.
 /// </summary>
 public static class FarmHands
 {
@@ -23,17 +22,11 @@ public static class FarmHands
         return ob;
     }
 
-    /// <summary>A farm whose save holds the starter worker (at the origin) and whose scene holds a storage at (3, 0).</summary>
-    public static Manager Farm(Action<SaveManager.SaveObject> fill = null, SaveManager.SaveLittleGuyInfo guy = null, bool storage = true)
+    /// <summary>A farm whose save holds the starter worker (at the origin); the scene's market is its storage.</summary>
+    public static Manager Farm(Action<SaveManager.SaveObject> fill = null, SaveManager.SaveLittleGuyInfo guy = null)
     {
         Manager m = GameScene.StartFarm(save =>
         {
-            if (storage)
-            {
-                var market = GameScene.SceneObject<BuildingRef>();
-                market.dataRef = Manager.instance.storage;
-                market.transform.position = new Vector3(3, 0, 0);
-            }
             save.saveLittleGuysList.Add(guy ?? new SaveManager.SaveLittleGuyInfo { type = GuyType.Starter, guyName = "Pip" });
             fill?.Invoke(save);
         });
