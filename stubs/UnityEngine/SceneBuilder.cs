@@ -17,12 +17,9 @@ namespace UnityEngine
         static readonly HashSet<Type> filling = new HashSet<Type>();
         static readonly Dictionary<Type, Type> concrete = new Dictionary<Type, Type>();
 
-        /// <summary>Creates one scene GameObject per component type; all are created and filled before any Awake runs.</summary>
-        public static GameObject[] Create(params Type[] componentTypes) => Create(componentTypes, null);
-
         /// <summary>
-        /// As Create, and layout then sets the scene's content, as a scene file does, before any Awake runs: the objects
-        /// it makes with Add are part of the scene and wake with it.
+        /// Creates one scene GameObject per component type; all are created and filled, and layout then sets the scene's
+        /// content as a scene file does, before any Awake runs: the objects it makes with Add wake with the scene.
         /// </summary>
         public static GameObject[] Create(Type[] componentTypes, Action<GameObject[]> layout)
         {
@@ -49,12 +46,11 @@ namespace UnityEngine
 
         static List<GameObject> laidOut;
 
-        /// <summary>A scene object holding a T, under parent if given; made by a layout, it wakes with the scene.</summary>
-        public static T Add<T>(string name, Transform parent = null) where T : Component
+        /// <summary>A scene object holding a T; made by a layout, it wakes with the scene.</summary>
+        public static T Add<T>(string name) where T : Component
         {
             GameObject go = NewObject(name);
-            if (parent != null) go.transform.SetParent(parent);
-            else if (laidOut != null) { go.activeSelfRaw = false; laidOut.Add(go); }
+            if (laidOut != null) { go.activeSelfRaw = false; laidOut.Add(go); }
             return go.GetComponent<T>();
         }
 

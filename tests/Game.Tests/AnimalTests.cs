@@ -42,7 +42,7 @@ public class AnimalTests
     });
 
     /// <summary>The items of the kind laid: on the ground, carried by the worker, or in the market's stock.</summary>
-    static int Laid(Manager m, Item product) => CropFarm.Dropped(product) + FarmHands.Owned(m, product);
+    static int Laid(Manager m, Item product) => GameScene.Dropped(product) + FarmHands.Owned(m, product);
 
     static SaveManager.SaveAnimalInfo Saved(string name, float growth, float hunger, float x = 1.5f) =>
         new SaveManager.SaveAnimalInfo { animalName = name, id = 0, pos = new Vector3(x, 1.5f, 0), growth = growth, hunger = hunger };
@@ -231,7 +231,7 @@ public class AnimalTests
         GameScene.Frames(1);
         woolly.CheckGrowth(); // grown: the stage is set on its next meal, as after a load
 
-        GameScene.RunUntil(() => SmallFarm.Dropped(wool) > 0, 1500);
+        GameScene.RunUntil(() => GameScene.Dropped(wool) > 0, 1500);
         Assert.False(woolly.readyToHarvest);
     }
 }

@@ -92,7 +92,7 @@ public class BeehiveTests
 
         hive.Harvest();
         GameScene.Frames(2);
-        Assert.Equal(1, SmallFarm.Dropped(honey));
+        Assert.Equal(1, GameScene.Dropped(honey));
         Assert.False(hive.Filled);
         Assert.Contains(manager.brain_HarvestableObjects, h => h.objectRef == hive.gameObject && !h.availableForHarvest);
     }
@@ -252,14 +252,6 @@ static class SmallFarm
         return manager;
     }
 
-    /// <summary>How many items of the kind lie on the ground.</summary>
-    public static int Dropped(Item item)
-    {
-        int count = 0;
-        foreach (ItemRef r in UnityEngine.Object.FindObjectsByType<ItemRef>(FindObjectsSortMode.None))
-            if (r.itemRef == item && r.gameObject.activeInHierarchy) count++;
-        return count;
-    }
 }
 
 /// <summary>

@@ -100,14 +100,6 @@ public static class CropFarm
     /// <summary>Frames for the given growth ticks: crops grow every 25th fixed step, by 0.5 s.</summary>
     public static int GrowthTicks(int ticks) => ticks * 25;
 
-    /// <summary>The dropped objects in the world that carry the item.</summary>
-    public static int Dropped(Item item)
-    {
-        int count = 0;
-        foreach (ItemRef r in UnityEngine.Object.FindObjectsByType<ItemRef>(FindObjectsSortMode.None))
-            if (r.itemRef == item && r.gameObject.activeInHierarchy) count++;
-        return count;
-    }
 }
 
 public class CropTests

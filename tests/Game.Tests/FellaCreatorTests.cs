@@ -110,15 +110,15 @@ public class FellaCreatorTests
         creator.AddMaterial(Held(gear, 1));
         creator.AddMaterial(Held(potato, 1));
         GameScene.Frames(2);
-        Assert.Equal(1, SmallFarm.Dropped(potato));
+        Assert.Equal(1, GameScene.Dropped(potato));
         Assert.Equal(3, creator.rightSideRequirement.amountInStack);
         Assert.False(creator.producingLittleGuy);
 
         creator.LockIn();
         GameScene.Frames(2);
         Assert.False(creator.lockedIn);
-        Assert.Equal(3, SmallFarm.Dropped(wheat));
-        Assert.Equal(1, SmallFarm.Dropped(gear));
+        Assert.Equal(3, GameScene.Dropped(wheat));
+        Assert.Equal(1, GameScene.Dropped(gear));
         Assert.Equal(0, manager.currentGuysInProduction);
         Assert.DoesNotContain(manager.itemsRequested, r => r.itemRef == wheat);
         Assert.Single(manager.littleGuys);

@@ -93,6 +93,15 @@ public static class GameScene
             }
     }
 
+    /// <summary>How many objects carrying the item are in the world: on the ground or carried.</summary>
+    public static int Dropped(Item item)
+    {
+        int count = 0;
+        foreach (ItemRef r in UnityEngine.Object.FindObjectsByType<ItemRef>(FindObjectsSortMode.None))
+            if (r.itemRef == item && r.gameObject.activeInHierarchy) count++;
+        return count;
+    }
+
     /// <summary>An item asset with the given id, name and cost.</summary>
     public static Item NewItem(string id, int cost = 0)
     {
@@ -142,7 +151,7 @@ public static class GameScene
         target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
 
     /// <summary>A scene object holding a T (a placeholder, as the start's own scene objects are).</summary>
-    public static T SceneObject<T>() where T : Component => SceneBuilder.Create(typeof(T))[0].GetComponent<T>();
+    public static T SceneObject<T>() where T : Component => SceneBuilder.Add<T>(typeof(T).Name);
 
     public static void Frames(int count) => PlayerLoopRunner.RunFrames(count);
 

@@ -19,7 +19,7 @@ public class HarvestTests
 
         Assert.Null(tile.cropData);
         Assert.False(tile.isPlanted);
-        Assert.Equal(2, CropFarm.Dropped(carrot));
+        Assert.Equal(2, GameScene.Dropped(carrot));
     }
 
     [Fact]
@@ -38,7 +38,7 @@ public class HarvestTests
         Assert.False(manager.sickleTool);
         GameScene.Click(1, 1, holdFrames: 60);
         Assert.NotNull(tile.cropData);
-        Assert.Equal(0, CropFarm.Dropped(bean));
+        Assert.Equal(0, GameScene.Dropped(bean));
     }
 
     [Fact]
@@ -52,8 +52,8 @@ public class HarvestTests
         GameScene.Click(1, 1, holdFrames: 60);
 
         Assert.Null(manager.GetFarmTileAt(1, 1).cropData);
-        Assert.Equal(0, CropFarm.Dropped(corn));
-        Assert.InRange(CropFarm.Dropped(organics), 1, 3);
+        Assert.Equal(0, GameScene.Dropped(corn));
+        Assert.InRange(GameScene.Dropped(organics), 1, 3);
     }
 
     [Fact]
@@ -76,7 +76,7 @@ public class HarvestTests
         GameScene.Frames(CropFarm.GrowthTicks(4));
         Assert.True(manager.HarvestPlant(tile.tilePos));
         Assert.Null(tile.cropData);
-        Assert.Equal(4, CropFarm.Dropped(berry));
+        Assert.Equal(4, GameScene.Dropped(berry));
     }
 
     [Fact]
@@ -156,7 +156,7 @@ public class HarvestTests
         GameScene.Frames(2);
         Assert.False(tile.isWeed);
         Assert.Null(tile.weedData);
-        Assert.Equal(1, CropFarm.Dropped(weedItem));
+        Assert.Equal(1, GameScene.Dropped(weedItem));
         Assert.False(manager.HarvestWeed(tile.tilePos));
     }
 
@@ -175,9 +175,9 @@ public class HarvestTests
         // A worker's Harvest task.
         Assert.True(manager.HarvestPlant(tile.tilePos));
         Assert.Null(tile.cropData);
-        Assert.Equal(0, CropFarm.Dropped(log));
+        Assert.Equal(0, GameScene.Dropped(log));
         GameScene.RunUntil(() => fallingTree == null, 500);
-        Assert.Equal(2, CropFarm.Dropped(log));
+        Assert.Equal(2, GameScene.Dropped(log));
     }
 
     /// <summary>A drag with the given mouse button from one tile to another, then its release.</summary>

@@ -86,14 +86,6 @@ public class ProductionTests
 
     static List<LittleGuy.ItemHeld> Held(params Item[] items) => new List<Item>(items).ConvertAll(i => new LittleGuy.ItemHeld { item = i });
 
-    /// <summary>How many items of the kind lie on the ground.</summary>
-    static int Dropped(Item item)
-    {
-        int count = 0;
-        foreach (ItemRef r in UnityEngine.Object.FindObjectsByType<ItemRef>(FindObjectsSortMode.None))
-            if (r.itemRef == item && r.gameObject.activeInHierarchy) count++;
-        return count;
-    }
 
     /// <summary>The building's entry in the workers' harvest list, once it is ready to harvest.</summary>
     static Manager.HarvestableObject Offer(Manager manager, Component building) =>
@@ -140,10 +132,10 @@ public class ProductionTests
 
         building.AddedTheItemToTheBuilding(Held(input));
         GameScene.RunUntil(() => Offer(manager, building) != null, 100);
-        Assert.Equal(0, Dropped(output));
+        Assert.Equal(0, GameScene.Dropped(output));
 
         WorkerHarvests(Offer(manager, building));
-        Assert.Equal(1, Dropped(output));
+        Assert.Equal(1, GameScene.Dropped(output));
         Assert.False(building.Filled);
     }
 
@@ -197,7 +189,7 @@ public class ProductionTests
         GameScene.Frames(60);
         Assert.False(building.supplied);
         Assert.Equal(0f, (float)building.timer);
-        Assert.Equal(1, Dropped(carrot));
+        Assert.Equal(1, GameScene.Dropped(carrot));
 
         building.AddedTheItemToTheBuilding(Held(onion));
         Assert.True(building.supplied);
@@ -232,7 +224,7 @@ public class ProductionTests
             building.AddedTheItemToTheBuilding(Held(input));
             GameScene.RunUntil(() => Offer(manager, building) != null, 100);
             WorkerHarvests(Offer(manager, building));
-            Assert.Equal(dish, Dropped(output));
+            Assert.Equal(dish, GameScene.Dropped(output));
         }
         Assert.DoesNotContain(manager.itemsRequested, r => r.buildingWhoRequested == building.myRef);
         Assert.False(building.producing);
@@ -297,7 +289,7 @@ public class ProductionTests
         Assert.Contains(manager.itemsRequested, r => r.itemRef == wheat && r.buildingWhoRequested == mill.myRef);
 
         mill.AddedTheItemToTheBuilding(Held(wheat));
-        GameScene.RunUntil(() => Dropped(flour) == 1, 100);
+        GameScene.RunUntil(() => GameScene.Dropped(flour) == 1, 100);
         Assert.False(mill.Filled);
     }
 
@@ -321,7 +313,7 @@ public class ProductionTests
         Assert.Contains(manager.itemsRequested, r => r.itemRef == apple && r.buildingWhoRequested == barrel.myRef && r.amountRequested == 2);
 
         barrel.AddedTheItemToTheBuilding(Held(apple, apple));
-        GameScene.RunUntil(() => Dropped(vinegar) == 2, 200);
+        GameScene.RunUntil(() => GameScene.Dropped(vinegar) == 2, 200);
         Assert.False(barrel.producing);
     }
 
@@ -375,7 +367,7 @@ public class ProductionTests
         GameScene.Frames(5);
         Assert.False(heap.myRef.isProducing);
         heap.AddMaterial(Held(weeds));
-        GameScene.RunUntil(() => Dropped(compost) == 3, 100);
+        GameScene.RunUntil(() => GameScene.Dropped(compost) == 3, 100);
         Assert.False(heap.waitingForItems);
     }
 
@@ -411,7 +403,7 @@ public class ProductionTests
 
         heap.EjectMaterials();
         GameScene.Frames(2);
-        Assert.Equal(2, Dropped(weeds));
+        Assert.Equal(2, GameScene.Dropped(weeds));
         Assert.Empty(heap.itemsAdded);
     }
 
@@ -439,7 +431,7 @@ public class ProductionTests
         Assert.True(tap.Filled);
 
         WorkerHarvests(Offer(manager, tap));
-        Assert.Equal(1, Dropped(sap));
+        Assert.Equal(1, GameScene.Dropped(sap));
         Assert.False(tap.Filled);
         Assert.Null(Offer(manager, tap));
     }

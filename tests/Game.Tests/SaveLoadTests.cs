@@ -134,7 +134,7 @@ public class SaveLoadTests
         });
 
         // Both are on the farm, or the starter worker has already carried one to the storage.
-        Assert.Equal(2, CropFarm.Dropped(apple) + FarmHands.Owned(manager, apple));
+        Assert.Equal(2, GameScene.Dropped(apple) + FarmHands.Owned(manager, apple));
     }
 
     [Theory]

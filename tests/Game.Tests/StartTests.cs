@@ -41,30 +41,25 @@ public class StartTests
     }
 
     [Fact]
-    public void FarmLoadsFromSaveAndStarts()
+    public void AFarmLoadsWithItsGoldASlotForEachWorkerAndTheForestAroundTheMap()
     {
         Manager manager = null;
         string log = Log(() =>
         {
-            manager = GameScene.StartFarm(save => save.saveGoldAmount = 75);
+            manager = GameScene.StartFarm(save =>
+            {
+                save.saveGoldAmount = 75;
+                save.saveLittleGuysList.Add(new SaveManager.SaveLittleGuyInfo { type = GuyType.Starter, guyName = "Pip" });
+                save.saveLittleGuysList.Add(new SaveManager.SaveLittleGuyInfo { type = GuyType.Starter, guyName = "Fern" });
+            });
             GameScene.Click(1, 1); // nothing held: the release drops nothing
             GameScene.Frames(300);
         });
+
         Assert.True(manager.Started);
         Assert.Equal(75, manager.GoldCurrency);
         Assert.DoesNotContain("[Exception]", log);
         Assert.DoesNotContain("[Error]", log);
-    }
-
-    [Fact]
-    public void AFarmLoadsWithASlotForEachWorkerAndTheForestAroundTheMap()
-    {
-        Manager manager = GameScene.StartFarm(save =>
-        {
-            save.saveLittleGuysList.Add(new SaveManager.SaveLittleGuyInfo { type = GuyType.Starter, guyName = "Pip" });
-            save.saveLittleGuysList.Add(new SaveManager.SaveLittleGuyInfo { type = GuyType.Starter, guyName = "Fern" });
-        });
-
         Assert.Equal(2, manager.littleGuys.Count);
         Assert.Equal(new[] { "Pip", "Fern" }, manager.littleGuySlots.ConvertAll(s => s.guyRef.playerSetName));
         BoundsInt map = manager.farmTilemap.cellBounds;
