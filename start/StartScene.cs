@@ -91,6 +91,19 @@ public static class StartScene
         LittleGuy starter = SceneBuilder.Add<LittleGuy>("Starter");
         starter.type = GuyType.Starter;
         starter.anim.runtimeAnimatorController = new RuntimeAnimatorController();
+        starter.walkSpeed = 1f; // a Starter's stats (LittleGuy.SetLittleGuyType)
+        starter.carryCapacity = 2;
+        Clickable(starter.gameObject).tag = "Guy";
+        // The worker's slot: 0 its background, 1 its tabs (cosmetics, upgrades), 2 its pull tab and five focus buttons.
+        GameObject slot = manager.prefabLittleGuySlotObject = SceneBuilder.Prefab("Little guy slot");
+        slot.transform.Find("Background");
+        slot.transform.GetChild(1).GetChild(1);
+        Transform focusGroup = slot.transform.GetChild(2).Find("FocusGroup");
+        var focusButtons = new Button[5];
+        for (int i = 0; i < 5; i++) focusButtons[i] = focusGroup.GetChild(i).GetComponent<Button>();
+        slot.GetComponent<LittleGuySlotHandler>().focusButtons = focusButtons;
+        manager.littleGuyCosmetic_MainMenu.Find("overlay").GetChild((int)Manager.CosmeticType.Hat).GetComponent<Button>(); // the type tabs
+        foreach (string detail in new[] { "Name", "Carry", "Speed" }) Of<Journal>(objects).guySideDetails.Add(SceneBuilder.Add<TMPro.TMP_Text>("Guy " + detail));
         for (int i = 0; i < 4; i++)
         {
             manager.sellValueButtons.Add(SceneBuilder.Add<Button>("Sell amount " + i));
@@ -102,6 +115,8 @@ public static class StartScene
         BuildingRef market = SceneBuilder.Add<BuildingRef>("Storage");
         market.dataRef = manager.storage;
         market.transform.position = new Vector3(-4f, 0f, 0f);
+        manager.marketPrefab = SceneBuilder.Prefab("Market"); // the one a new farm builds
+        manager.marketPrefab.GetComponent<BuildingRef>().dataRef = manager.storage;
         manager.lgh_guyTabs.Add(SceneBuilder.New<Manager.LittleGuyTab>()); // the workers' first tab: all of them
         Of<PopupController>(objects).spawnedPopups.AddRange(new PopupController.Popup[4]);
         manager.eggPopup.SetActive(false);
@@ -119,6 +134,24 @@ public static class StartScene
                 manager.debugTilemap.SetTile(new Vector3Int(x, y, 0), cell);
             }
         manager.allPossibleWeeds.Add(weed);
+        // The tile tooltip's seven detail texts (title, details, growth, regrowths, production, fertilizer, tree tap),
+        // the organics drop (the item it carries is game data), the wheel's zoom step, the overlays hidden until shown,
+        // the creature a shaken plant may hide, the pond's decoration, and a fresh game's settings.
+        Transform tooltip = Of<CursorHandler>(objects).textParent.GetChild(0);
+        for (int i = 0; i < 7; i++) tooltip.GetChild(i).GetComponent<TMPro.TMP_Text>();
+        manager.organicsItem = SceneBuilder.Prefab("Organics");
+        ItemRef organics = manager.organicsItem.GetComponent<ItemRef>();
+        organics.obRef = organics.gameObject;
+        organics.transRef = organics.transform;
+        organics.renderRef = organics.GetComponent<SpriteRenderer>();
+        manager.zoomSpeed = 1f;
+        Of<TutorialHandler>(objects).scr_TransparentBackground.SetActive(false);
+        ((GameObject)Get(manager, "destructionSelectUI")).SetActive(false);
+        Set(Of<CreatureSearchManager>(objects), "creaturePrefab", Clickable(SceneBuilder.Prefab("Creature")));
+        Set(Of<PondDetailManager>(objects), "pondObjectPrefabs", new List<GameObject> { SceneBuilder.Prefab("Lily pad") });
+        Set(Of<PondDetailManager>(objects), "objectChancePerTile", 0.35f);
+        SettingsHolder settings = Of<SettingsHolder>(objects);
+        settings.particles = settings.wind = true;
         // The pool dropped items come from: its item prefab refers to its own object, transform and sprite (as the
         // editor's OnValidate and Autofill fill them).
         ItemTracker pool = Of<ItemTracker>(objects);
@@ -159,8 +192,19 @@ public static class StartScene
         fishing.shopMenu.gameObject.SetActive(false);
     }
 
+    // A click finds it: a box on the Interactibles layer (one of Manager's mask).
+    static GameObject Clickable(GameObject ob)
+    {
+        ob.AddComponent<BoxCollider2D>();
+        ob.layer = LayerMask.NameToLayer("Interactibles");
+        return ob;
+    }
+
     static T Of<T>(GameObject[] objects) where T : Component =>
         System.Array.Find(objects, o => o.TryGetComponent(out T _)).GetComponent<T>();
+
+    static object Get(object target, string field) =>
+        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
 
     static void Set(object target, string field, object value) =>
         target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);

@@ -54,6 +54,9 @@ namespace UnityEngine
             return go.GetComponent<T>();
         }
 
+        /// <summary>A prefab asset, as the scene's references hold one: it runs only in its copies; its parts are blank until set.</summary>
+        public static GameObject Prefab(string name) => new GameObject(name, true) { placeholder = true, asset = true };
+
         /// <summary>A [Serializable] class as a scene holds it: its references blank placeholders, its lists empty.</summary>
         public static T New<T>() where T : new()
         {
@@ -112,7 +115,7 @@ namespace UnityEngine
             {
                 for (Type t = type; t != null && t != typeof(object) && !PlayerLoopRunner.IsCoreType(t); t = t.BaseType)
                     foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                        if (IsSerialized(f) && f.GetValue(target) == null && !(typeof(Object).IsAssignableFrom(f.FieldType) && RunTimeOnly(f)))
+                        if (IsSerialized(f) && Unset(f.GetValue(target)) && !(typeof(Object).IsAssignableFrom(f.FieldType) && RunTimeOnly(f)))
                         {
                             object blank = Blank(f.FieldType, f.Name);
                             if (blank != null) f.SetValue(target, blank);
@@ -120,6 +123,9 @@ namespace UnityEngine
             }
             finally { filling.Remove(type); }
         }
+
+        // Null, or a component made with new (a field initializer's): on no object, so null to Unity, and the scene's value replaces it.
+        static bool Unset(object value) => value == null || value is Component c && c.gameObject == null;
 
         static object Blank(Type t, string name)
         {

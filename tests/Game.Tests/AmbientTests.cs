@@ -118,7 +118,6 @@ public class AmbientTests
     public void LeafParticlesDriftDownLandFadeAndAreParked()
     {
         GameScene.StartMenu(); // the menu's settings load parks every particle
-        SettingsHolder.instance.particles = true;
         ParticleHandler handler = ParticleHandler.instance;
         var leaf = new GameObject("Leaf");
         var shadow = new GameObject("Shadow");
@@ -164,7 +163,6 @@ public class AmbientTests
     public void ParticlesSettingParksEveryFlyingParticle()
     {
         GameScene.Start();
-        SettingsHolder.instance.particles = true;
         var leaf = new GameObject("Leaf");
         var particle = new ParticleHandler.Particle { ob = leaf, trans = leaf.transform, height = 1f };
         ParticleHandler.instance.particlesToMove.Add(particle);

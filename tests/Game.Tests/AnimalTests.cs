@@ -85,19 +85,13 @@ public class AnimalTests
         Assert.Equal(2, bug.assignedAmount);
     }
 
-    static void Point(float x, float y)
-    {
-        Input.mousePosition = Manager.mainCamera.WorldToScreenPoint(new Vector3(x, y, 0f));
-        GameScene.Frames(2);
-    }
-
     /// <summary>Drags the pointer with the left button held from one tile to another and lets go.</summary>
     static void Drag(int x0, int y0, int x1, int y1)
     {
-        Point(x0 + 0.5f, y0 + 0.5f);
+        GameScene.Point(x0, y0);
         Input.SetKey(KeyCode.Mouse0, true);
         GameScene.Frames(2);
-        Point(x1 + 0.5f, y1 + 0.5f);
+        GameScene.Point(x1, y1);
         Input.SetKey(KeyCode.Mouse0, false);
         GameScene.Frames(3);
     }
@@ -126,7 +120,7 @@ public class AnimalTests
     {
         animal.Pickup();
         m.heldAnimal = animal;
-        Point(x, y);
+        GameScene.PointAt(new Vector2(x, y));
         Input.SetKey(KeyCode.Mouse0, true);
         GameScene.Frames(1);
         Input.SetKey(KeyCode.Mouse0, false);

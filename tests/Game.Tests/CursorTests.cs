@@ -7,21 +7,6 @@ using Xunit;
 // the tile details tooltip and the hover tooltip popup of UI elements.
 public class CursorTests
 {
-    // The scene's tooltip has seven detail texts (title, stage, growth, regrowths, production, fertilizer, tree tap).
-    static List<TMP_Text> TooltipTexts(CursorHandler cursor)
-    {
-        Transform holder = cursor.textParent.GetChild(0);
-        var texts = new List<TMP_Text>();
-        for (int i = 0; i < 7; i++)
-        {
-            var go = new GameObject("Detail_" + i);
-            go.transform.SetParent(holder);
-            texts.Add(go.AddComponent<TMP_Text>());
-        }
-        cursor.details = texts;
-        return texts;
-    }
-
     static Manager Farm() => GameScene.StartFarm(save => GameScene.PaintFarm(save, 4));
 
     // The menu with the scene's side bar where it sits at the start: hidden (so its slide-out, which closes
@@ -35,20 +20,18 @@ public class CursorTests
         return manager;
     }
 
-    static void PointAt(Vector2 world) => Input.mousePosition = Manager.mainCamera.WorldToScreenPoint(world);
-
     [Fact]
     public void HoveringAPlantedTileShowsItsGrowthTimeLeft()
     {
         Manager manager = Farm();
         CursorHandler cursor = CursorHandler.instance;
-        List<TMP_Text> texts = TooltipTexts(cursor);
+        List<TMP_Text> texts = cursor.details; // the scene's seven: title, stage, growth, regrowths, production, fertilizer, tree tap
         Manager.FarmTileData tile = manager.GetFarmTileAt(1, 1);
         tile.cropData = new PlantData { name = "Seed_Carrot", growthTimeInSeconds = 10f };
         tile.isPlanted = true;
         tile.growthAmount = 2.3f;
 
-        PointAt(new Vector2(1.5f, 1.5f));
+        GameScene.PointAt(new Vector2(1.5f, 1.5f));
         GameScene.Frames(3);
 
         Assert.True(cursor.showDetails);
@@ -56,11 +39,11 @@ public class CursorTests
         Assert.Equal(Manager.TimeFromSeconds(8f), texts[2].text); // 10 - 2.3, rounded up
         Assert.True(texts[2].gameObject.activeSelf);
 
-        PointAt(new Vector2(2.5f, 1.5f)); // an empty dirt tile shows nothing
+        GameScene.PointAt(new Vector2(2.5f, 1.5f)); // an empty dirt tile shows nothing
         GameScene.Frames(3);
         Assert.False(cursor.showDetails);
         Assert.False(cursor.textParent.gameObject.activeSelf);
-        PointAt(Vector2.zero);
+        GameScene.PointAt(Vector2.zero);
     }
 
     [Fact]

@@ -111,9 +111,16 @@ public static class GameScene
     }
 
     /// <summary>The pointer over the middle of tile (x, y), for two frames.</summary>
-    public static void Point(int x, int y)
+    public static void Point(int x, int y) => PointAt(new Vector2(x + 0.5f, y + 0.5f));
+
+    /// <summary>
+    /// The pointer over the world point, for two frames, once no worker stands there: a worker under the pointer takes
+    /// the click, so a player waits until it has walked off.
+    /// </summary>
+    public static void PointAt(Vector2 world)
     {
-        Input.mousePosition = Manager.mainCamera.WorldToScreenPoint(new Vector3(x + 0.5f, y + 0.5f, 0f));
+        RunUntil(() => !Array.Exists(UnityEngine.Object.FindObjectsByType<LittleGuy>(FindObjectsSortMode.None), g => g.GetComponent<Collider2D>() is Collider2D c && c.OverlapPoint(world)));
+        Input.mousePosition = Manager.mainCamera.WorldToScreenPoint(world);
         Frames(2);
     }
 

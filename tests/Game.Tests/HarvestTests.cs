@@ -46,7 +46,7 @@ public class HarvestTests
     {
         Item corn = GameScene.NewItem("Corn"), organics = GameScene.NewItem("Organics");
         Manager manager = CropFarm.Start(0, crops: new CropFarm.Crop(1, 1, CropFarm.Plant("Corn", 10f, corn), 1f));
-        manager.organicsItem = CropFarm.Drop(organics);
+        manager.organicsItem.GetComponent<ItemRef>().itemRef = organics;
 
         GameScene.Press(CropFarm.SickleKey);
         GameScene.Click(1, 1, holdFrames: 60);

@@ -129,6 +129,19 @@ public class JournalTests : IDisposable
     }
 
     [Fact]
+    public void TheHelpersTabShowsTheSelectedHelpersCarryAndSpeed()
+    {
+        StartFarm(new Achievement[0]);
+        Journal journal = Journal.instance;
+        journal.SelectTab(journal.tabs.Find(t => t.tabName == Journal.tabNames.Info).tabObj);
+
+        journal.guySelectorObs[0].tab.GetComponent<Button>().onClick.Invoke(); // the first helper's tab: the starter's
+        LittleGuyRequirements starter = journal.guySelectorObs[0].requirementRef;
+        Assert.EndsWith(" " + starter.carryAmount, journal.guySideDetails[1].text);
+        Assert.EndsWith(" " + starter.walkSpeed * 10f, journal.guySideDetails[2].text);
+    }
+
+    [Fact]
     public void StatPanelShortensLargeCounts()
     {
         StartFarm(new Achievement[0], save =>

@@ -26,8 +26,7 @@ public class OutOfTreeTests
 
     static void Click(Vector2 world)
     {
-        Input.mousePosition = Manager.mainCamera.WorldToScreenPoint(world);
-        GameScene.Frames(2);
+        GameScene.PointAt(world);
         Input.SetKey(KeyCode.Mouse0, true);
         GameScene.Frames(2);
         Input.SetKey(KeyCode.Mouse0, false);
@@ -39,11 +38,6 @@ public class OutOfTreeTests
     {
         Manager manager = Farm();
         CreatureSearchManager search = CreatureSearchManager.instance;
-        GameObject prefab = GameScene.Prefab("Creature");
-        prefab.layer = LayerMask.NameToLayer("Interactibles");
-        prefab.AddComponent<BoxCollider2D>().size = Vector2.one;
-        GameScene.SetField(search, "creaturePrefab", prefab);
-        GameScene.SetField(manager, "mask", (LayerMask)LayerMask.GetMask("Interactibles", "Buildings"));
 
         search.SpawnFindableCreature(new PlantData(), new Vector2(1.5f, 1.5f)); // a hand shake's 1% find
         GameObject found = Assert.Single(GameObject.FindGameObjectsWithTag("Creature"));
@@ -64,8 +58,6 @@ public class OutOfTreeTests
     {
         GameScene.Start();
         CreatureSearchManager search = CreatureSearchManager.instance;
-        GameObject prefab = GameScene.Prefab("Creature");
-        GameScene.SetField(search, "creaturePrefab", prefab);
         search.allFoundCreatures.Add(creatures[0]);
 
         search.SpawnFindableCreature(new PlantData(), Vector2.zero);
@@ -83,9 +75,7 @@ public class OutOfTreeTests
     {
         GameScene.Start();
         PondDetailManager ponds = PondDetailManager.Instance;
-        GameScene.SetField(ponds, "objectChancePerTile", 1f);
-        var lily = GameScene.Prefab("Lily");
-        GameScene.SetField(ponds, "pondObjectPrefabs", new List<GameObject> { lily });
+        GameScene.SetField(ponds, "objectChancePerTile", 1f); // a decoration on each tile, not the scene's chance
 
         ponds.CheckPondTile(new Vector3Int(0, 0, 0)); // what placing a pond tile calls
         ponds.CheckPondTile(new Vector3Int(2, 0, 0));
@@ -109,14 +99,12 @@ public class OutOfTreeTests
     {
         GameScene.Start();
         PondDetailManager ponds = PondDetailManager.Instance;
-        var lily = GameScene.Prefab("Lily");
-        GameScene.SetField(ponds, "pondObjectPrefabs", new List<GameObject> { GameScene.Prefab("Reed"), lily });
         var saved = new SaveManager.InternalPondObject
         {
             tilePos = new Vector3Int(3, 1, 0),
             obDetails = new List<SaveManager.PondObDetails>
             {
-                new SaveManager.PondObDetails { obID = "Lily", obPlacement = new Vector3(3.4f, 1.6f, 0) },
+                new SaveManager.PondObDetails { obID = "Lily pad", obPlacement = new Vector3(3.4f, 1.6f, 0) },
                 new SaveManager.PondObDetails { obID = "Gone", obPlacement = new Vector3(3.2f, 1.2f, 0) },
             },
         };
@@ -128,7 +116,7 @@ public class OutOfTreeTests
         ponds.CheckPondTile(new Vector3Int(3, 1, 0), false, true); // the tile comes back with the farm
         ponds.GetPond(new Vector3Int(3, 1, 0), out PondDetailManager.Pond pond);
         PondDetailManager.PondObject restored = Assert.Single(pond.allTilesWithinPond[0].allObjectsWithin);
-        Assert.Equal("Lily", restored.storedID);
+        Assert.Equal("Lily pad", restored.storedID);
         Assert.Equal(new Vector3(3.4f, 1.6f, 0), restored.obRef.transform.position);
     }
 
@@ -235,7 +223,6 @@ public class OutOfTreeTests
     {
         Manager manager = Farm();
         Transform camera = manager.cameraTransform;
-        manager.zoomSpeed = 1f;
         camera.position = new Vector3(0, 0, -10);
 
         Input.SetAxisRaw("Horizontal", 1f);

@@ -86,6 +86,9 @@ public class StartTests
         Assert.False(manager.GetFarmTileAt(0, 0).locked);
         Assert.True(manager.GetFarmTileAt(-8, -8).locked);
         Assert.Single(manager.littleGuySlots);
+        Item egg = GameScene.NewItem("Egg"); // its starter walks, and carries a drop to the market
+        manager.SpawnItemWithBounce(0, new Vector3(2, 2, 0), 0.2f, null, egg);
+        GameScene.RunUntil(() => FarmHands.Owned(manager, egg) > 0);
         Assert.DoesNotContain("[Exception]", log);
         Assert.DoesNotContain("[Error]", log);
     }

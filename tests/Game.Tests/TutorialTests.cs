@@ -68,6 +68,18 @@ public class TutorialTests : System.IDisposable
     }
 
     [Fact]
+    public void EscapeInBuildModeLeavesItAndKeepsTheTutorial()
+    {
+        StartFarmWithFirstTutorial();
+        GameScene.Press(SaveManager.instance.key_buildingMode.keycode);
+        Assert.True(Manager.instance.buildMode);
+
+        GameScene.Press(KeyCode.Escape);
+        Assert.False(Manager.instance.buildMode);
+        Assert.Same(TutorialHandler.instance.startTutorial, TutorialHandler.instance.activeTut);
+    }
+
+    [Fact]
     public void HintPopupHiddenOnceNeverShowsAgain()
     {
         Manager manager = GameScene.StartFarm();

@@ -82,11 +82,25 @@ public class WorkerTests
         GameScene.Frames(600);
         Assert.Single(m.itemsToCarry);
 
-        var box = new GameObject("box").AddComponent<Image>();
-        guy.SetFocus("carry", box);
+        m.littleGuySlots[0].slotRef.GetComponent<LittleGuySlotHandler>().focusButtons[0].onClick.Invoke(); // its slot's first focus: carrying
         GameScene.RunUntil(() => FarmHands.Owned(m, egg) > 0);
         Assert.True(guy.focus_Carry);
         Assert.Empty(m.itemsToCarry);
+    }
+
+    [Fact]
+    public void AWorkerHeldUnderTheMouseIsPickedUp()
+    {
+        Manager m = FarmHands.Farm();
+        LittleGuy guy = m.littleGuys[0];
+
+        Input.mousePosition = Manager.mainCamera.WorldToScreenPoint(guy.transform.position);
+        Input.SetKey(KeyCode.Mouse0, true);
+        GameScene.Frames(20);
+
+        Assert.True((bool)FarmHands.Get(m, "guyIsHeld"));
+        Assert.Same(guy, FarmHands.Get(m, "currentGuy"));
+        Input.SetKey(KeyCode.Mouse0, false);
     }
 
     // ---- Job 16: upgrades, auto-level, cosmetics, naming ----
@@ -174,7 +188,8 @@ public class WorkerTests
         m.UnlockCosmetic(Manager.CosmeticType.Hat, 4);
         Assert.Single(m.unlockedCosmeticDatas);
 
-        m.LittleGuy_OpenCosmeticsSelectionMenu(0, guy);
+        m.littleGuySlots[0].slotRect.GetChild(1).GetChild(0).GetComponent<Button>().onClick.Invoke(); // the slot's cosmetics tab
+        m.littleGuyCosmetic_MainMenu.Find("overlay").GetChild(0).GetComponent<Button>().onClick.Invoke(); // its hat tab
         var tiles = (System.Collections.IList)FarmHands.Get(m, "allCosmeticTiles");
         Button tile = ((Manager.CosmeticTile)tiles[tiles.Count - 1]).rect.GetComponent<Button>();
         tile.onClick.Invoke();
