@@ -357,6 +357,7 @@ public partial class Manager : MonoBehaviour
             cs_EHover = cs_EButton.gameObject.GetComponent<ButtonHover>();
         }
 
+        if (GetKeyDown(saveManager.key_seedNext.keycode)) GrabPlant(1);
         // Holding the key re-presses every frame, which keeps the button drawn down and the group
         // opaque.
         if(GetKey(saveManager.key_seedNext.keycode))
@@ -383,6 +384,7 @@ public partial class Manager : MonoBehaviour
             cs_QHover = cs_QButton.gameObject.GetComponent<ButtonHover>();
         }
 
+        if (GetKeyDown(saveManager.key_seedPrevious.keycode)) GrabPlant(-1);
         if (GetKey(saveManager.key_seedPrevious.keycode))
         {
             CS_QPress();
@@ -418,7 +420,7 @@ public partial class Manager : MonoBehaviour
     }
 
     /// <summary>
-    /// The UI button also changes the selection; the keyboard path only plays the press visuals.
+    /// The UI button changes the selection, as its key does on a key down, and plays the press visuals.
     /// </summary>
     public void CS_EButtonPress()
     {

@@ -148,6 +148,22 @@ public class CropTests
     }
 
     [Fact]
+    public void SeedKeysStepTheSeedOncePerPress()
+    {
+        Item a = CropFarm.Seed(CropFarm.Plant("Kale", 1f)), b = CropFarm.Seed(CropFarm.Plant("Leek", 1f));
+        Manager manager = CropFarm.Start(10, new[] { (a, 1), (b, 1) });
+        KeyCode next = SaveManager.instance.key_seedNext.keycode;
+
+        Input.SetKey(next, true);
+        GameScene.Frames(5);
+        Input.SetKey(next, false);
+        GameScene.Frames(1);
+        Assert.Same(b, manager.plantToPlant.itemRef);
+        GameScene.Press(SaveManager.instance.key_seedPrevious.keycode);
+        Assert.Same(a, manager.plantToPlant.itemRef);
+    }
+
+    [Fact]
     public void AnEmptySeedStackIsBoughtWithGoldAndRefusedWhenGoldIsShort()
     {
         Item seed = CropFarm.Seed(CropFarm.Plant("Corn", 1f), cost: 3);
