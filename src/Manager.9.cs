@@ -66,6 +66,7 @@ public partial class Manager : MonoBehaviour
         }
         await InitializeGameWorldAsync(watch);
         await LoadAllBuildingsAndLGAsync(watch, loaded);
+        await GeneratePossibleHarvestableTileList(0.02f, true, watch);
         await UnityEngine.Awaitable.MainThreadAsync();
     }
 

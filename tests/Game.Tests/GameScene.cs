@@ -61,6 +61,7 @@ public static class GameScene
     {
         Manager manager = StartMenu();
         write();
+        manager.mainMenu.gameObject.SetActive(false); // as CloudTransitions.CloseMainMenu closes it for the load
         RunUntil(SaveManager.instance.Load(slot));
         RunUntil(() => manager.Started);
         manager.cameraTransform.position = new Vector3(4, 4, -10);

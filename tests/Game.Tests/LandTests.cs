@@ -28,6 +28,24 @@ public class LandTests
     }
 
     [Fact]
+    public void TheLoadGrowsTheForestOnLockedTilesAndBuyingATreeTileFellsIt()
+    {
+        Manager manager = CropFarm.Start(10, owned: WestHalf);
+        Manager.FarmTileData bought = manager.GetFarmTileAt(2, 1);
+        Assert.Contains(bought.cropData, manager.forestPlants);
+        Assert.Null(manager.GetFarmTileAt(1, 1).cropData);
+        GameObject tree = bought.gameObRef;
+        int trees = manager.plantsInForest.Count;
+
+        GameScene.Press(CropFarm.AxeKey);
+        GameScene.Click(2, 1);
+
+        Assert.False(bought.locked);
+        Assert.True(tree == null);
+        Assert.Equal(trees - 1, manager.plantsInForest.Count);
+    }
+
+    [Fact]
     public void LandPriceRisesByOneForEveryFifteenTilesBoughtUpToAHundred()
     {
         Manager manager = GameScene.Start();

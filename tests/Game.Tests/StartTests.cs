@@ -85,6 +85,8 @@ public class StartTests
         Assert.Equal(new Vector3(0, 1, 0), Assert.Single(manager.markets).transform.position);
         Assert.False(manager.GetFarmTileAt(0, 0).locked);
         Assert.True(manager.GetFarmTileAt(-8, -8).locked);
+        Assert.Contains(manager.GetFarmTileAt(-8, -8).cropData, manager.forestPlants);
+        Assert.Null(manager.GetFarmTileAt(0, 0).cropData);
         Assert.Single(manager.littleGuySlots);
         Assert.DoesNotContain("[Exception]", log);
         Assert.DoesNotContain("[Error]", log);
