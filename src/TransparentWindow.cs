@@ -50,7 +50,7 @@ public class TransparentWindow : MonoBehaviour
     /// <summary>
     /// Full screen covers the whole display; the strips are windows: a horizontal strip spans the
     /// work area's width, a vertical one its height, and a square takes the smaller side of the
-    /// current size.
+    /// current size; each at the anchored side.
     /// </summary>
     public void HandleWindowChange(StripType stripType)
     {
@@ -76,9 +76,11 @@ public class TransparentWindow : MonoBehaviour
                 break;
         }
         setRes = new Vector2Int(Mathf.Clamp(size.x, MinWindowSize, area.width), Mathf.Clamp(size.y, MinWindowSize, area.height));
-        // A strip that fills a side of the work area starts at that side.
-        if (setRes.x == area.width) setPlaceWidth = 0;
-        if (setRes.y == area.height) setPlaceHeight = 0;
+        // The strip goes to the anchored side of the work area (Manager.anchorPos: x -1 left, 1 right;
+        // y -1 top, 1 bottom); a strip that fills a side of the work area starts at that side.
+        Vector2 anchor = Manager.instance.anchorPos;
+        if (anchor.x != 0 || setRes.x == area.width) setPlaceWidth = anchor.x > 0 ? area.width - setRes.x : 0;
+        if (anchor.y != 0 || setRes.y == area.height) setPlaceHeight = anchor.y > 0 ? area.height - setRes.y : 0;
 
         Screen.SetResolution(setRes.x, setRes.y, FullScreenMode.Windowed);
         WindowPosSet();

@@ -120,18 +120,24 @@ public class WindowTests : IDisposable
     }
 
     [Fact]
-    public void AnchorSetsTheStripAndTheAnchorSide()
+    public void AnchorSetsTheStripAndPutsItAtTheAnchoredSide()
     {
         Manager manager = WindowedGame();
         manager.Settings_ChangeAnchorPos(1); // right
         Assert.Equal(StripType.Vertical, manager.currentStripType);
         Assert.Equal(1f, manager.anchorPos.x);
-        Assert.Equal(1080, Screen.height);
+        Assert.Equal((800, 1080), (Screen.width, Screen.height));
+        Assert.Equal(new Vector2Int(1120, 0), Screen.mainWindowPosition);
 
-        manager.Settings_ChangeAnchorPos(0); // top keeps x
+        TransparentWindow.setRes = new Vector2Int(800, 600);
+        manager.Settings_ChangeAnchorPos(2); // bottom keeps x
         Assert.Equal(StripType.Horizontal, manager.currentStripType);
-        Assert.Equal(new Vector2(1, -1), manager.anchorPos);
-        Assert.Equal(1920, Screen.width);
+        Assert.Equal(new Vector2(1, 1), manager.anchorPos);
+        Assert.Equal((1920, 600), (Screen.width, Screen.height));
+        Assert.Equal(new Vector2Int(0, 480), Screen.mainWindowPosition);
+
+        manager.Settings_ChangeAnchorPos(0); // top
+        Assert.Equal(Vector2Int.zero, Screen.mainWindowPosition);
     }
 
     [Fact]
