@@ -31,6 +31,7 @@ public class LanguageHandler : MonoBehaviour
     private void Awake()
     {
         Instance = this;
+        SelectLanguage();
     }
 
     /// <summary>

@@ -67,7 +67,7 @@ public class LocalizationTests
     }
 
     [Fact]
-    public void TheLanguageChosenInOneRunIsAppliedWhenTheFarmStartsInTheNext()
+    public void TheLanguageChosenInOneRunIsOnTheNextRunsMenuAndWhenItsFarmStarts()
     {
         GameScene.Start();
         LanguageHandler.Instance.ChangeLanguage((int)LanguageType.French);
@@ -76,6 +76,7 @@ public class LocalizationTests
         GameScene.FreshProcess(); // the next run, on the same save folder
         Program.Start();
         GameScene.Frames(5);
+        Assert.Equal(LanguageType.French, LanguageHandler.Instance.CurrentLanguageType);
         GameScene.RunUntil(SaveManager.instance.Load(0));
         GameScene.RunUntil(() => Manager.instance.Started);
         GameScene.Frames(5);
