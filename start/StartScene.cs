@@ -167,7 +167,7 @@ public static class StartScene
             manager.progressRefHolder.rewards.Add(SceneBuilder.New<ProgressRefHolder.Slot>());
         }
 
-        // The journal: its tabs, the helper tab it clones, and the stats the achievements track.
+        // The journal: its tabs, the helper tab it clones, and the stats the achievements track, each with its panel.
         Journal journal = Of<Journal>(objects);
         foreach (Journal.tabNames name in new[] { Journal.tabNames.Plant, Journal.tabNames.Achievement, Journal.tabNames.Info, Journal.tabNames.Stats })
         {
@@ -178,7 +178,10 @@ public static class StartScene
         journal.guySelectorObs.Add(SceneBuilder.New<Journal.GuyInfo>());
         foreach (AchievementStat stat in System.Enum.GetValues(typeof(AchievementStat)))
             if (stat != AchievementStat.forceUnlockOnly)
+            {
                 saveManager.achievementStatsToTrack.Add(new SaveManager.AchieveStat { statToTrack = stat });
+                journal.allStatPanels.Add(new Journal.StatInfoHolder { textRef = SceneBuilder.Add<TMPro.TMP_Text>(stat + " panel"), statToUse = stat });
+            }
 
         // Fishing: the pond's and the river's levels (their fish are game data), the six upgrade labels, one boost
         // game, and the bite notice, inventory and shop, hidden until opened.

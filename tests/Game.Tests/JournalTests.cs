@@ -144,9 +144,8 @@ public class JournalTests : IDisposable
     [Fact]
     public void StatPanelShortensLargeCounts()
     {
-        StartFarm(new Achievement[0], save =>
-            Journal.instance.allStatPanels = new List<Journal.StatInfoHolder> { new Journal.StatInfoHolder { textRef = GameScene.SceneObject<TextMeshProUGUI>(), statToUse = AchievementStat.itemsSold } });
-        TMP_Text text = Journal.instance.allStatPanels[0].textRef;
+        StartFarm(new Achievement[0]);
+        TMP_Text text = Journal.instance.allStatPanels.Find(p => p.statToUse == AchievementStat.itemsSold).textRef;
 
         foreach (var (count, shown) in new[] { (999, "999"), (4500, "4.5k"), (1234567, "1.23M"), (2000000000, "2B") })
         {

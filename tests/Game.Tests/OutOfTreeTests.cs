@@ -149,14 +149,6 @@ public class OutOfTreeTests
     public void AFullFishTrapIsOfferedForHarvestAndGivesTheLikelierFish()
     {
         Manager manager = Farm();
-        // The scene's pool of dropped items.
-        ItemTracker pool = GameScene.SceneObject<ItemTracker>();
-        GameObject itemPrefab = GameScene.Prefab("Item");
-        ItemRef itemRef = itemPrefab.AddComponent<ItemRef>();
-        itemRef.obRef = itemPrefab;
-        itemRef.transRef = itemPrefab.transform;
-        itemRef.renderRef = itemPrefab.AddComponent<SpriteRenderer>();
-        GameScene.SetField(pool, "emptyItemRef", itemRef);
         Item Fish(string id, float rarity)
         {
             Item fish = GameScene.NewItem(id);

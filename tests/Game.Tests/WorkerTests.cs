@@ -105,8 +105,6 @@ public class WorkerTests
 
     // ---- Job 16: upgrades, auto-level, cosmetics, naming ----
 
-    static RectTransform Slot() => (RectTransform)GameScene.SceneObject<Image>().transform;
-
     /// <summary>The upgrade menu's carry and speed buttons (its layout: child 1 holds carry at 1 and speed at 2).</summary>
     static (Button carry, Button speed) UpgradeButtons(Manager m)
     {
@@ -121,7 +119,7 @@ public class WorkerTests
             new SaveManager.SaveLittleGuyInfo { type = GuyType.Starter, CurLvl = 3 });
         LittleGuy guy = m.littleGuys[0];
 
-        m.LittleGuy_OpenUpgradeMenu(Slot(), guy, true);
+        m.littleGuySlots[0].slotRect.GetChild(1).GetChild(1).GetComponent<Button>().onClick.Invoke(); // the slot's upgrades tab
         var (carry, speed) = UpgradeButtons(m);
         Assert.True(m.littleGuyUpgradeMenu.gameObject.activeSelf);
         carry.onClick.Invoke();
@@ -143,7 +141,7 @@ public class WorkerTests
         Assert.Equal(3, guy.LevelUpCurrentLevel);
         Assert.Equal(0, guy.LevelUpUsedLevels);
 
-        m.LittleGuy_OpenUpgradeMenu(Slot(), guy, true);
+        m.littleGuySlots[0].slotRect.GetChild(1).GetChild(1).GetComponent<Button>().onClick.Invoke(); // the slot's upgrades tab
         m.autoLevelToggleButton.onClick.Invoke();
         GameScene.Frames(5);
 
