@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Tilemaps (Unity engine): tile assets and a Tilemap that stores its cells (tile, colour, transform, flags, collider type) with Unity's bounds rules.
+// Stand-in for UnityEngine.Tilemaps (Unity engine): tile assets, a Tilemap that stores its cells (tile, colour, transform, flags, collider type) with Unity's bounds rules, and a TilemapCollider2D that holds the cells whose tiles have a collider.
 using System;
 using System.Collections.Generic;
 
@@ -102,6 +102,9 @@ namespace UnityEngine.Tilemaps
 
         public TileBase GetTile(Vector3Int position) => cells.TryGetValue(position, out Cell cell) ? cell.tile : null;
 
+        // A cell whose tile has a collider (its collider type is not None), as the tilemap's collider shapes cover.
+        internal bool HasCollider(Vector3Int position) => cells.TryGetValue(position, out Cell cell) && cell.colliderType != Tile.ColliderType.None;
+
         public bool HasTile(Vector3Int position) => cells.ContainsKey(position);
 
         public Sprite GetSprite(Vector3Int position) => (GetTile(position) as Tile)?.sprite;
@@ -169,5 +172,12 @@ namespace UnityEngine.Tilemaps
     {
         // No physics runs here, so there are no collider shapes to rebuild.
         public void ProcessTilemapChanges() { }
+
+        // The shape is the tilemap's cells whose tiles have a collider.
+        public override bool OverlapPoint(Vector2 point)
+        {
+            Tilemap tilemap = GetComponent<Tilemap>();
+            return tilemap != null && tilemap.HasCollider(tilemap.WorldToCell(point));
+        }
     }
 }
