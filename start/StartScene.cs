@@ -157,6 +157,86 @@ public static class StartScene
         fishing.outsideGameNotification.SetActive(false);
         fishing.inventoryMenu.gameObject.SetActive(false);
         fishing.shopMenu.gameObject.SetActive(false);
+
+        FishingAndDelivery(manager, objects);
+        WindowAndAmbientLife(manager, objects);
+    }
+
+    // The river, the pond water a click fishes in, and the delivery panel.
+    static void FishingAndDelivery(Manager manager, GameObject[] objects)
+    {
+        // The river: a 16 x 2 strip of river cells below the map, off the farm, where a click opens river fishing (and
+        // idle workers go fishing).
+        var river = new Tile();
+        for (int x = -MapRadius; x < MapRadius; x++)
+            for (int y = -MapRadius - 2; y < -MapRadius; y++)
+                manager.riverTilemap.SetTile(new Vector3Int(x, y, 0), river);
+
+        // The pond tiles' tilemap takes a click: tagged "PondWater", on the interactibles layer, with its collider.
+        GameObject pondWater = manager.waterTilemap.gameObject;
+        pondWater.tag = "PondWater";
+        pondWater.layer = LayerMask.NameToLayer("Interactibles");
+        pondWater.AddComponent<TilemapCollider2D>();
+
+        // The delivery panel: three rows (the third under way locks the purchases) and one animal button; the rows,
+        // their ready notices and the panel's notice hidden until a delivery shows them.
+        DeliveryHolder delivery = Of<DeliveryHolder>(objects);
+        for (int i = 0; i < 3; i++)
+        {
+            DeliverUI row = SceneBuilder.Add<DeliverUI>("Delivery " + i);
+            row.notification.SetActive(false);
+            row.gameObject.SetActive(false);
+            delivery.deliverySlots.Add(row);
+        }
+        ((List<Button>)Field(delivery, "allAnimalButtons")).Add(SceneBuilder.Add<Button>("Animal button"));
+        delivery.notifRef.SetActive(false);
+    }
+
+    // The window's borders, and the ambient life: the butterflies, the clouds, and one ladybug, worm and vine.
+    static void WindowAndAmbientLife(Manager manager, GameObject[] objects)
+    {
+        // The window's borders: one that moves the window and one resizer for each side.
+        SceneBuilder.Add<WindowBorderHandler>("Window mover").windowMover = true;
+        foreach (SideGrabbed side in new[] { SideGrabbed.Top, SideGrabbed.Left, SideGrabbed.Right, SideGrabbed.Bottom })
+        {
+            WindowBorderHandler border = SceneBuilder.Add<WindowBorderHandler>("Window border " + side);
+            border.windowResizer = true;
+            border.sideOfResize = side;
+        }
+
+        // The butterfly the farm and the menu forest clone: a prefab (on the scene's inactive shelf, so that only its
+        // copies run) with its Butterfly, animator and sprite.
+        var shelf = new GameObject("Prefabs");
+        shelf.SetActive(false);
+        Butterfly butterfly = SceneBuilder.Add<Butterfly>("Butterfly");
+        butterfly.transform.SetParent(shelf.transform);
+        Set(butterfly, "anim", butterfly.gameObject.AddComponent<Animator>());
+        butterfly.gameObject.AddComponent<SpriteRenderer>();
+        manager.prefabButterfly = butterfly.gameObject;
+
+        // The clouds' two sprites.
+        Of<CloudManager>(objects).cloudSprites.AddRange(new[] { new Sprite(), new Sprite() });
+
+        // A ladybug (its body a child), a worm with its three frames, and a vine of three segments, on the map.
+        LadyBug ladyBug = SceneBuilder.Add<LadyBug>("LadyBug");
+        ladyBug.transform.position = new Vector3(3f, -5f, 0f);
+        Set(ladyBug, "anim", ladyBug.gameObject.AddComponent<Animator>());
+        Transform body = new GameObject("Bug").transform;
+        body.SetParent(ladyBug.transform);
+        Set(ladyBug, "bugTransform", body);
+        Worm worm = SceneBuilder.Add<Worm>("Worm");
+        worm.transform.position = new Vector3(-3f, -5f, 0f);
+        Set(worm, "wormRender", worm.gameObject.AddComponent<SpriteRenderer>());
+        worm.wormSprites = new[] { new Sprite(), new Sprite(), new Sprite() };
+        VineChainSway vine = SceneBuilder.Add<VineChainSway>("Vine");
+        vine.transform.position = new Vector3(-6f, 6f, 0f);
+        Transform parent = vine.transform;
+        for (int i = 0; i < 3; i++)
+        {
+            Transform segment = new GameObject("Segment " + i).transform;
+            segment.SetParent(parent);
+            parent = segment;
+        }
     }
 
     static T Of<T>(GameObject[] objects) where T : Component =>
@@ -164,4 +244,7 @@ public static class StartScene
 
     static void Set(object target, string field, object value) =>
         target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+
+    static object Field(object target, string field) =>
+        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
 }

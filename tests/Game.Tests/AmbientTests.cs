@@ -32,10 +32,6 @@ public class AmbientTests
             plant.dataRef = manager.GetFarmTileAt(i % 2, i / 2 % 2);
             manager.allPlants.Add(plant);
         }
-        var butterfly = GameScene.Prefab("Butterfly");
-        GameScene.SetField(butterfly.AddComponent<Butterfly>(), "anim", butterfly.AddComponent<Animator>());
-        butterfly.AddComponent<SpriteRenderer>();
-        manager.prefabButterfly = butterfly;
         return manager;
     }
 
@@ -73,19 +69,14 @@ public class AmbientTests
     public void WormsCrawlSidewaysOnThePixelGridTheWayTheyFace()
     {
         GameScene.Start();
-        var go = new GameObject("Worm");
-        go.transform.position = new Vector3(2.01f, 3f, 0);
-        var render = go.AddComponent<SpriteRenderer>();
-        go.SetActive(false);
-        var worm = go.AddComponent<Worm>();
-        GameScene.SetField(worm, "wormRender", render);
-        worm.wormSprites = new[] { new Sprite(), new Sprite(), new Sprite() };
-        go.SetActive(true);
+        Worm worm = Object.FindAnyObjectByType<Worm>();
+        var render = worm.GetComponent<SpriteRenderer>();
+        Vector3 start = worm.transform.position;
 
         GameScene.Frames(100);
-        Vector3 pos = go.transform.position;
-        Assert.Equal(3f, pos.y);
-        Assert.True(render.flipX ? pos.x > 2f : pos.x < 2f);
+        Vector3 pos = worm.transform.position;
+        Assert.Equal(start.y, pos.y);
+        Assert.True(render.flipX ? pos.x > start.x : pos.x < start.x);
         Assert.Equal(0f, pos.x * 16f - Mathf.Round(pos.x * 16f), 3);
         Assert.Contains(render.sprite, worm.wormSprites);
     }
@@ -94,24 +85,32 @@ public class AmbientTests
     public void LadybugsWanderNearWhereTheyLive()
     {
         GameScene.Start();
-        var go = new GameObject("LadyBug");
-        var body = new GameObject("Bug").transform;
-        body.SetParent(go.transform);
-        go.SetActive(false);
-        var bug = go.AddComponent<LadyBug>();
-        GameScene.SetField(bug, "anim", go.AddComponent<Animator>());
-        GameScene.SetField(bug, "bugTransform", body);
-        go.SetActive(true);
+        Transform bug = Object.FindAnyObjectByType<LadyBug>().transform;
+        Vector3 home = bug.position;
 
         bool moved = false;
         for (int i = 0; i < 200; i++)
         {
             GameScene.Frames(1);
-            Vector3 pos = go.transform.position;
-            moved |= pos != Vector3.zero;
-            Assert.True(Mathf.Abs(pos.x) <= 8.4f && Mathf.Abs(pos.y) <= 8.2f);
+            Vector3 pos = bug.position;
+            moved |= pos != home;
+            Assert.True(Mathf.Abs(pos.x - home.x) <= 8.4f && Mathf.Abs(pos.y - home.y) <= 8.2f);
         }
         Assert.True(moved);
+    }
+
+    [Fact]
+    public void CloudsDriftInEveryHalfMinute()
+    {
+        GameScene.Start();
+        CloudManager clouds = Object.FindAnyObjectByType<CloudManager>();
+
+        GameScene.Frames(1500);
+        GameObject cloud = Assert.Single(clouds.cloudObjects);
+        Assert.Contains(cloud.GetComponent<SpriteRenderer>().sprite, clouds.cloudSprites);
+        Vector3 spawned = cloud.transform.position;
+        GameScene.Frames(10);
+        Assert.NotEqual(spawned, cloud.transform.position);
     }
 
     [Fact]
@@ -210,29 +209,15 @@ public class AmbientTests
     public void VinesSwayInTheWindWithTheirSegmentsKeptInLine()
     {
         GameScene.Start();
-        VineSwayManager sway = VineSwayManager.Instance;
-        sway.profile = new VineSwayProfile();
         SettingsHolder.instance.wind = true;
-        var vine = new GameObject("Vine");
-        vine.SetActive(false);
-        var chain = vine.AddComponent<VineChainSway>();
-        Transform parent = vine.transform;
-        for (int i = 0; i < 3; i++)
-        {
-            var segment = new GameObject("Segment" + i).transform;
-            segment.SetParent(parent);
-            chain.segments.Add(segment);
-            parent = segment;
-        }
-        chain.segmentLength = 0.5f;
-        vine.SetActive(true);
+        VineChainSway chain = Object.FindAnyObjectByType<VineChainSway>();
 
         GameScene.Frames(60);
         Transform tip = chain.segments[2];
         float angle = tip.localEulerAngles.z > 180f ? tip.localEulerAngles.z - 360f : tip.localEulerAngles.z;
         Assert.NotEqual(0f, angle);
         Assert.True(Mathf.Abs(angle) <= 12f);
-        Assert.Equal(new Vector3(0, -0.5f, 0), tip.localPosition);
+        Assert.Equal(new Vector3(0, -chain.segmentLength, 0), tip.localPosition);
 
         SettingsHolder.instance.SetWindSetting(); // wind off: the vines hold still
         Quaternion held = tip.localRotation;

@@ -228,10 +228,11 @@ public class AnimalTests
             return sheep;
         }, Saved("Woolly", 1f, 1f));
         Animal woolly = m.animalSlots[0].animalRef;
+        FarmHands.RiverFish(m.littleGuys[0]); // with no wool ready yet, the worker may go fishing in the river first
         GameScene.Frames(1);
         woolly.CheckGrowth(); // grown: the stage is set on its next meal, as after a load
 
-        GameScene.RunUntil(() => GameScene.Dropped(wool) > 0, 1500);
+        GameScene.RunUntil(() => GameScene.Dropped(wool) > 0, 6000);
         Assert.False(woolly.readyToHarvest);
     }
 }

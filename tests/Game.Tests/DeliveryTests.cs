@@ -18,16 +18,11 @@ public class DeliveryTests
         };
     }
 
-    /// <summary>
-    /// A farm with the given gold and delivery slots (the delivery panel's rows) and one animal purchase button; the
-    /// save's deliveries and the scene's list of animals for sale are set by fill.
-    /// </summary>
-    static Manager Farm(int gold, int slots, Action<SaveManager.SaveObject> fill = null) => FarmHands.Farm(save =>
+    /// <summary>A farm with the given gold (the scene's delivery panel has three rows and one animal button); the
+    /// save's deliveries and the scene's list of animals for sale are set by fill.</summary>
+    static Manager Farm(int gold, Action<SaveManager.SaveObject> fill = null) => FarmHands.Farm(save =>
     {
         save.saveGoldAmount = gold;
-        DeliveryHolder holder = DeliveryHolder.instance;
-        for (int i = 0; i < slots; i++) holder.deliverySlots.Add(GameScene.SceneObject<DeliverUI>());
-        ((List<Button>)FarmHands.Get(holder, "allAnimalButtons")).Add(GameScene.SceneObject<Button>());
         fill?.Invoke(save);
     });
 
@@ -36,7 +31,7 @@ public class DeliveryTests
     [Fact]
     public void BuyingAChickenSendsACourierWithItsEgg()
     {
-        Manager m = Farm(1500, 2);
+        Manager m = Farm(1500);
         AnimalPurchaseData chicken = Chicken();
         DeliverUI slot = DeliveryHolder.instance.deliverySlots[0];
 
@@ -55,23 +50,21 @@ public class DeliveryTests
         Assert.False(courier.arrived);
     }
 
-    [Theory]
-    [InlineData(900, 2)]
-    [InlineData(1500, 0)]
-    public void NoCourierIsSentWhenGoldIsShortOrNoSlotIsFree(int gold, int slots)
+    [Fact]
+    public void NoCourierIsSentWhenGoldIsShort()
     {
-        Manager m = Farm(gold, slots);
+        Manager m = Farm(900);
 
         m.PurchaseAnimal(Chicken());
 
-        Assert.Equal(gold, m.GoldCurrency);
+        Assert.Equal(900, m.GoldCurrency);
         Assert.Empty(Couriers());
     }
 
     [Fact]
-    public void TheThirdDeliveryUnderWayLocksTheAnimalButtons()
+    public void TheThirdDeliveryUnderWayLocksTheAnimalButtonsAndAFourthFindsNoRow()
     {
-        Manager m = Farm(5000, 3);
+        Manager m = Farm(5000);
         var button = ((List<Button>)FarmHands.Get(DeliveryHolder.instance, "allAnimalButtons"))[0];
 
         m.PurchaseAnimal(Chicken());
@@ -82,12 +75,16 @@ public class DeliveryTests
         Assert.False(button.interactable);
         Assert.Equal(3, Couriers().Length);
         Assert.Equal(new Vector3(0, -55.75f, 0), DeliveryHolder.instance.deliverySlots[2].transform.localPosition);
+
+        m.PurchaseAnimal(Chicken());
+        Assert.Equal(2000, m.GoldCurrency);
+        Assert.Equal(3, Couriers().Length);
     }
 
     [Fact]
     public void ASavedDeliveryArrivesAndTheCourierLeavesOnceTheEggIsTaken()
     {
-        Manager m = Farm(0, 1, save =>
+        Manager m = Farm(0, save =>
         {
             SaveManager.instance.animalPurchaseDatas.Add(Chicken());
             save.saveDeliveryInfos.Add(new SaveManager.SaveDeliveryInfo { deliveryTimeRemaining = 1f, animalIndex = 0 });
@@ -110,7 +107,7 @@ public class DeliveryTests
     [Fact]
     public void APlacedEggHatchesIntoTheChickWhichAsksForAName()
     {
-        Manager m = Farm(1000, 1);
+        Manager m = Farm(1000);
         m.PurchaseAnimal(Chicken(hatchTime: 1f));
         HatchingScript egg = Couriers()[0].GetComponentInChildren<HatchingScript>();
 

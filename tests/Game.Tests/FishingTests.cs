@@ -76,12 +76,36 @@ public class FishingTests : IDisposable
     public void AClickOnTheRiverOffTheFarmOpensRiverFishing()
     {
         FishingMinigame game = StartFarm(Fish("salmon", FishingAreaType.River));
-        Manager.instance.riverTilemap.SetTile(new Vector3Int(-10, 1, 0), new UnityEngine.Tilemaps.Tile()); // left of the map
-        Manager.instance.cameraTransform.position = new Vector3(-8, 1, -10); // in view
+        Manager.instance.cameraTransform.position = new Vector3(0, -6, -10); // the river below the map in view
 
-        GameScene.Click(-10, 1);
+        GameScene.Click(0, -9);
 
         Assert.True(Manager.instance.fishingMiniGameOpen);
+        Assert.True(game.minigameVisualHolder.activeSelf);
+    }
+
+    [Fact]
+    public void AClickOnAPondOpensPondFishing()
+    {
+        var pond = new BuildingData
+        {
+            name = "Pond", buildingName = "Pond", isTile = true, tile_Ground = true,
+            buildingTile = new UnityEngine.Tilemaps.Tile(), waterLayerTile = new UnityEngine.Tilemaps.Tile(),
+        };
+        FishingMinigame game = StartFarm(Fish("carp"), upgrades: save =>
+        {
+            FarmSetup.Farm(save);
+            Manager.instance.availableBuildingsForShop.Add(pond);
+        });
+        Manager manager = Manager.instance;
+        manager.shopItems.Find(s => s.buildRef == pond).slotRef.GetComponent<Button>().onClick.Invoke();
+        GameScene.Click(2, 2);           // the pond dug
+        GameScene.Click(2, 2, button: 1); // and put down
+        Assert.False(manager.fishingMiniGameOpen);
+
+        GameScene.Click(2, 2);
+
+        Assert.True(manager.fishingMiniGameOpen);
         Assert.True(game.minigameVisualHolder.activeSelf);
     }
 

@@ -35,6 +35,11 @@ public class WindowTests : IDisposable
         return manager;
     }
 
+    // The scene's border that the pointer enters: the mover, or the resizer of the given side.
+    static WindowBorderHandler Border(SideGrabbed side = SideGrabbed.None) =>
+        Array.Find(UnityEngine.Object.FindObjectsByType<WindowBorderHandler>(FindObjectsSortMode.None),
+            b => side == SideGrabbed.None ? b.windowMover : b.windowResizer && b.sideOfResize == side);
+
     static void Drag(WindowBorderHandler border, int fromX, int fromY, int toX, int toY)
     {
         border.OnPointerEnter(null);
@@ -52,10 +57,8 @@ public class WindowTests : IDisposable
     public void DraggingTheWindowBorderMovesTheWindow()
     {
         WindowedGame();
-        var mover = GameScene.SceneObject<WindowBorderHandler>();
-        mover.windowMover = true;
 
-        Drag(mover, 300, 20, 500, 120);
+        Drag(Border(), 300, 20, 500, 120);
 
         Assert.Equal(new Vector2Int(200, 100), Screen.mainWindowPosition);
         Assert.Equal(200, TransparentWindow.setPlaceWidth);
@@ -66,9 +69,7 @@ public class WindowTests : IDisposable
     public void DraggingASideResizesTheWindowAndRefusesTooSmall()
     {
         WindowedGame();
-        var side = GameScene.SceneObject<WindowBorderHandler>();
-        side.windowResizer = true;
-        side.sideOfResize = SideGrabbed.Left;
+        WindowBorderHandler side = Border(SideGrabbed.Left);
 
         // The left side dragged right shrinks the window and moves it, so its right side stays.
         Drag(side, 0, 500, 50, 500);

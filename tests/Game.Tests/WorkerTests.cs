@@ -34,18 +34,32 @@ public static class FarmHands
     }
 
     public static int Owned(Manager m, Item item) => m.inventory.Find(i => i.itemRef == item)?.amountInStack ?? 0;
+
+    /// <summary>
+    /// Gives the worker a river fish to catch (game data): a worker with nothing to do goes fishing in the scene's river,
+    /// and is back from it after its catch (a trip of up to about 80 s at fishing level 0, 40 s at level 10).
+    /// </summary>
+    public static void RiverFish(LittleGuy guy) =>
+        guy.catchableFishItemList.Add(new Item { name = "salmon", linkedFishData = new FishData { fishName = "salmon", fellaAreaType = FishingAreaType.River } });
 }
 
 public class WorkerTests
 {
+    // A farm whose save has the items lying on it, so the worker's first choice is to carry them (with nothing to
+    // do, the worker goes fishing in the river).
+    static Manager FarmWithItems(Item item, int count, SaveManager.SaveLittleGuyInfo guy = null) => FarmHands.Farm(save =>
+    {
+        SaveManager.allLoadedItemsFromResources.Add(item);
+        for (int i = 0; i < count; i++) save.saveCarryItemsList.Add(new SaveManager.SaveCarryItems { id = item.Id, pos = new Vector3(-2, 1, 0) });
+    }, guy);
+
     [Fact]
     public void WorkerCarriesADroppedItemToTheStorage()
     {
-        Manager m = FarmHands.Farm();
-        LittleGuy guy = m.littleGuys[0];
         Item egg = GameScene.NewItem("Egg");
+        Manager m = FarmWithItems(egg, 1);
+        LittleGuy guy = m.littleGuys[0];
 
-        m.SpawnItemWithBounce(0, new Vector3(-2, 1, 0), 0.2f, null, egg);
         GameScene.RunUntil(() => FarmHands.Owned(m, egg) > 0);
 
         Assert.Equal(1, FarmHands.Owned(m, egg));
@@ -58,12 +72,8 @@ public class WorkerTests
     [InlineData(3, 3)]
     public void ATripTakesAsManyItemsAsTheWorkerCanCarry(int carryUpgrades, int taken)
     {
-        // focused on watering until the four items have landed, then set to carry
-        Manager m = FarmHands.Farm(guy: new SaveManager.SaveLittleGuyInfo { type = GuyType.Starter, lu_CryUpLvl = carryUpgrades, f_W = true });
         Item egg = GameScene.NewItem("Egg");
-        for (int i = 0; i < 4; i++) m.SpawnItemWithBounce(0, new Vector3(-2, 1, 0), 0.2f, null, egg);
-        GameScene.RunUntil(() => m.itemsToCarry.Count == 4);
-        m.littleGuys[0].SetFocus("carry", new GameObject("box").AddComponent<Image>());
+        Manager m = FarmWithItems(egg, 4, new SaveManager.SaveLittleGuyInfo { type = GuyType.Starter, lu_CryUpLvl = carryUpgrades });
 
         GameScene.RunUntil(() => m.itemsToCarry.Count < 4);
         Assert.Equal(4 - taken, m.itemsToCarry.Count);
@@ -74,17 +84,18 @@ public class WorkerTests
     [Fact]
     public void AWorkerFocusedOnOtherTasksLeavesItemsUntilCarryingIsTicked()
     {
-        Manager m = FarmHands.Farm(guy: new SaveManager.SaveLittleGuyInfo { type = GuyType.Starter, f_W = true });
-        LittleGuy guy = m.littleGuys[0];
+        // With nothing to water, the worker may go fishing in the river (at fishing level 10).
         Item egg = GameScene.NewItem("Egg");
-        m.SpawnItemWithBounce(0, new Vector3(-2, 1, 0), 0.2f, null, egg);
+        Manager m = FarmWithItems(egg, 1, new SaveManager.SaveLittleGuyInfo { type = GuyType.Starter, f_W = true, fishingLevel = 10 });
+        LittleGuy guy = m.littleGuys[0];
+        FarmHands.RiverFish(guy);
 
         GameScene.Frames(600);
         Assert.Single(m.itemsToCarry);
 
         var box = new GameObject("box").AddComponent<Image>();
         guy.SetFocus("carry", box);
-        GameScene.RunUntil(() => FarmHands.Owned(m, egg) > 0);
+        GameScene.RunUntil(() => FarmHands.Owned(m, egg) > 0, 4000); // once back from the river
         Assert.True(guy.focus_Carry);
         Assert.Empty(m.itemsToCarry);
     }
