@@ -136,29 +136,21 @@ public static class StartScene
         manager.allPossibleWeeds.Add(weed);
         // The tile tooltip's seven detail texts (title, details, growth, regrowths, production, fertilizer, tree tap),
         // the organics drop (the item it carries is game data), the wheel's zoom step, the overlays hidden until shown,
-        // the creature a shaken plant may hide, the pond's decoration, and a fresh game's settings.
+        // the creature a shaken plant may hide, the pond's decoration (its chance per tile the code's own), and a fresh
+        // game's settings.
         Transform tooltip = Of<CursorHandler>(objects).textParent.GetChild(0);
         for (int i = 0; i < 7; i++) tooltip.GetChild(i).GetComponent<TMPro.TMP_Text>();
         manager.organicsItem = SceneBuilder.Prefab("Organics");
-        ItemRef organics = manager.organicsItem.GetComponent<ItemRef>();
-        organics.obRef = organics.gameObject;
-        organics.transRef = organics.transform;
-        organics.renderRef = organics.GetComponent<SpriteRenderer>();
+        OwnParts(manager.organicsItem.GetComponent<ItemRef>());
         manager.zoomSpeed = 1f;
         Of<TutorialHandler>(objects).scr_TransparentBackground.SetActive(false);
         ((GameObject)Get(manager, "destructionSelectUI")).SetActive(false);
         Set(Of<CreatureSearchManager>(objects), "creaturePrefab", Clickable(SceneBuilder.Prefab("Creature")));
         Set(Of<PondDetailManager>(objects), "pondObjectPrefabs", new List<GameObject> { SceneBuilder.Prefab("Lily pad") });
-        Set(Of<PondDetailManager>(objects), "objectChancePerTile", 0.35f);
         SettingsHolder settings = Of<SettingsHolder>(objects);
         settings.particles = settings.wind = true;
-        // The pool dropped items come from: its item prefab refers to its own object, transform and sprite (as the
-        // editor's OnValidate and Autofill fill them).
-        ItemTracker pool = Of<ItemTracker>(objects);
-        var item = (ItemRef)typeof(ItemTracker).GetField("emptyItemRef", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(pool);
-        item.obRef = item.gameObject;
-        item.transRef = item.transform;
-        item.renderRef = item.GetComponent<SpriteRenderer>();
+        // The pool dropped items come from: its item prefab.
+        OwnParts((ItemRef)Get(Of<ItemTracker>(objects), "emptyItemRef"));
 
         // The progress panel's two requirement and two reward slots.
         for (int i = 0; i < 2; i++)
@@ -268,6 +260,14 @@ public static class StartScene
             segment.SetParent(parent);
             parent = segment;
         }
+    }
+
+    // An item prefab's references to its own object, transform and sprite (as the editor's OnValidate and Autofill fill them).
+    static void OwnParts(ItemRef item)
+    {
+        item.obRef = item.gameObject;
+        item.transRef = item.transform;
+        item.renderRef = item.GetComponent<SpriteRenderer>();
     }
 
     // A click finds it: a box on the Interactibles layer (one of Manager's mask).
