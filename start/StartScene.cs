@@ -52,7 +52,7 @@ public static class StartScene
         audio.masterVol = audio.musicVol = audio.sfxVol = audio.weatherVol = 1f;
 
         // The main menu: its forest strip (6 x 3 cells left of the map) and the six tree kinds it draws from (the
-        // farm's forest too, each with its details), the mute buttons, the save-slot cards, and the menu panels, hidden
+        // farm's forest too, each with its details), the menu itself (the one the cloud slide closes), the mute buttons, the save-slot cards, and the menu panels, hidden
         // until opened.
         for (int x = -20; x < -14; x++)
             for (int y = 0; y < 3; y++)
@@ -67,6 +67,7 @@ public static class StartScene
             details.data = tree;
             manager.treeDetFromDataList.Add(details);
         }
+        Of<CloudTransitions>(objects).mainMenu = manager.mainMenu; // the menu the slide closes for the load
         for (int i = 0; i < 4; i++) manager.audioMuteButtons.Add(SceneBuilder.Add<Image>("Mute button " + i));
         for (int i = 0; i < 3; i++) saveManager.saveSlotsRef.Add(SceneBuilder.Add<Image>("Save slot " + i).gameObject);
         foreach (RectTransform panel in new[]

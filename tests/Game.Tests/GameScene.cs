@@ -53,17 +53,20 @@ public static class GameScene
     public static Manager StartFarm(Action<SaveManager.SaveObject> fill = null) => LoadFarm(0, () => SaveLoadTests.WriteSave(0, fill));
 
     /// <summary>
-    /// The start's scene up to its main menu; then write puts the slot's file(s) in the save folder, and the farm in the
-    /// slot is loaded as CloudTransitions does. The load puts the camera at a random point near the market; the player
-    /// then looks at the farm from (4, 4).
+    /// The start's scene up to its main menu; then write puts the slot's file(s) in the save folder, the player opens
+    /// the slot list and picks the slot (its card's pick is wired in the scene file), and the slide's event
+    /// CloudTransitions.CloseMainMenu closes the menu and loads the farm. The load puts the camera at a random point near
+    /// the market; the player then looks at the farm from (4, 4).
     /// </summary>
     public static Manager LoadFarm(int slot, Action write)
     {
         Manager manager = StartMenu();
         write();
-        manager.mainMenu.gameObject.SetActive(false); // as CloudTransitions.CloseMainMenu closes it for the load
-        RunUntil(SaveManager.instance.Load(slot));
-        RunUntil(() => manager.Started);
+        manager.Settings_CloseSaveSlots();
+        SetField(SaveManager.instance, "currentSaveSlotSelected", slot);
+        CloudTransitions clouds = CloudTransitions.instance;
+        clouds.CloseMainMenu();
+        RunUntil(() => clouds.anim.speed == 1f && manager.Started); // the slide resumes once the load is done
         manager.cameraTransform.position = new Vector3(4, 4, -10);
         return manager;
     }

@@ -74,7 +74,7 @@ public class JobStartMenuTests
         clouds.GoTransitionTowardsFarm();
         clouds.StartCloudTransition();
         clouds.Call1();
-        Assert.False(clouds.mainMenu.gameObject.activeSelf);
+        Assert.False(manager.mainMenu.gameObject.activeSelf);
         Assert.Equal(0f, clouds.anim.speed);
         GameScene.RunUntil(() => manager.Started);
         GameScene.Frames(2);

@@ -31,6 +31,7 @@ public class LandTests
     public void TheLoadGrowsTheForestOnLockedTilesAndBuyingATreeTileFellsIt()
     {
         Manager manager = CropFarm.Start(10, owned: WestHalf);
+        Assert.False(manager.mainMenu.gameObject.activeSelf); // the slide closed the menu for the load
         Manager.FarmTileData bought = manager.GetFarmTileAt(2, 1);
         Assert.Contains(bought.cropData, manager.forestPlants);
         Assert.Null(manager.GetFarmTileAt(1, 1).cropData);
