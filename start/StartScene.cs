@@ -87,8 +87,8 @@ public static class StartScene
         }
 
         // The farm: the starter worker the load clones, the shop's amount buttons and tab badges, the notices' slots,
-        // the farm tiles of the save's tile list, the first tutorial (the start tutorial), the map (forest, which a
-        // new farm clears around its market) with its area on the debug tilemap, the weeds.
+        // the farm, pond and water-field tiles of the save's tile list, the first tutorial (the start tutorial), the
+        // map (forest, which a new farm clears around its market) with its area on the debug tilemap, the weeds.
         LittleGuy starter = SceneBuilder.Add<LittleGuy>("Starter");
         starter.type = GuyType.Starter;
         starter.anim.runtimeAnimatorController = new RuntimeAnimatorController();
@@ -125,6 +125,12 @@ public static class StartScene
         saveManager.allTiles[0] = manager.farm_Unwatered;
         saveManager.allTiles[1] = manager.farm_Watered;
         saveManager.allTiles[3] = saveManager.forestTile = manager.forestTile;
+        // The pond and the water field: each ground tile one asset under its names, and its water (the pond's has a
+        // collider, which the pond water's click collider holds).
+        saveManager.allTiles[10] = saveManager.pondTile = manager.watertileRef.buildingTile = manager.pondTile;
+        saveManager.allTiles[13] = manager.watertileRef.waterLayerTile = new Tile();
+        saveManager.allTiles[25] = saveManager.waterFieldTile = manager.waterFieldTileRef.buildingTile = manager.waterFieldTile;
+        saveManager.allTiles[26] = manager.waterFieldTileRef.waterLayerTile;
         saveManager.tutorials.Add(new SaveManager.Tutorials { data = Of<TutorialHandler>(objects).startTutorial });
         var cell = new Tile();
         for (int x = -MapRadius; x < MapRadius; x++)

@@ -84,25 +84,44 @@ public class FishingTests : IDisposable
         Assert.True(game.minigameVisualHolder.activeSelf);
     }
 
-    [Fact]
-    public void AClickOnAPondOpensPondFishing()
+    /// <summary>The shop's pond (game data, the scene's pond building): for sale, and among the buildings a load knows.</summary>
+    static void PondForSale(SaveManager.SaveObject save)
     {
-        var pond = new BuildingData
-        {
-            name = "Pond", buildingName = "Pond", isTile = true, tile_Ground = true,
-            buildingTile = new UnityEngine.Tilemaps.Tile(), waterLayerTile = new UnityEngine.Tilemaps.Tile(),
-        };
-        FishingMinigame game = StartFarm(Fish("carp"), upgrades: save =>
+        BuildingData pond = Manager.instance.watertileRef;
+        pond.name = pond.buildingName = "Pond";
+        pond.isTile = pond.tile_Ground = true;
+        Manager.instance.availableBuildingsForShop.Add(pond);
+        SaveManager.allLoadedBuildingsFromResources.Add(pond);
+    }
+
+    [Fact]
+    public void ADugPondIsKeptBySaveAndLoadAndAClickOnItOpensPondFishing()
+    {
+        FishData carp = Fish("carp");
+        StartFarm(carp, upgrades: save =>
         {
             FarmSetup.Farm(save);
-            Manager.instance.availableBuildingsForShop.Add(pond);
+            PondForSale(save);
         });
         Manager manager = Manager.instance;
-        manager.shopItems.Find(s => s.buildRef == pond).slotRef.GetComponent<Button>().onClick.Invoke();
+        manager.shopItems.Find(s => s.buildRef == manager.watertileRef).slotRef.GetComponent<Button>().onClick.Invoke();
         GameScene.Click(2, 2);           // the pond dug
         GameScene.Click(2, 2, button: 1); // and put down
         Assert.False(manager.fishingMiniGameOpen);
+        GameScene.RunUntil(SaveManager.DoSave(SaveManager.SaveType.Main));
+        SaveManager.SaveObject saved = SaveSystem.Load(SaveLoadTests.SlotFile(0));
 
+        FishingMinigame game = StartFarm(carp, upgrades: save =>
+        {
+            save.saveTileDatasList = saved.saveTileDatasList;
+            save.saveFilledTilesList = saved.saveFilledTilesList;
+            save.saveCropTilesList = saved.saveCropTilesList;
+            save.hasSavedBounds = true;
+            save.saveCurrentBounds = saved.saveCurrentBounds;
+            PondForSale(save);
+        });
+        manager = Manager.instance;
+        Assert.True(manager.GetFarmTileAt(2, 2).isPond);
         GameScene.Click(2, 2);
 
         Assert.True(manager.fishingMiniGameOpen);
