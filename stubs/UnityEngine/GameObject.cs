@@ -55,7 +55,10 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
-        public Component AddComponent(Type type)
+        // Added by the game at run time, a component starts with its fields empty; one the scene holds is filled as its file fills it.
+        public Component AddComponent(Type type) => AddComponent(type, SceneBuilder.LayingOut);
+
+        internal Component AddComponent(Type type, bool scenePart)
         {
             if (typeof(Transform).IsAssignableFrom(type))
             {
@@ -64,7 +67,7 @@ namespace UnityEngine
             }
             var c = (Component)CreateInstance(type);
             Attach(c);
-            if (placeholder) { c.placeholder = true; SceneBuilder.Fill(c); }
+            if (placeholder) { c.placeholder = true; if (scenePart) SceneBuilder.Fill(c); }
             if (activeInHierarchy) PlayerLoopRunner.Awaken(c);
             return c;
         }
@@ -89,7 +92,7 @@ namespace UnityEngine
             foreach (var c in components) if (type.IsInstanceOfType(c) && !c.destroyed) return c;
             if (!lazy || !placeholder) return null;
             Type t = SceneBuilder.Concrete(type);
-            return t != null && typeof(Component).IsAssignableFrom(t) ? AddComponent(t) : null;
+            return t != null && typeof(Component).IsAssignableFrom(t) ? AddComponent(t, true) : null;
         }
 
         public T GetComponent<T>() => Get(typeof(T)) is T c ? c : default;

@@ -7,8 +7,8 @@ namespace UnityEngine
 {
     /// <summary>
     /// Creates scene objects for game classes. Each serialized reference still null (public or [SerializeField]
-    /// field of a UnityEngine.Object type) gets a blank placeholder, the scene's existing instance for a game
-    /// MonoBehaviour type it already holds; null serialized lists, arrays and strings get empty ones.
+    /// field of a UnityEngine.Object type) gets a blank placeholder; a game MonoBehaviour reference gets the one on the
+    /// referring component's own object, or the scene object of that type; null serialized lists, arrays and strings get empty ones.
     /// A reference the editor leaves None (hidden or read-only in the inspector, or cleared by the game) stays null. A placeholder GameObject asked for a component
     /// or a child it lacks gains a blank one then and keeps it.
     /// </summary>
@@ -33,6 +33,7 @@ namespace UnityEngine
                 components[i].placeholder = true;
                 objects[i].Attach(components[i]);
             }
+            sceneTypes = new HashSet<Type>(componentTypes);
             foreach (var c in components) Fill(c);
             var all = new List<GameObject>(objects);
             laidOut = all;
@@ -45,6 +46,8 @@ namespace UnityEngine
         }
 
         static List<GameObject> laidOut;
+        static HashSet<Type> sceneTypes = new HashSet<Type>();
+        internal static bool LayingOut => laidOut != null;
 
         /// <summary>A scene object holding a T; made by a layout, it wakes with the scene.</summary>
         public static T Add<T>(string name) where T : Component
@@ -117,7 +120,7 @@ namespace UnityEngine
                     foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                         if (IsSerialized(f) && Unset(f.GetValue(target)) && !(typeof(Object).IsAssignableFrom(f.FieldType) && RunTimeOnly(f)))
                         {
-                            object blank = Blank(f.FieldType, f.Name);
+                            object blank = Blank(f.FieldType, f.Name, (target as Component)?.gameObject);
                             if (blank != null) f.SetValue(target, blank);
                         }
             }
@@ -127,7 +130,7 @@ namespace UnityEngine
         // Null, or a component made with new (a field initializer's): on no object, so null to Unity, and the scene's value replaces it.
         static bool Unset(object value) => value == null || value is Component c && c.gameObject == null;
 
-        static object Blank(Type t, string name)
+        static object Blank(Type t, string name, GameObject owner = null)
         {
             if (t == typeof(string)) return "";
             if (t.IsArray)
@@ -144,14 +147,14 @@ namespace UnityEngine
                 if (IsArt(element)) for (int i = 0; i < ArtCount; i++) list.Add(Placeholder(element, name + i));
                 return list;
             }
-            if (typeof(Object).IsAssignableFrom(t)) return Placeholder(t, name);
+            if (typeof(Object).IsAssignableFrom(t)) return Placeholder(t, name, owner);
             if (!IsSerializableClass(t)) return null;
             object o = Object.CreateInstance(t);
             Fill(o);
             return o;
         }
 
-        static Object Placeholder(Type t, string name)
+        static Object Placeholder(Type t, string name, GameObject owner = null)
         {
             t = Concrete(t);
             if (t == null) return null;
@@ -159,14 +162,17 @@ namespace UnityEngine
             if (typeof(Transform).IsAssignableFrom(t)) return NewObject(name).transform;
             if (typeof(Component).IsAssignableFrom(t))
             {
-                // A game MonoBehaviour, or an engine component the start made as a scene object (the camera), is shared.
+                // One of the scene's own objects (a game MonoBehaviour of a type the scene is made of), or an engine
+                // component the start made as a scene object (the camera), is shared.
                 bool gameScript = t.Namespace == null && typeof(MonoBehaviour).IsAssignableFrom(t);
+                // A game script on the referring component's own object is the one linked.
+                if (gameScript && owner?.Get(t, false) is Component own) return own;
                 foreach (var existing in PlayerLoopRunner.Find(t, true))
-                    if (gameScript || !existing.placeholder) return existing;
+                    if (gameScript ? sceneTypes.Contains(existing.GetType()) : !existing.placeholder) return existing;
                 // A game script the scene doesn't hold is a prefab reference: an asset that runs only once instantiated.
                 GameObject holder = NewObject(name);
                 holder.asset = gameScript;
-                return holder.AddComponent(t);
+                return holder.AddComponent(t, true);
             }
             var asset = (Object)Object.CreateInstance(t);
             asset.name = name;

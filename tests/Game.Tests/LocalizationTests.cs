@@ -45,6 +45,28 @@ public class LocalizationTests
         }
     }
 
+    [Fact]
+    public void AfterALanguageChangeTheAreaButtonAndAnItemsSellButtonEachShowTheirOwnText()
+    {
+        string german = Path.Combine(AppContext.BaseDirectory, "Lang", "German.txt");
+        File.WriteAllText(german, "ui.sell=Verkaufen\nui.seedplacemode.individual=Einzeln\n");
+        try
+        {
+            Manager manager = GameScene.StartFarm();
+            manager.AddItems(new System.Collections.Generic.List<LittleGuy.ItemHeld> { new LittleGuy.ItemHeld { item = FarmSetup.NewItem("apple") } });
+            GameScene.Frames(5); // the sell button's label, added with its slot, starts
+
+            LanguageHandler.Instance.ChangeLanguage((int)LanguageType.German);
+
+            Assert.Equal("Einzeln", TestPrefab.Field<UnityEngine.UI.Button>(manager, "ap_areaPlantButton").GetComponent<ButtonHover>().hoverText);
+            Assert.Equal("Verkaufen", manager.inventory[0].hold.button.GetComponent<ButtonHover>().hoverText);
+        }
+        finally
+        {
+            File.Delete(german);
+        }
+    }
+
     [Theory]
     [InlineData(false, (int)LanguageType.German)]
     [InlineData(true, 0)]

@@ -69,7 +69,7 @@ public class ProductionTests
         BuildingRef prefab = GameScene.SceneObject<BuildingRef>();
         prefab.transform.SetParent(shelf.transform);
         prefab.dataRef = data;
-        T part = prefab.gameObject.AddComponent<T>();
+        T part = prefab.GetComponent<T>(); // a part of the prefab as its file holds it, filled with blank placeholders
         typeof(T).GetField("myRef")?.SetValue(part, prefab);
         // The hover panel's CurrentlyProducing is looked up on the hover object in Awake.
         typeof(T).GetField("hoverProducingTracker")?.SetValue(part, null);
