@@ -52,8 +52,8 @@ public static class StartScene
         audio.masterVol = audio.musicVol = audio.sfxVol = audio.weatherVol = 1f;
 
         // The main menu: its forest strip (6 x 3 cells left of the map) and the six tree kinds it draws from (the
-        // farm's forest too, each with its details), the menu itself (the one the cloud slide closes), the mute buttons, the save-slot cards, and the menu panels, hidden
-        // until opened.
+        // farm's forest too, each with its details), the menu itself (the one the cloud slide closes), the mute
+        // buttons, the save-slot cards, and the menu panels, hidden until opened.
         for (int x = -20; x < -14; x++)
             for (int y = 0; y < 3; y++)
                 manager.mainMenuTilemap.SetTile(new Vector3Int(x, y, 0), manager.forestTile);

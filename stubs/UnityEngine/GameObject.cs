@@ -55,7 +55,8 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
-        // Added by the game at run time, a component starts with its fields empty; one the scene holds is filled as its file fills it.
+        // Added by the game at run time, a component starts with its fields empty; one the scene holds (added while the
+        // scene is laid out, or asked of a placeholder) is filled as its file fills it.
         public Component AddComponent(Type type) => AddComponent(type, SceneBuilder.LayingOut);
 
         internal Component AddComponent(Type type, bool scenePart)

@@ -8,9 +8,10 @@ namespace UnityEngine
     /// <summary>
     /// Creates scene objects for game classes. Each serialized reference still null (public or [SerializeField]
     /// field of a UnityEngine.Object type) gets a blank placeholder; a game MonoBehaviour reference gets the one on the
-    /// referring component's own object, or the scene object of that type; null serialized lists, arrays and strings get empty ones.
-    /// A reference the editor leaves None (hidden or read-only in the inspector, or cleared by the game) stays null. A placeholder GameObject asked for a component
-    /// or a child it lacks gains a blank one then and keeps it.
+    /// referring component's own object, or the scene object of that type; null serialized lists, arrays and strings
+    /// get empty ones. A reference the editor leaves None (hidden or read-only in the inspector, or cleared by the
+    /// game) stays null. A placeholder GameObject asked for a component or a child it lacks gains a blank one then and
+    /// keeps it.
     /// </summary>
     public static class SceneBuilder
     {

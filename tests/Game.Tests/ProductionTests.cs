@@ -70,7 +70,6 @@ public class ProductionTests
         prefab.transform.SetParent(shelf.transform);
         prefab.dataRef = data;
         T part = prefab.GetComponent<T>(); // a part of the prefab as its file holds it, filled with blank placeholders
-        typeof(T).GetField("myRef")?.SetValue(part, prefab);
         // The hover panel's CurrentlyProducing is looked up on the hover object in Awake.
         typeof(T).GetField("hoverProducingTracker")?.SetValue(part, null);
         // The menus and the hover panel start hidden.
