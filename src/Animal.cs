@@ -157,7 +157,7 @@ public class Animal : MonoBehaviour
         itemToProduce = data.itemToProduce;
         // The stage index comes from the clamped growth. The +0.0001 guards against a full value
         // sitting just below a whole-number boundary through float error.
-        int index = (int)Math.Floor(Math.Clamp(animalGrowth + 0.0001f, 0f, 1f) / (data.growthStages_0.Length - 1));
+        int index = (int)Math.Floor(Math.Clamp(animalGrowth + 0.0001f, 0f, 1f) * (data.growthStages_0.Length - 1));
         anim.runtimeAnimatorController = data.growthStages_0[index];
         col = GetComponent<CircleCollider2D>();
         ManagerNullCheck();
@@ -466,7 +466,7 @@ public class Animal : MonoBehaviour
             if (ManagerNullCheck())
                 return;
 
-            int index = (int)Math.Floor(Math.Clamp(animalGrowth + 0.0001f, 0f, 1f) / (data.growthStages_0.Length - 1));
+            int index = (int)Math.Floor(Math.Clamp(animalGrowth + 0.0001f, 0f, 1f) * (data.growthStages_0.Length - 1));
 
 
             anim.runtimeAnimatorController = data.growthStages_0[index];
@@ -567,7 +567,7 @@ public class Animal : MonoBehaviour
                 {
                     if (!inWater) inWater = true;
                 }
-                else if (inWater)
+                else
                 {
                     inWater = false;
                     onBridge = false;
@@ -660,6 +660,7 @@ public class Animal : MonoBehaviour
         if (p.error)
         {
             Debug.LogError("PATH ERROR: " + p.errorLog);
+            targetedFoodObject = null;
         }
         else
         {
