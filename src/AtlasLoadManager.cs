@@ -30,8 +30,8 @@ public class AtlasLoadManager : MonoBehaviour
     /// </summary>
     void RequestAtlas(string tag, Action<SpriteAtlas> callback)
     {
-        // Nothing in this class assigns spriteAtlas, so unless it is set in the Inspector each
-        // request starts a new bundle load.
+        // Unless it is set in the Inspector, spriteAtlas is assigned once the first bundle load
+        // completes; requests before that start a bundle load.
         if (spriteAtlas == null)
         {
             StartCoroutine(LoadFromStreammingAsset(callback));
@@ -60,6 +60,7 @@ public class AtlasLoadManager : MonoBehaviour
 
         // The direct cast throws if the asset exists but is not a SpriteAtlas.
         SpriteAtlas atlas = (SpriteAtlas)bundle.LoadAsset(bundleName);
+        spriteAtlas = atlas;
 
         callback(atlas);
     }
