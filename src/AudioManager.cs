@@ -92,6 +92,7 @@ public class AudioManager : MonoBehaviour
     private HashSet<AudioSource> existingSources = new();
     private Dictionary<string, FrameTrack> audioCheckDict = new();
     private Coroutine routine;
+    private readonly Dictionary<AudioSource, Coroutine> swapRoutines = new();
     #endregion
 
     #region Manager Ref
@@ -785,11 +786,13 @@ public class AudioManager : MonoBehaviour
         AudioClip sound, 
         float targetVol = 1f)
     {
-        // All ambient and weather swaps share one routine slot, so starting one cancels any swap
-        // in progress on either source.
-        if (routine != null)
-            StopCoroutine(routine);
-        return StartCoroutine(SwapSoundEffect(source, sound, targetVol));
+        // Each source keeps its own routine slot, so starting one cancels only a swap in
+        // progress on that same source.
+        if (swapRoutines.TryGetValue(source, out var running) && running != null)
+            StopCoroutine(running);
+        var started = StartCoroutine(SwapSoundEffect(source, sound, targetVol));
+        swapRoutines[source] = started;
+        return started;
     }
     
     /// <summary>
@@ -856,7 +859,7 @@ public class AudioManager : MonoBehaviour
         }
         if (nextClip != null)
             source.volume = targetVol;
-        StopCoroutine(routine);
+        swapRoutines.Remove(source);
     }
 
     #endregion
