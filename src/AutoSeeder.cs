@@ -503,6 +503,11 @@ public class AutoSeeder : MonoBehaviour
                                         }
                                         else
                                         {
+                                            if (tileData != null)
+                                            {
+                                                tileData.currentlyTargeted = false;
+                                            }
+
                                             var planterData = manager.GetFarmTileAt(currentTarget.x, currentTarget.y);
 
                                             if (planterData != null)
@@ -546,8 +551,9 @@ public class AutoSeeder : MonoBehaviour
                                     }
 
                                     // currentlyTargeted is set when a tile is picked and cleared
-                                    // only when a seed is planted, so a tile is never picked twice
-                                    // while a plant is pending.
+                                    // when a seed is planted, the tile is found planted or the
+                                    // drone docks, so a tile is never picked twice while a plant
+                                    // is pending.
                                     if (theTile.currentlyTargeted)
                                     {
                                         continue;
@@ -1060,6 +1066,12 @@ public class AutoSeeder : MonoBehaviour
             currentTarget = homePos;
             droneNeedsToPlant = false;
             droneAtPos = false;
+
+            if (targetedTile != null)
+            {
+                targetedTile.currentlyTargeted = false;
+            }
+            setNewTarget = false;
         }
         catch (Exception ex)
         {
@@ -1934,12 +1946,13 @@ public class AutoSeeder : MonoBehaviour
         var seedCount = copiedSelectedTiles.Count;
 
         // Paste charges upgradeCost for each slot still missing, all at once. For example, with 4
-        // unlocked, 7 copied tiles and a cost of 100, it costs 300 gold; without enough gold
-        // nothing changes.
-        if (tilesUnlocked < seedCount)
+        // unlocked, 7 copied tiles besides the home tile and a cost of 100, it costs 300 gold;
+        // without enough gold nothing changes.
+        var slotCount = copiedSelectedTiles.Contains(copiedHomePos) ? seedCount - 1 : seedCount;
+        if (tilesUnlocked < slotCount)
         {
             //need to pay for the rest
-            var needUnlock = seedCount - tilesUnlocked;
+            var needUnlock = slotCount - tilesUnlocked;
             if (manager.GoldCurrency >= upgradeCost * needUnlock)
             {
                 manager.GoldCurrency -= (upgradeCost * needUnlock);

@@ -145,12 +145,18 @@ public class AutoSeederTests
         Manager manager = SmallFarm.Start(gold: 0, inventory: (carrot, 0));
         AutoSeeder source = PlaceSeeder(manager, 3, 3, carrot);
         AutoSeeder target = PlaceSeeder(manager, 0, 0, carrot);
-        List<Vector2Int> before = new List<Vector2Int>(target.CurrentlySelectedTiles);
 
         source.CopyTargetedTiles();
         Assert.True(target.pasteTilesButton.activeSelf);
 
-        // The copied area's five tiles are more than the other box's four slots: without gold nothing changes.
+        // The copied home tile takes no slot: the other four tiles fit the other box's four slots for free.
+        target.PasteTargetedTiles();
+        Assert.Equal(source.CurrentlySelectedTiles.ConvertAll(t => t - new Vector2Int(3, 3)), target.CurrentlySelectedTiles);
+        Assert.Equal(4, target.tilesUnlocked);
+
+        // A fifth tile besides the home tile needs one slot more: without gold nothing changes.
+        source.CurrentlySelectedTiles.Add(new Vector2Int(5, 3));
+        List<Vector2Int> before = new List<Vector2Int>(target.CurrentlySelectedTiles);
         target.PasteTargetedTiles();
         Assert.Equal(before, target.CurrentlySelectedTiles);
         Assert.Equal(4, target.tilesUnlocked);
@@ -160,8 +166,8 @@ public class AutoSeederTests
         target.PasteTargetedTiles();
         var shifted = source.CurrentlySelectedTiles.ConvertAll(t => t - new Vector2Int(3, 3));
         Assert.Equal(shifted, target.CurrentlySelectedTiles);
-        Assert.True(target.tilesUnlocked > 4);
-        Assert.Equal(1000 - AutoSeeder.upgradeCost * (target.tilesUnlocked - 4), manager.GoldCurrency);
+        Assert.Equal(5, target.tilesUnlocked);
+        Assert.Equal(1000 - AutoSeeder.upgradeCost, manager.GoldCurrency);
     }
 
     [Fact]
