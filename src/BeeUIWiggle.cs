@@ -92,7 +92,7 @@ public class BeeUIWiggle : MonoBehaviour
             // Apply movement
             Vector2 newPos = rectTransform.anchoredPosition + forward * moveSpeed * dt;
 
-            if (!movementBounds.Contains(newPos))
+            if (!movementBounds.Contains(newPos - frameTransform.anchoredPosition))
             {
                 // bounce off the inside of the bounds
                 targetDirection = (currentDirection + 180f) % 360f;
@@ -128,8 +128,8 @@ public class BeeUIWiggle : MonoBehaviour
         Vector2 offset = frameTransform.anchoredPosition;
         // The clamped point is shifted by the frame offset, matching the spawn position in
         // StartStuff.
-        float xF = Mathf.Clamp(pos.x, bounds.xMin, bounds.xMax) + offset.x;
-        float yF = Mathf.Clamp(pos.y, bounds.yMin, bounds.yMax) + offset.y;
+        float xF = Mathf.Clamp(pos.x - offset.x, bounds.xMin, bounds.xMax) + offset.x;
+        float yF = Mathf.Clamp(pos.y - offset.y, bounds.yMin, bounds.yMax) + offset.y;
         pos.x = xF;
         pos.y = yF;
         return pos;
