@@ -70,7 +70,7 @@ public class CloudManager : MonoBehaviour
         ManagerNullCheck();
         PrecomputeCloudMasks();
         
-        foreach (var obj in cloudObjects)
+        for (int i = 0, n = cloudObjects.Count; i < n; i++)
         {
             TrySpawnOrRecycleCloud();
         }
@@ -151,6 +151,11 @@ public class CloudManager : MonoBehaviour
                 float r = GetCloudRadiusWorld(sr.sprite, t ? t.lossyScale : Vector3.one);
                 Vector2 recycled = GetLSpawnPosition_LargestGap(-53f, 85f, -34f, 2f, r);
                 t.position = recycled;
+                if (moveJobScheduled && i < cloudPositions.Length)
+                {
+                    moveCloudsHandle.Complete();
+                    cloudPositions[i] = (float3)t.position;
+                }
                 go.SetActive(true);
                 return;
             }
@@ -505,7 +510,16 @@ public class CloudManager : MonoBehaviour
     
     private void RunCloudOcclusionCheckAndFade()
     {
-    if (disableFading) return;
+    if (disableFading)
+    {
+        if (!_fadesClearedOnce)
+        {
+            ManagerNullCheck();
+            CancelAllFadersAndSetFull();
+            _fadesClearedOnce = true;
+        }
+        return;
+    }
         ManagerNullCheck();
         if (!manager || manager.tileData == null) return;
 
@@ -770,8 +784,10 @@ public class CloudManager : MonoBehaviour
             if (fader.renderers == null || fader.renderers.Count == 0 || fader.renderers[0] == null)
                 return;
 
-            // The fader is still running, so only its stored fields are changed here. The running
-            // coroutine keeps the start and target it copied when it began.
+            // The fader is still running, so its coroutine is restarted with the new start and
+            // target, since a running coroutine keeps the values it copied when it began.
+            if (fader.routine != null)
+                StopCoroutine(fader.routine);
             fader.fadingTowards = color;
             fader.startColor = color == darkenedColor ? fullColor : darkenedColor;
             float fromR = fader.startColor.r;
@@ -779,6 +795,8 @@ public class CloudManager : MonoBehaviour
             float curR = fader.renderers[0].color.r;
             float denom = (toR - fromR);
             fader.timer = Mathf.Abs(denom) < 0.001f ? 0f : ((curR - fromR) / denom) * 2f; // keep fadeTime=2f
+            fader.routine = StartCoroutine(FadeObjectsTowards(fader, 2f));
+            fader.faderRunning = true;
         }
     }
 
