@@ -10,6 +10,7 @@ using UnityEngine;
 public class CloudMaskCacheManager : MonoBehaviour
 {
     private List<CachedCloudMask> cachedClouds = new List<CachedCloudMask>();
+    private List<Sprite> cachedSprites = new List<Sprite>();
 
     public void UpdateCache(List<SpriteRenderer> currentClouds)
     {
@@ -20,7 +21,7 @@ public class CloudMaskCacheManager : MonoBehaviour
             for (int i = 0; i < currentClouds.Count; i++)
             {
                 if (cachedClouds[i].renderer != currentClouds[i] ||
-                    cachedClouds[i].renderer.sprite != currentClouds[i].sprite)
+                    cachedSprites[i] != currentClouds[i].sprite)
                 {
                     needsUpdate = true;
                     break;
@@ -38,6 +39,7 @@ public class CloudMaskCacheManager : MonoBehaviour
         foreach (var cloudRenderer in currentClouds)
         {
             var sprite = cloudRenderer.sprite;
+            cachedSprites.Add(sprite);
             var texture = sprite.texture;
             var rect = sprite.textureRect;
 
@@ -89,6 +91,7 @@ public class CloudMaskCacheManager : MonoBehaviour
                 cloud.mask.Dispose();
         }
         cachedClouds.Clear();
+        cachedSprites.Clear();
     }
 
     /// <summary>
