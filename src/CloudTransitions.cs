@@ -149,8 +149,8 @@ public class CloudTransitions : MonoBehaviour
             loadTask = saveManager.Load(saveManager.CurrentSaveSlot);
             manager.RemoveAllMenuObjects();
             anim.speed = 0f;
-            // Fire-and-forget: if the load throws, the exception stays inside the discarded task
-            // and the animation stays frozen.
+            // Fire-and-forget: if the load throws, CheckForLoadDone logs the exception and still
+            // resumes the animation.
             _ = CheckForLoadDone();
         }
 
@@ -159,7 +159,14 @@ public class CloudTransitions : MonoBehaviour
 
     private async Task CheckForLoadDone()
     {
-        await loadTask;
+        try
+        {
+            await loadTask;
+        }
+        catch (System.Exception e)
+        {
+            Debug.LogException(e);
+        }
         anim.speed = 1f;
         raycaster.enabled = false;
     }
