@@ -159,7 +159,7 @@ public class CompostHeap : MonoBehaviour
                 spriteRenderer.sprite = compostHeapSprites[0];
                 myRef.isProducing = false;
                 progressHolder.SetActive(false);
-                normalUI.SetActive(false);
+                normalUI.SetActive(true);
                 lockinButton.SetActive(true);
             }
             return;
@@ -244,11 +244,11 @@ public class CompostHeap : MonoBehaviour
     }
 
     /// <summary>
-    /// Refuses once the total reaches one below the requirement, which may block the last item.
+    /// Refuses once the total reaches the requirement.
     /// </summary>
     public bool AllowedToInteract()
     {
-        if (GetTotalItemsWithin() >= totalItemNumberNeeded - 1) return false;
+        if (GetTotalItemsWithin() >= totalItemNumberNeeded) return false;
 
         return true;
     }
