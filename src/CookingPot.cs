@@ -898,7 +898,7 @@ public class CookingPot : MonoBehaviour
         }
 
         // if last recorded item is null, fall back to last accessed recipe (most recently selected one)
-        if (recipe == null && recipe.itemHoldingRecipe == null)
+        if (recipe == null || recipe.itemHoldingRecipe == null)
         {
             if(currentlySelectedRecipe == -1)
             {
@@ -908,12 +908,12 @@ public class CookingPot : MonoBehaviour
         }
 
         // this for if we havent locked it in, meaning starting production w/o hitting production start UI button - OR loading game with it producing
-        if (lockedRecipe == null && lockedRecipe.itemHoldingRecipe == null)
+        if (lockedRecipe == null || lockedRecipe.itemHoldingRecipe == null)
         {
             // fallback to what we last selected
             lockedRecipe = currentlyLockedRecipe != -1 ? 
                             availableRecipes[currentlyLockedRecipe] : 
-                            new StoredRecipe() { itemHoldingRecipe = internalProduce, recipeRef = lockedRecipe.recipeRef, };
+                            new StoredRecipe() { itemHoldingRecipe = internalProduce, recipeRef = lockedRecipe?.recipeRef, };
         }
 
         // if the locked recipe is null still somehow then we can just free return nothing can be done, 
@@ -1059,9 +1059,9 @@ public class CookingPot : MonoBehaviour
             }
         }
 
-        // One delivery with any unrequested item stops here, so the pot does not start cooking on
-        // that delivery even if the requested items in it were consumed.
-        if (foundAdditional == true)
+        // One delivery with any unrequested item stops here while requested items are still
+        // missing, so the pot does not start cooking on that delivery.
+        if (foundAdditional == true && allRequiredNonSuppliedItems.Count > 0)
         {
             return;
         }
