@@ -873,6 +873,7 @@ public class FermentationRock : MonoBehaviour
         }
 
         if (hoverProducingTracker == null) { hoverProducingTracker = hoverUI.GetComponent<CurrentlyProducing>(); }
+        if (waitRoutine != null) { StopCoroutine(waitRoutine); waitRoutine = null; }
         if (waitingItems != null && waitingItems.Count >= 1)
         {
             waitRoutine = StartCoroutine(WaitingSpriteSwapper(hoverProducingTracker.requirementImage2));
