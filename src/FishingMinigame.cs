@@ -387,7 +387,11 @@ public class FishingMinigame : MonoBehaviour
             }
 
             // Picks uniformly among area fish whose level requirement is met; if none qualify,
-            // Count is 0 and indexing throws.
+            // nothing bites this cycle and the timer starts again.
+            if (fishCanCatch.Count == 0)
+            {
+                return;
+            }
             fishOnLine = fishCanCatch[Random.Range(0, fishCanCatch.Count)];
             fishSize = fishOnLine.GetSize(out fishRating);
             float minFishSize = fishOnLine.minSize;
