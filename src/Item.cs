@@ -109,7 +109,7 @@ public class Item: ScriptableObject, System.IEquatable<Item> {
         if (visited.Contains(itemToResolve)) {
             Debug.LogWarning($"Circular dependency detected while resolving value for: {itemToResolve.name}");
             // An item reached a second time adds its stored value instead of being resolved again.
-            // This includes an item used twice in the same recipe tree. Crafting items valued via
+            // This happens only when the item lies on its own recipe path. Crafting items valued via
             // another item use itemSetValue; all others use value.
             return itemToResolve.forCrafting && itemToResolve.setValueViaItem ? itemToResolve.itemSetValue : itemToResolve.value;
         }
@@ -120,18 +120,18 @@ public class Item: ScriptableObject, System.IEquatable<Item> {
         // Crafting items: sum all crafting recipe item values
         if (itemToResolve.forCrafting && itemToResolve.recipes != null && itemToResolve.recipes.Count > 0) {
             float craftingTotalValue = 0;
-            // The visited set is shared across all recipes and ingredients, so each item is
-            // expanded at most once per call.
+            // Each ingredient gets its own copy of the visited set, so only items on the
+            // current recipe path count as visited.
             foreach (CraftingRecipe recipe in itemToResolve.recipes) {
                 if (recipe.requiredItem != null) {
-                    craftingTotalValue += ResolveItemValue(recipe.requiredItem, visited);
+                    craftingTotalValue += ResolveItemValue(recipe.requiredItem, new HashSet<Item>(visited));
                 }
                 
                 // Include any additional required items for multi-item recipes  
                 if (recipe.requiredItems_Additional != null) {
                     foreach (Item requiredItemAdditional in recipe.requiredItems_Additional) {
                         if (requiredItemAdditional != null) {
-                            craftingTotalValue += ResolveItemValue(requiredItemAdditional, visited);
+                            craftingTotalValue += ResolveItemValue(requiredItemAdditional, new HashSet<Item>(visited));
                         }
                     }
                 }
@@ -144,7 +144,7 @@ public class Item: ScriptableObject, System.IEquatable<Item> {
         
         // Reached only by items that are not forCrafting or have no recipes.
         if (itemToResolve.setValueViaItem && itemToResolve.itemToSetValueFrom != null) {
-            return ResolveItemValue(itemToResolve.itemToSetValueFrom, visited) * itemToResolve.itemValueMultiplier;
+            return ResolveItemValue(itemToResolve.itemToSetValueFrom, new HashSet<Item>(visited)) * itemToResolve.itemValueMultiplier;
         }
         
         // Non crafting items, return base value!
