@@ -1133,7 +1133,7 @@ public class JuiceBarrel : MonoBehaviour
             internalProduce = producedItemRef != null ? producedItemRef : (lockedRecipe != null && lockedRecipe.itemHoldingRecipe != (Item)null) ? lockedRecipe.itemHoldingRecipe : (recipe != null && recipe.itemHoldingRecipe != (Item)null) ? recipe.itemHoldingRecipe : null;
         }
 
-        if (recipe == null && recipe.itemHoldingRecipe == (Item)null)
+        if (recipe == null || recipe.itemHoldingRecipe == (Item)null)
         {
             if (currentlySelectedRecipe == -1)
             {
@@ -1143,9 +1143,9 @@ public class JuiceBarrel : MonoBehaviour
             recipe = availableRecipes[currentlySelectedRecipe];
         }
 
-        if (lockedRecipe == null && lockedRecipe.itemHoldingRecipe == (Item)null)
+        if (lockedRecipe == null || lockedRecipe.itemHoldingRecipe == (Item)null)
         {
-            lockedRecipe = currentlyLockedRecipe != -1 ? availableRecipes[currentlyLockedRecipe] : new StoredRecipe() { itemHoldingRecipe = internalProduce, recipeRef = lockedRecipe.recipeRef };
+            lockedRecipe = currentlyLockedRecipe != -1 ? availableRecipes[currentlyLockedRecipe] : new StoredRecipe() { itemHoldingRecipe = internalProduce, recipeRef = lockedRecipe?.recipeRef };
         }
 
         // With no item to produce, the order is cancelled rather than requesting ingredients for
@@ -1270,7 +1270,7 @@ public class JuiceBarrel : MonoBehaviour
 
     /// <summary>
     /// Takes delivered items. Items the keg does not need are dropped back as carryable, and then
-    /// the rest of the delivery is not processed.
+    /// the rest of the delivery is not processed unless no needed item remains.
     /// </summary>
     public void AddedTheItemToTheBuilding(List<LittleGuy.ItemHeld> itemList)
     {
@@ -1302,7 +1302,7 @@ public class JuiceBarrel : MonoBehaviour
             }
         }
 
-        if (alreadyHaveItem)
+        if (alreadyHaveItem && allRequiredNonSuppliedItems.Count > 0)
         {
             return;
         }
