@@ -123,7 +123,8 @@ public class LiquidFillController : MonoBehaviour
         {
             Vector3 currentPosition = transform.position;
             // Velocity is in units per second, based on the last frame's move.
-            velocity = (currentPosition - lastPosition) / Time.deltaTime;
+            if (Time.deltaTime > 0f)
+                velocity = (currentPosition - lastPosition) / Time.deltaTime;
             lastPosition = currentPosition;
 
             // Closes a fixed share of the gap each frame (20% at 0.2), so the smoothing depends on
