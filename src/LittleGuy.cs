@@ -531,8 +531,8 @@ public class LittleGuy : MonoBehaviour
     {
         ManagerNullCheck();
         seeker = GetComponent<Seeker>();
-        // This handler is removed in OnDisable. The subscription is made once in Start, so a
-        // worker that is disabled and re-enabled no longer receives path results.
+        // This handler is removed in OnDisable and added again in OnEnable once the seeker is
+        // known, so a worker that is disabled and re-enabled still receives path results.
         seeker.pathCallback += OnPathComplete;
     }
     public void WalkSpeedBaseCheck()
@@ -1246,6 +1246,14 @@ public class LittleGuy : MonoBehaviour
     }
     #endregion
 
+    private void OnEnable()
+    {
+        if (seeker != null)
+        {
+            seeker.pathCallback += OnPathComplete;
+        }
+    }
+
     private void OnDisable()
     {
         if (seeker != null)
@@ -1880,7 +1888,9 @@ public class LittleGuy : MonoBehaviour
                 float rand = UnityEngine.Random.Range(0f, 1f);
                 // There is a 30% chance of sitting while the partner has not arrived yet.
                 // Otherwise this side greets with talking and a wave.
-                if (!fellaToMeet.atMeetupLocation && rand < 0.3f)
+                bool partnerNotArrived = fellaToMeet != null ? !fellaToMeet.atMeetupLocation
+                    : animalToMeet != null && !animalToMeet.atMeetupLocation;
+                if (partnerNotArrived && rand < 0.3f)
                 {
                     anim.SetBool(AnimParams.ActivelySitting, true);
                     anim.SetBool(AnimParams.Sitting, true);
@@ -2886,7 +2896,9 @@ public class LittleGuy : MonoBehaviour
         objectRef = null;
         // The target is cleared to the origin and the floored copies are updated. Read
         // targetPosFlooredX and Y before this line if the completed tile is needed; the follow-up
-        // below reads them after it.
+        // below uses copies taken here.
+        int completedTileX = targetPosFlooredX;
+        int completedTileY = targetPosFlooredY;
         targetPos = Vector2Int.zero;
         SetFlooredTilePos();
         taskCompleted = true;
@@ -2919,7 +2931,7 @@ public class LittleGuy : MonoBehaviour
             // not depend on weather.
             if (focus_Plant || (focus_Water && !manager.rainy))
             {
-                Manager.FarmTileData getCurrentData = manager.GetFarmTileAt(targetPosFlooredX, targetPosFlooredY);
+                Manager.FarmTileData getCurrentData = manager.GetFarmTileAt(completedTileX, completedTileY);
 
                 if (getCurrentData != null)
                 {
