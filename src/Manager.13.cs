@@ -542,7 +542,8 @@ public partial class Manager : MonoBehaviour
 
         var newGrowth = SetGrowthSprite(tile, !isPlant, data.producer, out _);
 
-        tile.objectRef.sprite = newGrowth;
+        if (isPlant) tile.objectRef.sprite = newGrowth;
+        else tile.weedObjectRef.sprite = newGrowth;
     }
     #endregion 
 
