@@ -518,7 +518,7 @@ public partial class Manager : MonoBehaviour
 
                 if (rightSideData != null)
                 {
-                    if (rightSideData.isPond == false || rightSideData.riverTile == false)
+                    if (rightSideData.isPond == false && rightSideData.riverTile == false)
                     {
                         shore.shoreSide = SideOfShore.Right;
                         onShore = true;
@@ -529,7 +529,7 @@ public partial class Manager : MonoBehaviour
 
                         if (LeftSideData != null)
                         {
-                            if (LeftSideData.isPond == false || LeftSideData.riverTile == false)
+                            if (LeftSideData.isPond == false && LeftSideData.riverTile == false)
                             {
                                 shore.shoreSide = SideOfShore.Left;
                                 onShore = true;
@@ -548,7 +548,7 @@ public partial class Manager : MonoBehaviour
 
                     if (LeftSideData != null)
                     {
-                        if (LeftSideData.isPond == false || LeftSideData.riverTile == false)
+                        if (LeftSideData.isPond == false && LeftSideData.riverTile == false)
                         {
                             shore.shoreSide = SideOfShore.Left;
                             onShore = true;
@@ -562,7 +562,7 @@ public partial class Manager : MonoBehaviour
 
                 if (topSideData != null)
                 {
-                    if (topSideData.isPond == false || topSideData.riverTile == false)
+                    if (topSideData.isPond == false && topSideData.riverTile == false)
                     {
                         allShorelineWaterTiles.Add(shore);
                         onShore = true;
@@ -577,7 +577,7 @@ public partial class Manager : MonoBehaviour
 
                         if (topDown1Down != null)
                         {
-                            if (topDown1Down.isPond == false || topDown1Down.riverTile == false)
+                            if (topDown1Down.isPond == false && topDown1Down.riverTile == false)
                             {
                                 shore.bottomShore = true;
                                 allShorelineWaterTiles.Add(shore);
@@ -596,7 +596,7 @@ public partial class Manager : MonoBehaviour
 
                     if (topDown1Down != null)
                     {
-                        if (topDown1Down.isPond == false || topDown1Down.riverTile == false)
+                        if (topDown1Down.isPond == false && topDown1Down.riverTile == false)
                         {
                             shore.bottomShore = true;
                             allShorelineWaterTiles.Add(shore);
@@ -1772,7 +1772,7 @@ public partial class Manager : MonoBehaviour
     /// <summary>
     /// Maps an index n to a cell in square rings around origin: n = 0 is the origin, and ring k
     /// covers indices up to (2k+1)^2. Example: n = 5 gives sqrt(5) = 2.24, so layer = ceil(0.62) =
-    /// 1, sideLength = 2 and maxN = 4.
+    /// 1, sideLength = 2 and maxN = 1.
     /// </summary>
     private (int x, int y) GetSpiralCoordinates(Vector2Int origin, int n)
     {
@@ -1783,20 +1783,20 @@ public partial class Manager : MonoBehaviour
 
         int layer = (int)Math.Ceiling((Math.Sqrt(n) - 1) / 2); // Determine the current ring
         int sideLength = 2 * layer; // Length of each side of the current ring
-        int maxN = sideLength * sideLength;
+        int maxN = (sideLength - 1) * (sideLength - 1);
 
-        if (n >= maxN + sideLength)
+        if (n >= maxN + sideLength && n < maxN + 2 * sideLength)
         {
             // If the number is on the right side of the ring
             int x = origin.x + layer;
-            int y = origin.y + (-layer + (n - (maxN + sideLength)));
+            int y = origin.y + (layer - (n - (maxN + sideLength)));
             return (x, y);
         }
 
-        if (n >= maxN + 2 * sideLength)
+        if (n >= maxN + 2 * sideLength && n < maxN + 3 * sideLength)
         {
             // If the number is on the bottom side of the ring
-            int x = origin.x + (layer - (n - (maxN + sideLength)));
+            int x = origin.x + (layer - (n - (maxN + 2 * sideLength)));
             int y = origin.y - layer;
             return (x, y);
         }
@@ -1805,7 +1805,7 @@ public partial class Manager : MonoBehaviour
         {
             // If the number is on the left side of the ring
             int x = origin.x - layer;
-            int y = origin.y + (-layer + (n - (maxN + 2 * sideLength)));
+            int y = origin.y + (-layer + (n - (maxN + 3 * sideLength)));
             return (x, y);
         }
 
