@@ -792,7 +792,7 @@ public partial class Manager : MonoBehaviour
         if (fromSave)
             return;
 
-        if (audioManagerSet)
+        if (audioManagerSet && building != null)
         {
             if (clip != null)
             {
