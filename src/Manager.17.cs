@@ -110,6 +110,8 @@ public partial class Manager : MonoBehaviour
         }
         else
         {
+            if (journalScript.achievementsQueueToUnlock.Count == 0 && (achieve.completedUnlock || !achieve.achievementFinished)) return;
+
             // Any old routine is stopped so that two pop-ups never animate the same popup rect at
             // once.
             if (journalScript.achievementUnlockRoutine != null) StopCoroutine(journalScript.achievementUnlockRoutine);
@@ -671,11 +673,11 @@ public partial class Manager : MonoBehaviour
             if (index == 0)
             {
                 float target = size * direction;
-                // current.z holds the offset from startRot.z rather than an absolute angle.
-                current = new Vector3(startRot.x, startRot.y, startRot.z + Mathf.Lerp(current.z, target, EaseOutQuart(timer / (speed * speedMult))));
+                // current.z holds the absolute angle, so the offset from startRot.z is taken before lerping.
+                current = new Vector3(startRot.x, startRot.y, startRot.z + Mathf.Lerp(current.z - startRot.z, target, EaseOutQuart(timer / (speed * speedMult))));
                 transform.eulerAngles = current;
 
-                if (current.z == target)
+                if (current.z == startRot.z + target)
                 {
                     index++;
                     timer = 0;
@@ -684,10 +686,10 @@ public partial class Manager : MonoBehaviour
             else if (index == 1)
             {
                 float target = size * -direction;
-                current = new Vector3(startRot.x, startRot.y, startRot.z + Mathf.Lerp(current.z, target, EaseOutQuart(timer / (speed * speedMult))));
+                current = new Vector3(startRot.x, startRot.y, startRot.z + Mathf.Lerp(current.z - startRot.z, target, EaseOutQuart(timer / (speed * speedMult))));
                 transform.eulerAngles = current;
 
-                if (current.z == target)
+                if (current.z == startRot.z + target)
                 {
                     index++;
                     timer = 0f;
@@ -696,10 +698,10 @@ public partial class Manager : MonoBehaviour
             else
             {
                 float target = 0;
-                current = new Vector3(startRot.x, startRot.y, startRot.z + Mathf.Lerp(current.z, target, EaseOutQuart(timer / (speed * speedMult))));
+                current = new Vector3(startRot.x, startRot.y, startRot.z + Mathf.Lerp(current.z - startRot.z, target, EaseOutQuart(timer / (speed * speedMult))));
                 transform.eulerAngles = current;
 
-                if (current.z == target)
+                if (current.z == startRot.z + target)
                 {
                     break;
                 }
