@@ -84,11 +84,11 @@ public partial class Manager : MonoBehaviour
                         };
                     }
 
-                    // spotTile is null for empty cells, and calling Equals on it would throw.
-                    if (!spotTile.Equals(saveManager.forestTile))
+                    // spotTile is null for empty cells, so it is compared with == rather than Equals.
+                    if (spotTile != saveManager.forestTile)
                         locked = false;
 
-                    if (spotTile.Equals(saveManager.pondTile))
+                    if (spotTile == saveManager.pondTile)
                     {
                         isWaterTile = true;
                         isPond = true;
@@ -96,7 +96,7 @@ public partial class Manager : MonoBehaviour
                     }
                     // A water field is water but not a pond, so only pond tiles reach
                     // PondDetailManager.
-                    if (spotTile.Equals(saveManager.waterFieldTile))
+                    if (spotTile == saveManager.waterFieldTile)
                         isWaterTile = true;
 
                     if (spotTile == farm_Watered || spotTile == farm_Unwatered)
