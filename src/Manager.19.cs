@@ -107,6 +107,7 @@ public partial class Manager{
                             }
                         }
                     }
+                    guy.CosmeticHat = null;
                 }
                 //Equip the cosmetic
 
