@@ -369,6 +369,7 @@ public partial class Manager : MonoBehaviour {
             // the one already pending.
             if (target != m_PendingDisplayTarget || placement != m_PendingDisplayPlacement) {
                 m_PendingDisplayTarget = target;
+                m_PendingDisplayPlacement = placement;
                 m_PendingDisplayMove = placement;
             }
             return;
