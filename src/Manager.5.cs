@@ -353,7 +353,7 @@ public partial class Manager : MonoBehaviour
 
                                 // A locked tile or a tree crop denies the area; the scan stops at
                                 // the first one, so only tiles up to it are tinted.
-                                if (ftd.locked || (ftd.cropData != null && ftd.cropData.pollenType == PollenType.Tree))
+                                if (ftd != null && (ftd.locked || (ftd.cropData != null && ftd.cropData.pollenType == PollenType.Tree)))
                                 {
                                     overlayTilemap.SetColor(pos, Color.red);
                                     denials++;
@@ -458,7 +458,7 @@ public partial class Manager : MonoBehaviour
                                 FarmTileData ftd = GetFarmTileAt(x, y);
                                 // This preview pass tints the tiles without the early break, so
                                 // every blocked tile in the drag shows red.
-                                if (ftd.locked || (ftd.cropData != null && ftd.cropData.pollenType == PollenType.Tree))
+                                if (ftd != null && (ftd.locked || (ftd.cropData != null && ftd.cropData.pollenType == PollenType.Tree)))
                                     overlayTilemap.SetColor(pos, Color.red);
                                 else
                                     overlayTilemap.SetColor(pos, Color.white);
