@@ -213,7 +213,7 @@ public partial class Manager
         int add = 0;
         int count = 0;
         int checkAmount = 1;
-        Bounds bounds = render.bounds;
+        Bounds bounds = render != null ? render.bounds : new Bounds(obj.position, Vector3.zero);
         // At least 1, otherwise three quarters of the sprite height rounded down. For example, a
         // height of 4.2 gives 3.
         int length = Mathf.Max(checkAmount, Mathf.FloorToInt(bounds.size.y * 0.75f));//round down
@@ -276,7 +276,7 @@ public partial class Manager
         // Reads the references after obj has been destroyed. If obj is the trunk itself, the Unity
         // null check still treats the destroyed object as null.
         GameObject trunkOBCache = tile.treeTrunk.gameObject;
-        GameObject shadowOBCache = tile.treeShadow.gameObject;
+        GameObject shadowOBCache = tile.treeShadow != null ? tile.treeShadow.gameObject : null;
         
         if (findTrunkOb.TryGetValue(trunkOBCache, out TrunkShadowOb trunkOb))
         {
@@ -284,7 +284,7 @@ public partial class Manager
             trunkTracked = true;
             ReturnTrunkOrShadow(trunkOb);
         }
-        if (findTrunkOb.TryGetValue(shadowOBCache, out TrunkShadowOb shadowOb))
+        if (shadowOBCache != null && findTrunkOb.TryGetValue(shadowOBCache, out TrunkShadowOb shadowOb))
         {
             shadowOBCache.transform.SetParent(null);//yeet away just in case
             shadowTracked = true;
@@ -293,7 +293,7 @@ public partial class Manager
 
         // Untracked objects are destroyed; tracked ones have already been returned to the pool.
         if(trunkTracked == false) { Destroy(trunkOBCache); }
-        if (shadowTracked == false) { Destroy(shadowOBCache); }
+        if (shadowTracked == false && shadowOBCache != null) { Destroy(shadowOBCache); }
         tile.hasTreeShadow = false;
         tile.hasTreeTrunk = false;
     }
