@@ -285,16 +285,22 @@ public partial class Manager : MonoBehaviour
 
 		subAreaDragMarkingRenderer.SetPositions(points);
 
-		// lateMarkCall keeps the enable timer from being queued twice. Each queued run calls this
-		// method again once more.
+		// lateMarkCall keeps the enable timer from being queued twice. Each queued run enables
+		// the outline renderer.
 		if (!subAreaDragMarkingRenderer.enabled && !lateMarkCall)
 		{
 			lateMarkCall = true;
-			Invoke("MarkDraggedArea", 0.02f);
+			Invoke(nameof(SubAreaDragMarkEnableLate), 0.02f);
 		}
 
 		subAreaDragMarkingRenderer.startColor = Color.white;
 		subAreaDragMarkingRenderer.endColor = Color.white;
+	}
+
+	private void SubAreaDragMarkEnableLate()
+	{
+		lateMarkCall = false;
+		subAreaDragMarkingRenderer.enabled = true;
 	}
 	#endregion
 	#region Area Placement
