@@ -909,7 +909,7 @@ public class Oven : MonoBehaviour
                 recipe != null && recipe.itemHoldingRecipe != null ? recipe.itemHoldingRecipe : null;
         }
 
-        if (recipe == null && recipe.itemHoldingRecipe == null)
+        if (recipe == null || recipe.itemHoldingRecipe == null)
         {
             if (currentlySelectedRecipe == -1)
             {
@@ -918,9 +918,9 @@ public class Oven : MonoBehaviour
             recipe = availableRecipes[currentlySelectedRecipe];
         }
 
-        if (lockedRecipe == null && lockedRecipe.itemHoldingRecipe == null)
+        if (lockedRecipe == null || lockedRecipe.itemHoldingRecipe == null)
         {
-            lockedRecipe = currentlyLockedRecipe != -1 ? availableRecipes[currentlyLockedRecipe] : new StoredRecipe { itemHoldingRecipe = internalProduce, recipeRef = lockedRecipe.recipeRef };
+            lockedRecipe = currentlyLockedRecipe != -1 ? availableRecipes[currentlyLockedRecipe] : new StoredRecipe { itemHoldingRecipe = internalProduce, recipeRef = lockedRecipe != null ? lockedRecipe.recipeRef : recipe.recipeRef };
         }
 
         if (internalProduce == null)
@@ -1042,8 +1042,8 @@ public class Oven : MonoBehaviour
             if (!allRequiredNonSuppliedItems.Contains(item))
             {
                 manager.SpawnItem(tTransform.position - new Vector3(0, 0.5f, 0), null, item).tag = Manager.tag_Carry;
-                // Any surplus item ends this call before the supply check. The request is not
-                // reset and supplied is not set on that hand-over.
+                // A surplus item ends this call before the supply check while ingredients are
+                // still outstanding. The request is not reset on that hand-over.
                 hasRequest = true;
             }
             else
@@ -1063,7 +1063,7 @@ public class Oven : MonoBehaviour
             }
         }
 
-        if (hasRequest) { return; }
+        if (hasRequest && allRequiredNonSuppliedItems.Count > 0) { return; }
 
         request = new Manager.RequestedItem();
 
