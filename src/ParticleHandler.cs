@@ -429,9 +429,9 @@ public class ParticleHandler : MonoBehaviour
                     // and w.
                     math.sincos((spring.currentValue + particle.baseRot) * HalfDeg2Rad, out var siny, out var cosy);
                     Quaternion rot = new Quaternion(0f, 0f, siny, cosy);
-                    // Sprite is drawn above the shadow by the height, so y is offset down to the
-                    // ground point.
-                    particle.trans.SetLocalPositionAndRotation(new Vector3(posVal.x, posVal.y - height, 0f), rot);
+                    // Sprite is drawn above the shadow by the height; the job position is already
+                    // the sprite's world point.
+                    particle.trans.SetPositionAndRotation(new Vector3(posVal.x, posVal.y, 0f), rot);
                 }
                 else
                 {
