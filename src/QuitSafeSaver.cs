@@ -87,9 +87,14 @@ public class QuitSafeSaver : MonoBehaviour
             }
             else
             {
-                // With no instance nothing sets readyToQuit, so quits stay refused until the
-                // process is forced to end.
-                Debug.LogError("QuitSafeSaver.instance is null, can't wait for save.");
+                // With no instance there is no coroutine, so the quit is resumed on the main thread
+                // once the save task finishes.
+                Debug.LogError("QuitSafeSaver.instance is null, quitting when the save task finishes.");
+                saveTask.ContinueWith(_ =>
+                {
+                    saveCompleted = true;
+                    Application.Quit();
+                }, TaskScheduler.FromCurrentSynchronizationContext());
             }
         }
 
