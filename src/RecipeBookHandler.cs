@@ -66,7 +66,7 @@ public class RecipeBookHandler : MonoBehaviour
     private Manager manager;
 
     /// <summary>
-    /// Output item to its spawned block. Used to tell creation from refresh.
+    /// Output item to the first block spawned for it.
     /// </summary>
     private Dictionary<Item, RecipeData> createdRecipes = new();
 
@@ -321,10 +321,10 @@ public class RecipeBookHandler : MonoBehaviour
         foreach (StoredRecipe item in allItemsWithRecipesOfThisType)
         {
             i++;
-            // Blocks are keyed by the output item, so each output item gets one block. A later
-            // StoredRecipe for the same item takes the update branch and refreshes the block
-            // created first.
-            if (!createdRecipes.TryGetValue(item.itemHoldingRecipe, out RecipeData currentData))
+            // Blocks are matched by recipe and output item, so each StoredRecipe gets its own
+            // block and later calls refresh it.
+            RecipeData currentData = allSpawnedRecipes.Find(x => x.recipeRef == item.recipeRef && x.outputItem == item.itemHoldingRecipe);
+            if (currentData == null)
             {
                 GameObject newRecipeBlock = Instantiate(prefabRecipeBlock, Vector3.zero, Quaternion.identity, scrollHolder);
                 RecipeDataHolder newRecipeHolder = newRecipeBlock.GetComponent<RecipeDataHolder>();
@@ -567,7 +567,7 @@ public class RecipeBookHandler : MonoBehaviour
                 };
                 allSpawnedRecipes.Add(createdData);
 
-                createdRecipes.Add(item.itemHoldingRecipe, createdData);
+                createdRecipes.TryAdd(item.itemHoldingRecipe, createdData);
             }
             else
             {
@@ -668,7 +668,8 @@ public class RecipeBookHandler : MonoBehaviour
 
         foreach (StoredRecipe item in allItemsWithRecipesOfThisType)
         {
-            if (!createdRecipes.TryGetValue(item.itemHoldingRecipe, out RecipeData currentData))
+            RecipeData currentData = allSpawnedRecipes.Find(x => x.recipeRef == item.recipeRef && x.outputItem == item.itemHoldingRecipe);
+            if (currentData == null)
             {
                 //Create New
                 //no need to update a non existent thing
@@ -891,7 +892,7 @@ public class RecipeBookHandler : MonoBehaviour
                 };
                 allSpawnedRecipes.Add(createdData);
 
-                createdRecipes.Add(item.itemHoldingRecipe, createdData);
+                createdRecipes.TryAdd(item.itemHoldingRecipe, createdData);
             }
             else
             {
