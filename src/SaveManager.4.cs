@@ -249,7 +249,7 @@ public partial class SaveManager : MonoBehaviour
                             AudioClip audioChosen = null;
                             AudioSource audio = transform.GetComponent<AudioSource>();
                             int index = manager.GetComponent<LanguageHandler>().currentLanguageNum;
-                            // Language number 3 has no case of its own and so falls to the English
+                            // Language number 5 has no case of its own and so falls to the English
                             // voice, along with every other number not listed.
                             switch (index)
                             {
@@ -264,10 +264,10 @@ public partial class SaveManager : MonoBehaviour
                                     audioChosen = transform.GetComponent<VoiceOverLanguageHolder>().voiceChineseSimpl;
                                     break;
 
-                                case 4:
+                                case 3:
                                     audioChosen = transform.GetComponent<VoiceOverLanguageHolder>().voiceGerman;
                                     break;
-                                case 5:
+                                case 4:
                                     audioChosen = transform.GetComponent<VoiceOverLanguageHolder>().voiceSpanish;
                                     break;
                                 default:
@@ -327,7 +327,7 @@ public partial class SaveManager : MonoBehaviour
         {
             manager.SetupMenuForest(delta);
             manager.buttonListObject.transform.parent.parent.gameObject.SetActive(false);
-            Transform test = FindAnyObjectByType<CloudTransitions>().transform.Find("DefaultCloudParent");
+            Transform test = cloudTransitions != null ? cloudTransitions.transform.Find("DefaultCloudParent") : null;
 
             if (cloudTransitions)
             {
