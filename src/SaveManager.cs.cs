@@ -293,6 +293,7 @@ public partial class SaveManager : MonoBehaviour
 
 
 				int currentIndex = -1;
+				int resumeIndex = 0;
 
 				var allPlants = Resources.LoadAll<PlantData>("Plants").ToList();
 				await Awaitable.NextFrameAsync();
@@ -634,14 +635,18 @@ public partial class SaveManager : MonoBehaviour
 								// Only cells inside the saved bounds consume an entry from the
 								// saved per-tile arrays. Cells outside get default data.
 								bool shouldHaveData = savedBounds.Contains((Vector3Int)tilePos);
-								// Entering the saved area from outside starts the index at 0.
-								// Leaving it sets the index back to -1.
+								// Entering the saved area from outside resumes the index where it
+								// stopped. Leaving it sets the index back to -1.
 								if (shouldHaveData && currentIndex == -1)
 								{
-									currentIndex = 0;
+									currentIndex = resumeIndex;
 								}
 								else if (!shouldHaveData)
 								{
+									if (currentIndex != -1)
+									{
+										resumeIndex = currentIndex;
+									}
 									currentIndex = -1;
 								}
 
@@ -2187,6 +2192,7 @@ public partial class SaveManager : MonoBehaviour
 					// The inventory is cleared first, so loading on top of an existing session
 					// does not double-count items.
 					manager.inventory.Clear(); // hot reload through the editor doesn't reset inventory either.
+					manager.inventorySlotFinder?.Clear();
 
 					if ((isThisListNotNull && saveObject.saveInventoryInfoList != null && saveObject.saveInventoryInfoList.Count > 0) || (!isThisListNotNull && saveObject.saveInventoryInfo != null && saveObject.saveInventoryInfo.Length > 0))
 					{
