@@ -74,6 +74,8 @@ public class Sign : MonoBehaviour
                     SetPlantSprite(null);
                     return;
                 }
+
+                isParent = isParent || tileData.isDirt;
             } while (!tileData.isPlanted);
 
             PlantData cropData = tileData.cropData;
