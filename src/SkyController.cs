@@ -29,7 +29,7 @@ public class SkyController : MonoBehaviour
         // Shifts the animator phase to match the sky, and wraps values past 1 back into range. For
         // example, 0.8 becomes 1.121, which wraps to 0.121.
         var normalizedTime = 0.321f + sunAnim.GetCurrentAnimatorStateInfo(0).normalizedTime;
-        if(normalizedTime > 1f)
+        while(normalizedTime > 1f)
             normalizedTime--;
         time01 = normalizedTime;
     }
