@@ -157,6 +157,9 @@ public class TutorialHandler : MonoBehaviour
                     imageDisplay.preserveAspect = true;
 
                     imageDisplay.rectTransform.sizeDelta = details.rectSizeForTutorialBackground;
+
+                    imageDisplay.transform.position = posAdjust;
+                    imageStartHeight = imageDisplay.transform.position.y;
                 }
             }
             else
@@ -185,7 +188,7 @@ public class TutorialHandler : MonoBehaviour
             }
             else
             {
-                imageDisplay.enabled = false;
+                imageDisplay.enabled = textDisplay.enabled;
             }
         }
 
