@@ -80,6 +80,13 @@ public class UIEnhancements : MonoBehaviour {
         transform.localScale = new Vector3(startScale.x, startScale.y + Mathf.Sin(time) * scaleSize, startScale.z);
     }
 
+    private void OnDisable(){
+        // A wobble cut off by deactivation never clears its flags, so the loops would stay
+        // stopped after the object is shown again.
+        wobbling = false;
+        routining = false;
+    }
+
     public void DoWobble(float scale = 4f){
         if(routining && wobbleRoutine != null){
             StopCoroutine(wobbleRoutine);
@@ -91,6 +98,7 @@ public class UIEnhancements : MonoBehaviour {
 
     public IEnumerator Wobble(float scale) {
         routining = true;
+        wobbling = true;
 
         float currentTarget = -1f;
         float timer = 0f;
@@ -138,6 +146,7 @@ public class UIEnhancements : MonoBehaviour {
         }
         
         routining = false;
+        wobbling = false;
 
     }
 
