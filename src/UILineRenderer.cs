@@ -36,9 +36,9 @@ public class UILineRenderer : MonoBehaviour
 
         canvas = GetComponentInParent<Canvas>();
 
-        // Initialize with 2 points
-        points.Add(Vector2.zero);
-        points.Add(Vector2.zero);
+        // Initialize with the serialized point count, at least 2 points
+        for (int i = 0; i < Mathf.Max(2, pointCount); i++)
+            points.Add(Vector2.zero);
     }
 
     public void SetPointCount(int count)
