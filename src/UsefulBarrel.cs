@@ -489,13 +489,19 @@ public class UsefulBarrel : MonoBehaviour
 
     public void StartProductionOfItemViaButton()
     {
-        // The same button both starts and cancels. Cancelling only turns off the request state and
-        // returns without withdrawing the request.
+        // The same button both starts and cancels. Cancelling turns off the request state,
+        // withdraws the request from the manager's list and returns.
         producing = !producing;
 
         if (!producing)
         {
             requestActive = false;
+            ManagerNullCheck();
+            if (request != null && request.itemRef != null)
+            {
+                manager.itemsRequested.Remove(request);
+                request = new RequestedItem();
+            }
             CheckUIStuff();
             return;
         }
