@@ -127,7 +127,7 @@ public class VineChainSway : MonoBehaviour
                 segments[i].SetParent(desiredParent, false);
 
             // Optional spacing so a rect-like vine is laid out vertically in 2D.
-            if (lockSegmentSpacing)
+            if (lockSegmentSpacing && segments[i])
                 segments[i].localPosition = (i == 0) ? Vector3.zero : new Vector3(0f, -segmentLength, 0f);
         }
     }
