@@ -1133,8 +1133,8 @@ public class Windmill : MonoBehaviour
             }
         }
         // If any item was not required, the building keeps waiting and the supplied check below is
-        // skipped for this delivery, even when the rest of the list emptied.
-        if (anyLeftOver)
+        // skipped for this delivery, unless the rest of the list emptied.
+        if (anyLeftOver && allRequiredNonSuppliedItems.Count > 0)
             return;
         else
         {
