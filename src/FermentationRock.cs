@@ -891,7 +891,8 @@ public class FermentationRock : MonoBehaviour
             LittleGuy.ItemHeld itemHeld = itemList[i];
             Item item = itemHeld.item;
             // Any delivered item not on the needed list is dropped back at the station as a
-            // carryable item. If any were dropped, the supply check is skipped for this delivery.
+            // carryable item. If any were dropped, the supply check is skipped for this delivery
+            // while needed items are still missing.
             if (!allRequiredNonSuppliedItems.Contains(item))
             {
                 Transform tData = tTransform;
@@ -911,7 +912,7 @@ public class FermentationRock : MonoBehaviour
                 allRequiredNonSuppliedItems.Remove(item);
             }
         }
-        if (addedItemBack) { return; }
+        if (addedItemBack && allRequiredNonSuppliedItems.Count > 0) { return; }
         request = new Manager.RequestedItem();
 
         // Once the last needed item arrives, the station counts as supplied. The timer length
