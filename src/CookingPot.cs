@@ -1012,6 +1012,7 @@ public class CookingPot : MonoBehaviour
             hoverProducingTracker = hoverUI.GetComponent<CurrentlyProducing>();
         }
 
+        if (waitRoutine != null) { StopCoroutine(waitRoutine); waitRoutine = null; }
         // The waiting icon cycles only when there is at least one item; with one item it just
         // stays on that item.
         if(waitingItems != null && waitingItems.Count >= 1)

@@ -1260,6 +1260,7 @@ public class JuiceBarrel : MonoBehaviour
             hoverProducingTracker = hoverUI.GetComponent<CurrentlyProducing>();
         }
 
+        if (waitRoutine != null) { StopCoroutine(waitRoutine); waitRoutine = null; }
         if (waitingItems != null && waitingItems.Count >= 1)
         {
             waitRoutine = StartCoroutine(WaitingSpriteSwapper(hoverProducingTracker.requirementImage2));

@@ -1015,6 +1015,7 @@ public class Oven : MonoBehaviour
 
         if (hoverProducingTracker == null) { hoverProducingTracker = hoverUI.GetComponent<CurrentlyProducing>(); }
 
+        if (waitRoutine != null) { StopCoroutine(waitRoutine); waitRoutine = null; }
         // The waiting image cycles through the undelivered ingredients only when at least one is
         // still outstanding.
         if (waitingItems != null && waitingItems.Count >= 1)

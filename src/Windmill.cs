@@ -1094,6 +1094,7 @@ public class Windmill : MonoBehaviour
             hoverProducingTracker = hoverUI.GetComponent<CurrentlyProducing>();
         }
 
+        if (waitRoutine != null) { StopCoroutine(waitRoutine); waitRoutine = null; }
         if (waitingItems != null && waitingItems.Count >= 1)
         {
             waitRoutine = StartCoroutine(WaitingSpriteSwapper(hoverProducingTracker.requirementImage2));
