@@ -1407,18 +1407,18 @@ public class LittleGuy : MonoBehaviour
             }
             else
             {
+                onBridge = false;
                 if (inWater)
                 {
                     anim.SetBool(AnimParams.InWater,false);
                     inWater = false;
-                    onBridge = false;
                 }
             }
 
             if (inWater || isPond)
             {
                 // Flooring on a water or pond tile means a bridge. It sets the visual lift, and
-                // the lift is cleared when the worker leaves the water.
+                // the lift is cleared on any tile that is not wading water.
                 if (manager.flooringTilemap.GetTile((Vector3Int)data.tilePos) != null)
                 {
                     onBridge = true;
