@@ -115,6 +115,7 @@ public class VineSwayManager : MonoBehaviour
 
                 // Smooth toward target with follow & per-segment damping
                 var seg = vine.Segments[i];
+                if (!seg) continue;
                 float cur = seg.localEulerAngles.z;
                 if (cur > 180f) cur -= 360f;
 
