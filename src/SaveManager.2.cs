@@ -957,7 +957,7 @@ SaveObject[] NewSave(out bool savedMain, out bool savedMenu, out bool savingFull
                                 #region TileSaving
                                 TileBase farmTile = manager.farmTilemap.GetTile(new Vector3Int(x, y, 0));
                             //lets make sure if were on a foresttile, were locked... anyhow
-                            if(!currentTileInfo.locked && farmTile.Equals(forestTile))
+                            if(!currentTileInfo.locked && farmTile == forestTile)
                             {
                                 tileData.locked = true;
                                 currentTileInfo.locked = true;

@@ -1799,9 +1799,8 @@ public partial class SaveManager : MonoBehaviour
 								{
 									var locCheckPos = (Vector3Int)tilePos;
 									// Tiles without saved data are unlocked unless the live farm
-									// tile is the forest tile. This throws if the farm tile is
-									// empty, and that error is caught as a tile-level error.
-									if (!manager.farmTilemap.GetTile(locCheckPos).Equals(forestTile))
+									// tile is the forest tile.
+									if (manager.farmTilemap.GetTile(locCheckPos) != forestTile)
 									{
 										curData.locked = false;
 									}
