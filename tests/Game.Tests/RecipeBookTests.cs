@@ -124,6 +124,22 @@ public class RecipeBookTests
         Assert.Equal("2m", Time(cake));
     }
 
+    // An item made two ways (flour from wheat or from rye at the mill) gets a block in the book for each way.
+    [Fact]
+    public void ItemMadeTwoWaysGetsABlockForEachWay()
+    {
+        Item rye = NewItem("rye"), wheat = NewItem("wheat");
+        Item flour = NewItem("flour", Recipe(wheat, mill, 75), Recipe(rye, mill, 90));
+        GameScene.StartFarm(save =>
+        {
+            RecipeBookHandler.allItemsWithRecipesOfThisType = null;
+            SaveManager.allLoadedItemsFromResources.AddRange(new[] { wheat, rye, flour });
+        });
+
+        List<RecipeBookHandler.RecipeData> blocks = RecipeBookHandler.instance.allSpawnedRecipes.FindAll(r => r.outputItem == flour);
+        Assert.Equal(new[] { wheat, rye }, blocks.Select(r => r.requiredItem));
+    }
+
     static GameObject GetNoRecipesText(RecipeBookHandler book) =>
         (GameObject)typeof(RecipeBookHandler).GetField("noRecipesText", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(book);
 }

@@ -82,17 +82,48 @@ public class SaveLoadTests
         Assert.Equal(75, SavedGold(0));
     }
 
-    [Fact]
-    public void QuitIsHeldBackUntilTheFarmIsSaved()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)] // the quit saver object is gone: the quit still goes through once the save is written
+    public void QuitIsHeldBackUntilTheFarmIsSaved(bool quitSaverAlive)
     {
         Manager manager = GameScene.StartFarm(save => save.saveGoldAmount = 75);
         manager.GoldCurrency = 250;
 
+        if (!quitSaverAlive) QuitSafeSaver.instance = null;
         Application.Quit();
         Assert.False(PlayerLoopRunner.QuitRequested);
         GameScene.RunUntil(() => PlayerLoopRunner.QuitRequested, 200);
 
         Assert.Equal(250, SavedGold(0));
+    }
+
+    // A slot whose file is not a readable save: the slide to the farm still goes on instead of freezing the screen.
+    [Fact]
+    public void SlideGoesOnWhenTheSlotCannotBeRead()
+    {
+        Manager manager = GameScene.StartMenu();
+        File.WriteAllText(SlotFile(1), "not a save");
+        manager.Settings_CloseSaveSlots();
+        GameScene.SetField(SaveManager.instance, "currentSaveSlotSelected", 1);
+        CloudTransitions.instance.CloseMainMenu();
+
+        GameScene.RunUntil(() => CloudTransitions.instance.anim.speed == 1f, 200);
+    }
+
+    // A save covering only part of the map: each saved column's tiles get their own data, not the first column's.
+    [Fact]
+    public void TilesInASmallerSavedAreaKeepTheirOwnColumnsData()
+    {
+        Manager manager = GameScene.StartFarm(save =>
+        {
+            save.hasSavedBounds = true;
+            save.saveCurrentBounds = new BoundsInt(Vector3Int.zero, new Vector3Int(3, 3, 1));
+            save.saveMarkedTiles = new() { 0, 0, 0, 1, 0, 0, 0, 0, 0 }; // column by column: (1, 0) is marked
+        });
+
+        Assert.True(manager.GetFarmTileAt(1, 0).isMarkedForHarvest);
+        Assert.False(manager.GetFarmTileAt(0, 0).isMarkedForHarvest);
     }
 
     /// <summary>The old ".txt" form, written as the game wrote it: JSON, rotated, Base64, hex.</summary>
