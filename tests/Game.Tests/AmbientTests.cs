@@ -141,6 +141,23 @@ public class AmbientTests
         Assert.False(leaf.activeSelf);
     }
 
+    // A particle made in the air drifts down slowly, drawn above its shadow by its height.
+    [Fact]
+    public void AParticleInTheAirStaysAboveItsShadowByItsHeight()
+    {
+        GameScene.StartFarm();
+        ParticleHandler handler = ParticleHandler.instance;
+        var leaf = new Sprite();
+        handler.CreateParticle(new Vector3(2f, 2f, 0f), 1f, 0f, false, Color.white, leaf);
+        ParticleHandler.Particle particle = handler.particlesToMove.Find(p => p.rend.sprite == leaf);
+
+        GameScene.Frames(10);
+        Vector3 sprite = particle.trans.position;
+        Assert.InRange(sprite.y, 1.8f, 2.2f); // a slow fall, give or take the wind
+        Assert.Equal(particle.height, sprite.y - particle.shadowTrans.position.y, 3);
+        Assert.True(particle.height > 0.8f);
+    }
+
     [Fact]
     public void TheMenuStartsWithItsLeavesAndAShakenPlantDropsMore()
     {

@@ -51,11 +51,18 @@ public class AnimalTests
     public void AHungryChickEatsTheBugsThatSpawnOnTheDirtGrowsUpAndLays()
     {
         Item egg = GameScene.NewItem("Egg");
-        Manager m = Farm(egg, Saved("Henny", 0.5f, 1f));
+        Manager m = Farm(() =>
+        {
+            AnimalData chicken = Kind(egg);
+            // three stages, chick, young hen and hen: a half-grown chick starts at the middle one and grows into the last
+            chicken.growthStages_0 = new[] { new RuntimeAnimatorController(), new RuntimeAnimatorController(), new RuntimeAnimatorController() };
+            return chicken;
+        }, Saved("Henny", 0.5f, 1f));
         Animal hen = m.animalSlots[0].animalRef;
         Assert.Equal("Henny", hen.playerSetName);
         Assert.False(hen.isAdult);
         GameScene.Frames(1);
+        Assert.Same(hen.data.growthStages_0[1], hen.anim.runtimeAnimatorController);
         hen.HungerBar = 0f; // gone hungry: the bar drains from full in 160 s
 
         GameScene.RunUntil(() => hen.isAdult);

@@ -128,6 +128,23 @@ public class FishingTests : IDisposable
         Assert.True(game.minigameVisualHolder.activeSelf);
     }
 
+    // Only the pond's water beside land is its shore: seen from the middle of a 3 x 3 pond, the nearest shore is on its edge.
+    [Fact]
+    public void ThePondsShoreIsItsEdgeAndNotItsMiddle()
+    {
+        StartFarm(Fish("carp"), upgrades: save =>
+        {
+            GameScene.PaintFarm(save, 5);
+            foreach (SaveManager.SaveTileInfo tile in save.saveTileDatasList)
+                if (tile.tilePos.x is >= 1 and <= 3 && tile.tilePos.y is >= 1 and <= 3) tile.fa_I = 10; // the pond
+            PondForSale(save);
+        });
+        Manager manager = Manager.instance;
+        Assert.True(manager.GetFarmTileAt(2, 2).isPond);
+
+        Assert.Equal(new Vector3Int(1, 2, 0), manager.GetClosestShoreWaterTile(new Vector3Int(2, 2, 0)));
+    }
+
     [Fact]
     public void FishRunsOffWhenNotReeledInTime()
     {

@@ -185,10 +185,16 @@ public class WorkerTests
         Item hatItem = GameScene.NewItem("TopHatItem");
         hatItem.linkedCosmetic = hat;
         hat.linkedItem = hatItem;
+        var cap = new CosmeticData { name = "Cap", cosmeticName = "Cap", cosmeticType = Manager.CosmeticType.Hat, idNum = 5 };
+        Item capItem = GameScene.NewItem("CapItem");
+        capItem.linkedCosmetic = cap;
+        cap.linkedItem = capItem;
         Manager m = FarmHands.Farm(save =>
         {
             SaveManager.allLoadedItemsFromResources.Add(hatItem);
+            SaveManager.allLoadedItemsFromResources.Add(capItem);
             save.saveInventoryInfoList.Add(new SaveManager.SaveInventoryInfo { id = hatItem.Id, amount = 2 });
+            save.saveInventoryInfoList.Add(new SaveManager.SaveInventoryInfo { id = capItem.Id, amount = 1 });
         });
         LittleGuy guy = m.littleGuys[0];
         m.allCosmeticDatas.Add(hat);
@@ -206,6 +212,17 @@ public class WorkerTests
         Assert.Equal(1, FarmHands.Owned(m, hatItem));
 
         tile.onClick.Invoke();
+        Assert.Null(guy.CosmeticHat);
+        Assert.Equal(2, FarmHands.Owned(m, hatItem));
+
+        // Wearing the hat again, then picking a cap whose last one was sold while the menu showed it: the hat goes
+        // back to the inventory and the worker is left bare.
+        m.allCosmeticDatas.Add(cap);
+        m.UnlockCosmetic(Manager.CosmeticType.Hat, 5);
+        tile.onClick.Invoke();
+        Button capTile = ((Manager.CosmeticTile)tiles[tiles.Count - 1]).rect.GetComponent<Button>();
+        m.inventory.Find(i => i.itemRef == capItem).hold.button.onClick.Invoke(); // sold
+        capTile.onClick.Invoke();
         Assert.Null(guy.CosmeticHat);
         Assert.Equal(2, FarmHands.Owned(m, hatItem));
     }
