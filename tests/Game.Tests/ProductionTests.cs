@@ -64,6 +64,15 @@ public class ProductionTests
     /// </summary>
     static T Place<T>(Manager manager, BuildingData data, Action<T> setup = null, Manager.FarmTileData tile = null) where T : MonoBehaviour
     {
+        Prefab(data, setup);
+        GameObject placed = manager.CreateBuilding(tile ?? new Manager.FarmTileData { tilePos = new Vector2Int(3, 3) }, data);
+        GameScene.Frames(2);
+        return placed.GetComponent<T>();
+    }
+
+    /// <summary>The building's prefab on its shelf, as Place describes it, set as the data's prefab.</summary>
+    static void Prefab<T>(BuildingData data, Action<T> setup = null) where T : MonoBehaviour
+    {
         var shelf = new GameObject("prefabs");
         shelf.SetActive(false);
         BuildingRef prefab = GameScene.SceneObject<BuildingRef>();
@@ -78,9 +87,6 @@ public class ProductionTests
         typeof(UnityEngine.Object).GetField("placeholder", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(prefab.gameObject, false);
         setup?.Invoke(part);
         data.prefabBuildingObject = prefab.gameObject;
-        GameObject placed = manager.CreateBuilding(tile ?? new Manager.FarmTileData { tilePos = new Vector2Int(3, 3) }, data);
-        GameScene.Frames(2);
-        return placed.GetComponent<T>();
     }
 
     static List<LittleGuy.ItemHeld> Held(params Item[] items) => new List<Item>(items).ConvertAll(i => new LittleGuy.ItemHeld { item = i });
@@ -100,11 +106,12 @@ public class ProductionTests
     // ---- Job 9: production buildings ----
 
     static BuildingData DataOf(Manager manager, Type kind) => kind == typeof(CookingPot) ? manager.cookingPot
-        : kind == typeof(Oven) ? manager.oven : kind == typeof(JuiceBarrel) ? manager.juiceBarrel : manager.fermentationRock;
+        : kind == typeof(Oven) ? manager.oven : kind == typeof(JuiceBarrel) ? manager.juiceBarrel
+        : kind == typeof(Windmill) ? manager.windmill : manager.fermentationRock;
 
     static dynamic PlaceKind(Manager manager, Type kind) => kind == typeof(CookingPot) ? Place<CookingPot>(manager, manager.cookingPot)
         : kind == typeof(Oven) ? Place<Oven>(manager, manager.oven) : kind == typeof(JuiceBarrel) ? Place<JuiceBarrel>(manager, manager.juiceBarrel)
-        : Place<FermentationRock>(manager, manager.fermentationRock);
+        : kind == typeof(Windmill) ? Place<Windmill>(manager, manager.windmill) : Place<FermentationRock>(manager, manager.fermentationRock);
 
     /// <summary>
     /// The shared cycle: the player opens the building and starts its selected recipe, the ingredient is requested, a
@@ -193,6 +200,63 @@ public class ProductionTests
         building.AddedTheItemToTheBuilding(Held(onion));
         Assert.True(building.supplied);
         Assert.True(building.myRef.isProducing);
+    }
+
+    /// <summary>A delivery that brings the last requested ingredient together with an item that was not asked for puts
+    /// that item back on the ground and still starts the timer.</summary>
+    [Theory]
+    [InlineData(typeof(CookingPot))]
+    [InlineData(typeof(Oven))]
+    [InlineData(typeof(JuiceBarrel))]
+    [InlineData(typeof(FermentationRock))]
+    [InlineData(typeof(Windmill))]
+    public void ProducerStartsWhenTheLastIngredientComesWithAnUnrequestedItem(Type kind)
+    {
+        Manager manager = Farm();
+        Item tomato = NewItem(manager, "tomato", unlocked: true), carrot = NewItem(manager, "carrot");
+        Recipe(manager, "soup", DataOf(manager, kind), 1f, tomato);
+        dynamic building = PlaceKind(manager, kind);
+        building.EnableUI();
+        building.StartProductionOfItemViaButton();
+
+        building.AddedTheItemToTheBuilding(Held(tomato, carrot));
+        Assert.Equal(1, GameScene.Dropped(carrot));
+        Assert.True(building.supplied);
+        GameScene.Frames(5);
+        Assert.True((float)building.timer > 0f);
+    }
+
+    /// <summary>A building saved while producing a recipe the game no longer has is loaded with its order rebuilt from
+    /// the saved product, and asks for the ingredient again.</summary>
+    [Theory]
+    [InlineData(typeof(CookingPot), SpecialBuildingType.CookingPot)]
+    [InlineData(typeof(Oven), SpecialBuildingType.Oven)]
+    [InlineData(typeof(JuiceBarrel), SpecialBuildingType.Keg)]
+    public void ProducerSavedWithAnUnknownRecipeAsksForItsIngredientAfterTheLoad(Type kind, SpecialBuildingType type)
+    {
+        Item tomato = GameScene.NewItem("tomato"), soup = GameScene.NewItem("soup");
+        Manager manager = SmallFarm.Start(fill: save =>
+        {
+            // The catalogues emptied before the load reads them, as Farm empties them after its load.
+            CookingPot.allItemsWithRecipesOfThisType = null;
+            Oven.allItemsWithRecipesOfThisType = null;
+            JuiceBarrel.allItemsWithRecipesOfThisType = null;
+            BuildingData data = DataOf(Manager.instance, kind);
+            data.specialBuildingType = type;
+            typeof(ProductionTests).GetMethod(nameof(Prefab), BindingFlags.Static | BindingFlags.NonPublic).MakeGenericMethod(kind).Invoke(null, new object[] { data, null });
+            SaveManager.allLoadedBuildingsFromResources.Add(data);
+            SaveManager.allLoadedItemsFromResources.AddRange(new[] { tomato, soup });
+            soup.recipes.Add(new Item.CraftingRecipe { requiredItem = tomato, buildingUsedToCraft = data, productionTime = 1f });
+            save.saveAllUnlockedItemsList.Add(tomato.Id);
+            save.saveBuildingInfoDatasList.Add(new SaveManager.SaveBuildingInfo
+            {
+                tilePos = new Vector2Int(3, 3), b_Name = data.name, specialBuildingType = type, internalItemID = soup.Id,
+                special_KegLockedForProduction = true, special_lockedItemHoldingRecipe = "stew", special_producingItemHoldingRecipe = "stew",
+            });
+        });
+        GameScene.Frames(5);
+
+        Assert.Contains(manager.itemsRequested, r => r.itemRef == tomato && r.buildingWhoRequested.dataRef == DataOf(manager, kind));
     }
 
     /// <summary>The count wraps within 1..99; a batch of two asks for the ingredient again after the first harvest and
@@ -330,6 +394,7 @@ public class ProductionTests
         barrel.StartProductionOfItemViaButton();
         barrel.StartProductionOfItemViaButton();
         Assert.False(barrel.producing);
+        Assert.DoesNotContain(manager.itemsRequested, r => r.buildingWhoRequested == barrel.myRef);
         barrel.StartProductionOfItemViaButton();
 
         var requests = manager.itemsRequested.FindAll(r => r.buildingWhoRequested == barrel.myRef);
@@ -368,6 +433,7 @@ public class ProductionTests
         heap.AddMaterial(Held(weeds));
         GameScene.RunUntil(() => GameScene.Dropped(compost) == 3, 100);
         Assert.False(heap.waitingForItems);
+        Assert.True(heap.normalUI.activeSelf);
     }
 
     /// <summary>The recipe arrows cycle only through recipes whose items are all unlocked (the first is always open).</summary>
