@@ -1013,9 +1013,9 @@ public class CursorHandler : MonoBehaviour
                     details[5].gameObject.SetActive(continueData.isFertilized);
                     if (continueData.isFertilized)
                     {
-                        Manager.FertilizerType abc = continueData.fertilizerData.data.linkedItem.fertilizerType;
-                        string multToDisplay = abc == Manager.FertilizerType.highQuality
-                            ? "2x" : abc == Manager.FertilizerType.mediumQuality ? "1.5x" : "1.16x";
+                        Manager.FertilizerType fertilizerType = continueData.fertilizerData.data.linkedItem.fertilizerType;
+                        string multToDisplay = fertilizerType == Manager.FertilizerType.highQuality
+                            ? "2x" : fertilizerType == Manager.FertilizerType.mediumQuality ? "1.5x" : "1.16x";
                         details[5].SetText(language.GetTranslation("cursor.hover.fertilized") + " " + multToDisplay);
                     }
                 }

@@ -415,11 +415,11 @@ public class FermentationRock : MonoBehaviour
             {
                 allActiveReqs = 0;
                 Item itmRef = itemForRequirement;
-                var asreo = allSpawnedRequirementExtendedObs[0];
-                asreo.gameObject.SetActive(true);
-                asreo.sprite = itmRef.displaySpriteUI != null ? itmRef.displaySpriteUI : itmRef.displaySprite;
-                asreo.rectTransform.anchoredPosition = new Vector2(0, startingYOffset);
-                Translator translatorFrom = asreo.GetComponent<Translator>();
+                var extendedRequirementImage = allSpawnedRequirementExtendedObs[0];
+                extendedRequirementImage.gameObject.SetActive(true);
+                extendedRequirementImage.sprite = itmRef.displaySpriteUI != null ? itmRef.displaySpriteUI : itmRef.displaySprite;
+                extendedRequirementImage.rectTransform.anchoredPosition = new Vector2(0, startingYOffset);
+                Translator translatorFrom = extendedRequirementImage.GetComponent<Translator>();
                 Manager.ReturnBaseNSecondaryTranslateKeys(itmRef, out string itmRef_baseKey, out string itmRef_secKey);
                 translatorFrom.storeBaseKey = itmRef_baseKey;
                 translatorFrom.partTwoKey = itmRef_secKey;
@@ -466,11 +466,11 @@ public class FermentationRock : MonoBehaviour
                     // rows the pool lacks are instantiated.
                     if (allSpawnedRequirementExtendedObs.Count > i + 1)
                     {
-                        var asreo = allSpawnedRequirementExtendedObs[i + 1];
-                        asreo.gameObject.SetActive(true);
-                        asreo.sprite = ctCreatorReqItm.displaySpriteUI != null ? ctCreatorReqItm.displaySpriteUI : ctCreatorReqItm.displaySprite;
-                        asreo.rectTransform.anchoredPosition = new Vector2(0, startingYOffset - (rectAmount.y * (i + 1)));
-                        Translator translatorFrom = asreo.GetComponent<Translator>();
+                        var extendedRequirementImage = allSpawnedRequirementExtendedObs[i + 1];
+                        extendedRequirementImage.gameObject.SetActive(true);
+                        extendedRequirementImage.sprite = ctCreatorReqItm.displaySpriteUI != null ? ctCreatorReqItm.displaySpriteUI : ctCreatorReqItm.displaySprite;
+                        extendedRequirementImage.rectTransform.anchoredPosition = new Vector2(0, startingYOffset - (rectAmount.y * (i + 1)));
+                        Translator translatorFrom = extendedRequirementImage.GetComponent<Translator>();
                         Manager.ReturnBaseNSecondaryTranslateKeys(ctCreatorReqItm, out string itmRef_baseKey, out string itmRef_secKey);
                         translatorFrom.storeBaseKey = itmRef_baseKey;
                         translatorFrom.partTwoKey = itmRef_secKey;
@@ -575,16 +575,16 @@ public class FermentationRock : MonoBehaviour
             // dictionary. Only the presence of the key counts; its bool value is ignored.
             if (manager_allUnlockedItemDict.TryGetValue(rs.requiredItem, out bool found))
             {
-                var cridi = rs.requiredItems_Additional;
-                if (cridi != null && cridi.Count > 0)
+                var additionalItems = rs.requiredItems_Additional;
+                if (additionalItems != null && additionalItems.Count > 0)
                 {
                     bool cont = false;
-                    foreach (Item crit in cridi)
+                    foreach (Item additionalItem in additionalItems)
                     {
                         // The vinegar item is excused from the unlock test, so recipes needing it
                         // can show before it is unlocked.
-                        if(crit == vinegar) { continue; }
-                        if (!manager_allUnlockedItemDict.TryGetValue(crit, out found))
+                        if(additionalItem == vinegar) { continue; }
+                        if (!manager_allUnlockedItemDict.TryGetValue(additionalItem, out found))
                         {
                             cont = true;
                             break;
@@ -857,16 +857,16 @@ public class FermentationRock : MonoBehaviour
 
             // The additional items come from the selected index, not from the locked recipe, so
             // both must point at the same recipe when production starts.
-            List<Item> crec = availableRecipes[currentlySelectedRecipe].recipeRef.requiredItems_Additional;
-            int sel_rir_Limit = crec.Count;
+            List<Item> additionalItems = availableRecipes[currentlySelectedRecipe].recipeRef.requiredItems_Additional;
+            int sel_rir_Limit = additionalItems.Count;
             if (sel_rir_Limit > 0)
             {
                 for (int w = 0; w < sel_rir_Limit; w++)
                 {
-                    Item recreqitm = crec[w];
-                    manager.RequestItemAtBuilding(recreqitm, myRef, out Manager.RequestedItem abbs);
-                    allRequiredNonSuppliedItems.Add(recreqitm);
-                    Sprite recTmpSpr = recreqitm.displaySpriteUI != null ? recreqitm.displaySpriteUI : recreqitm.displaySprite;
+                    Item additionalRequiredItem = additionalItems[w];
+                    manager.RequestItemAtBuilding(additionalRequiredItem, myRef, out Manager.RequestedItem _);
+                    allRequiredNonSuppliedItems.Add(additionalRequiredItem);
+                    Sprite recTmpSpr = additionalRequiredItem.displaySpriteUI != null ? additionalRequiredItem.displaySpriteUI : additionalRequiredItem.displaySprite;
                     waitingItems.Add(recTmpSpr);
                 }
             }
@@ -924,8 +924,8 @@ public class FermentationRock : MonoBehaviour
             if (waitRoutine != null) { StopCoroutine(waitRoutine); }
             if (hoverProducingTracker == null) { hoverProducingTracker = hoverUI.GetComponent<CurrentlyProducing>(); }
             if (midProduceRoutine != null) { StopCoroutine(midProduceRoutine); }
-            List<Item> giBOPE_addItm = availableRecipes[currentlySelectedRecipe].recipeRef.requiredItems_Additional;
-            if (giBOPE_addItm != null && giBOPE_addItm.Count > 0)
+            List<Item> additionalItems = availableRecipes[currentlySelectedRecipe].recipeRef.requiredItems_Additional;
+            if (additionalItems != null && additionalItems.Count > 0)
             {
                 midProduceRoutine = StartCoroutine(RequirementSpriteSwapper(hoverProducingTracker.requirementImage));
             }

@@ -99,15 +99,15 @@ public class LadyBug : MonoBehaviour
             float newTime = time - startTime;
             // Sway scales with height, so it dies out as the bug comes down.
             float waveFactor = Mathf.Clamp01(currentHeight);
-            float flaplaffa = waveFactor * Mathf.Sin(newTime * yWaveSpeed) * yWaveSize;
+            float yWave = waveFactor * Mathf.Sin(newTime * yWaveSpeed) * yWaveSize;
 
             transform.position = new Vector3(
                 internalPos.x + (waveFactor * Mathf.Cos(newTime * xWaveSpeed) * xWaveSize),
-                internalPos.y + (flaplaffa * 0.2f));
+                internalPos.y + (yWave * 0.2f));
 
             bugTransform.localPosition = new Vector3(
                 bugOffset.x + 0,
-                bugOffset.y + currentHeight + flaplaffa);
+                bugOffset.y + currentHeight + yWave);
 
             if (internalPos == endPos)
             {

@@ -785,7 +785,7 @@ public partial class Manager : MonoBehaviour
     {
         SpriteRenderer ob = Instantiate(prefabTreeTrunkNShadowOb);
 
-            TrunkShadowOb gmh
+            TrunkShadowOb trunkShadow
                 = new TrunkShadowOb
                 {
                     ob = ob.gameObject,
@@ -795,10 +795,10 @@ public partial class Manager : MonoBehaviour
 
         // Every created object is tracked in both collections, even while it sits in the free
         // stack.
-        trunkShadowList.Add(gmh);
-        findTrunkOb.Add(gmh.ob, gmh);
+        trunkShadowList.Add(trunkShadow);
+        findTrunkOb.Add(trunkShadow.ob, trunkShadow);
 
-        return gmh;
+        return trunkShadow;
     }
 
     /// <summary>

@@ -220,20 +220,20 @@ public partial class Manager : MonoBehaviour
                                     // and 2 in use, 6 seeds must be bought.
                                     int singleCost = plantToPlant.itemRef.cost,
                                         amountForFullCoverage = AP_CheckForEmpty() - (plantToPlant.amountInStack - plantToPlant_CurrentInUseAmount),
-                                        rclean = amountForFullCoverage < 0 ? 0 : amountForFullCoverage;
+                                        seedsToBuy = amountForFullCoverage < 0 ? 0 : amountForFullCoverage;
 
                                     // GoldCurrency / singleCost is integer division if both are
                                     // ints, so this is the most affordable cost. With 25 gold and
                                     // a cost of 10 that gives 20. A zero seed cost would throw,
                                     // and the catch below logs it.
-                                    int fullCost = rclean * singleCost, availableForCostCoverage = Mathf.RoundToInt(GoldCurrency / singleCost) * singleCost;
+                                    int fullCost = seedsToBuy * singleCost, availableForCostCoverage = Mathf.RoundToInt(GoldCurrency / singleCost) * singleCost;
 
                                     // Checked in order: nothing to buy, cannot afford even one
                                     // seed, can afford all, then partial cover with the full cost
                                     // struck out.
-                                    string province = rclean <= 0 ? "Extra Seeds Not Needed" : GoldCurrency < singleCost ? "Not Enough Money To Buy Seeds" : GoldCurrency >= fullCost ? $"Cost: <color=green>{fullCost}</color>({singleCost})<sprite=0>" : $"Cost: <color=red><s>{fullCost}</s></color> <color=green>{availableForCostCoverage}</color>({singleCost})<sprite=0>";
+                                    string seedCostText = seedsToBuy <= 0 ? "Extra Seeds Not Needed" : GoldCurrency < singleCost ? "Not Enough Money To Buy Seeds" : GoldCurrency >= fullCost ? $"Cost: <color=green>{fullCost}</color>({singleCost})<sprite=0>" : $"Cost: <color=red><s>{fullCost}</s></color> <color=green>{availableForCostCoverage}</color>({singleCost})<sprite=0>";
 
-                                    ap_PopupRef.cost.SetText(province);
+                                    ap_PopupRef.cost.SetText(seedCostText);
 
                                     Vector3 markedAreaCenter = ap_markedArea.localBounds.center;
                                     // Areas high on the map put the popup below the area, with the
@@ -253,9 +253,9 @@ public partial class Manager : MonoBehaviour
                                         ap_pointer.anchorMax = ap_pointer.anchorMin = new Vector2(0.5f, 1f);
                                         ap_pointer.anchoredPosition = new Vector2(0f, 16.54f);
 
-                                        Vector3 poir = ap_pointer.localScale;
-                                        poir.y = 1f;
-                                        ap_pointer.localScale = poir;
+                                        Vector3 pointerScale = ap_pointer.localScale;
+                                        pointerScale.y = 1f;
+                                        ap_pointer.localScale = pointerScale;
 
                                         ap_shadowPointer.gameObject.SetActive(false);
                                     }
@@ -273,9 +273,9 @@ public partial class Manager : MonoBehaviour
                                         ap_pointer.anchorMax = ap_pointer.anchorMin = new Vector2(0.5f, 0f);
                                         ap_pointer.anchoredPosition = new Vector2(0f, -16.54f);
 
-                                        Vector3 poir = ap_pointer.localScale;
-                                        poir.y = -1f;
-                                        ap_pointer.localScale = poir;
+                                        Vector3 pointerScale = ap_pointer.localScale;
+                                        pointerScale.y = -1f;
+                                        ap_pointer.localScale = pointerScale;
 
                                         ap_shadowPointer.gameObject.SetActive(true);
                                     }
@@ -303,15 +303,15 @@ public partial class Manager : MonoBehaviour
                                 {
                                     int singleCost = plantToPlant.itemRef.cost,
                                         amountForFullCoverage = AP_CheckForEmpty() - (plantToPlant.amountInStack - plantToPlant_CurrentInUseAmount),
-                                        rclean = amountForFullCoverage < 0 ? 0 : amountForFullCoverage;
+                                        seedsToBuy = amountForFullCoverage < 0 ? 0 : amountForFullCoverage;
 
-                                    int fullCost = rclean * singleCost, availableForCostCoverage = Mathf.RoundToInt(GoldCurrency / singleCost) * singleCost;
+                                    int fullCost = seedsToBuy * singleCost, availableForCostCoverage = Mathf.RoundToInt(GoldCurrency / singleCost) * singleCost;
 
                                     // The text is rebuilt every frame so changes in gold or stack
                                     // count show while the popup is open.
-                                    string province = rclean <= 0 ? "Extra Seeds Not Needed" : GoldCurrency < singleCost ? "Not Enough Money To Buy Seeds" : GoldCurrency >= fullCost ? $"Cost: <color=green>{fullCost}({singleCost})</color><sprite=0>" : $"Cost: <color=red><s>{fullCost}</s></color> {availableForCostCoverage}({singleCost})<sprite=0>";
+                                    string seedCostText = seedsToBuy <= 0 ? "Extra Seeds Not Needed" : GoldCurrency < singleCost ? "Not Enough Money To Buy Seeds" : GoldCurrency >= fullCost ? $"Cost: <color=green>{fullCost}({singleCost})</color><sprite=0>" : $"Cost: <color=red><s>{fullCost}</s></color> {availableForCostCoverage}({singleCost})<sprite=0>";
 
-                                    ap_PopupRef.cost.SetText(province);
+                                    ap_PopupRef.cost.SetText(seedCostText);
                                 }
                             }
                         }

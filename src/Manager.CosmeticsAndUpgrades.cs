@@ -347,22 +347,22 @@ public partial class Manager{
 
                 // Child indices here fix the prefab layout: 0 is levels left, 1 carry, 2 speed, 3
                 // the experience bar, 4 the icon.
-                var helf = littleGuyUpgradeMenu.GetChild(1);
-                var carryPart = helf.GetChild(1);
-                var speedPart = helf.GetChild(2);
+                var upgradePanel = littleGuyUpgradeMenu.GetChild(1);
+                var carryPart = upgradePanel.GetChild(1);
+                var speedPart = upgradePanel.GetChild(2);
                 var carryText = carryPart.GetChild(0).GetComponent<TMP_Text>();
                 var speedText =  speedPart.GetChild(0).GetComponent<TMP_Text>();
 
                 var carryButton = carryPart.GetChild(1).GetComponent<Button>();
                 var speedButton = speedPart.GetChild(1).GetComponent<Button>();
 
-                var levelsLeftText = helf.GetChild(0).GetComponent<TMP_Text>();
+                var levelsLeftText = upgradePanel.GetChild(0).GetComponent<TMP_Text>();
 
-                var expHelf = helf.GetChild(3);
-                var expSlider = expHelf.GetChild(0).GetComponent<Slider>();
-                var expSliderSlow = expHelf.GetChild(1).GetComponent<Slider>();
-                var expSliderText1 = expHelf.GetChild(2).GetComponent<TMP_Text>();
-                var expSliderText2 = expHelf.GetChild(3).GetComponent<TMP_Text>();
+                var expPanel = upgradePanel.GetChild(3);
+                var expSlider = expPanel.GetChild(0).GetComponent<Slider>();
+                var expSliderSlow = expPanel.GetChild(1).GetComponent<Slider>();
+                var expSliderText1 = expPanel.GetChild(2).GetComponent<TMP_Text>();
+                var expSliderText2 = expPanel.GetChild(3).GetComponent<TMP_Text>();
 
                 // The upgrade buttons only show while some earned levels are unspent.
                 if (guy.LevelUpUsedLevels < guy.LevelUpCurrentLevel)
@@ -407,7 +407,7 @@ public partial class Manager{
                 carryText.SetText(string.Format("<size=35>{0}%</size><size=15>({1})</size>", guy.LevelUpCarryLevel * guy.LevelUpCarryAdd * 100, guy.LevelUpCarryLevel));
                 speedText.SetText(string.Format("<size=35>{0}%</size><size=15>({1})</size>", guy.LevelUpSpeedLevel * guy.LevelUpSpeedAdd * 100, guy.LevelUpSpeedLevel));
 
-                var statTextIcon1 = helf.GetChild(4).GetChild(0).GetComponent<Image>();
+                var statTextIcon1 = upgradePanel.GetChild(4).GetChild(0).GetComponent<Image>();
                 var statTextIcon2 = carryPart.GetChild(2).GetComponent<Image>();
                 var statTextIcon3 = speedPart.GetChild(2).GetComponent<Image>();
 

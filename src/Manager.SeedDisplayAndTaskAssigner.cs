@@ -328,8 +328,8 @@ public partial class Manager : MonoBehaviour
                 // Empty: glide to y 0 at 11 per second instead of bobbing.
                 float tY = Mathf.MoveTowards(image.localPosition.y, 0f, bobbingSpeed * delta / 0.2f);
                 image.localPosition = new Vector3(0f, tY, 0f);
-                float tydupe = Mathf.MoveTowards(imageDupe.localPosition.y, 0f, bobbingSpeed * delta / 0.2f);
-                imageDupe.localPosition = new Vector3(0f, tydupe, 0f);
+                float dupeY = Mathf.MoveTowards(imageDupe.localPosition.y, 0f, bobbingSpeed * delta / 0.2f);
+                imageDupe.localPosition = new Vector3(0f, dupeY, 0f);
             }
             else
             {

@@ -331,7 +331,7 @@ public partial class Manager : MonoBehaviour
                     var fishMini = FishingMinigame.instance;
                     // Despite its name, this is the return value: true when the click was consumed
                     // by anything below.
-                    bool iasbuilding = false;
+                    bool isBuildingGrabbed = false;
 
                     // Picks up an egg or hatchable. If it came with a delivery man, he is sent
                     // away, and the hatchable is unparented so it can follow the pointer.
@@ -381,10 +381,10 @@ public partial class Manager : MonoBehaviour
                                 currentGuy = lg;
                             }
 
-                            iasbuilding = true;
+                            isBuildingGrabbed = true;
 
                             // holdingMouse enables the per-frame follow block further down.
-                            holdingMouse = iasbuilding;
+                            holdingMouse = isBuildingGrabbed;
 
                             guyHoldTime = 0f;
                             holdingAnimalOrGuy = true;
@@ -399,8 +399,8 @@ public partial class Manager : MonoBehaviour
                             // above the map; DropAnimal restores the default layer.
                             animal.spriteRenderer.sortingLayerID = sortingLayerIdHovering;
                             heldAnimal = animal;
-                            iasbuilding = true;
-                            holdingMouse = iasbuilding;
+                            isBuildingGrabbed = true;
+                            holdingMouse = isBuildingGrabbed;
                             holdingAnimalOrGuy = true;
                             ReCheckHoverDetails();
                         }
@@ -436,7 +436,7 @@ public partial class Manager : MonoBehaviour
                                     interactedWithFellaCreator = true;
                                 }
                                 pc.HoverCheck();
-                                iasbuilding = true;
+                                isBuildingGrabbed = true;
                             }
                             else if (hitColli.TryGetComponent(out InteractHolder holder))
                             {
@@ -453,7 +453,7 @@ public partial class Manager : MonoBehaviour
                                 {
                                     holder.interactEvent.Invoke();
                                 }
-                                iasbuilding = true;
+                                isBuildingGrabbed = true;
                             }
                         }
                         // Build mode makes this building the only one selected for moving;
@@ -476,7 +476,7 @@ public partial class Manager : MonoBehaviour
                                         }
                                     }
                                     brUI.isSelectedForMove = true;
-                                    iasbuilding = true;
+                                    isBuildingGrabbed = true;
                                 }
                                 else
                                 {
@@ -484,7 +484,7 @@ public partial class Manager : MonoBehaviour
                                     if (!destructionMode && brUI.dataRef == marketRef)
                                     {
                                         OpenInventoryThroughBuilding();
-                                        iasbuilding = true;
+                                        isBuildingGrabbed = true;
                                     }
                                 }
                             }
@@ -499,7 +499,7 @@ public partial class Manager : MonoBehaviour
                         if (!destructionMode && hitColli.TryGetComponent(out JuiceBarrel juiceBarrel))
                         {
                             juiceBarrel.EnableUI();
-                            iasbuilding = true;
+                            isBuildingGrabbed = true;
                         }
                         // Machines also carry BuildingRef, so in build mode a click selects them
                         // for moving. Outside build mode the click runs their building interaction
@@ -517,7 +517,7 @@ public partial class Manager : MonoBehaviour
                                     }
                                 }
                                 br.isSelectedForMove = true;
-                                iasbuilding = true;
+                                isBuildingGrabbed = true;
                             }
                             else
                             {
@@ -534,7 +534,7 @@ public partial class Manager : MonoBehaviour
                         if (!destructionMode && hitColli.TryGetComponent(out CookingPot cp))
                         {
                             cp.EnableUI();
-                            iasbuilding = true;
+                            isBuildingGrabbed = true;
                         }
                         if (hitColli.TryGetComponent(out BuildingRef br))
                         {
@@ -549,7 +549,7 @@ public partial class Manager : MonoBehaviour
                                     }
                                 }
                                 br.isSelectedForMove = true;
-                                iasbuilding = true;
+                                isBuildingGrabbed = true;
                             }
                             else
                             {
@@ -566,7 +566,7 @@ public partial class Manager : MonoBehaviour
                         if (!destructionMode && hitColli.TryGetComponent(out Oven ovy))
                         {
                             ovy.EnableUI();
-                            iasbuilding = true;
+                            isBuildingGrabbed = true;
                         }
                         if (hitColli.TryGetComponent(out BuildingRef br))
                         {
@@ -581,7 +581,7 @@ public partial class Manager : MonoBehaviour
                                     }
                                 }
                                 br.isSelectedForMove = true;
-                                iasbuilding = true;
+                                isBuildingGrabbed = true;
                             }
                             else
                             {
@@ -598,7 +598,7 @@ public partial class Manager : MonoBehaviour
                         if (!destructionMode && hitColli.TryGetComponent(out Windmill windy))
                         {
                             windy.EnableUI();
-                            iasbuilding = true;
+                            isBuildingGrabbed = true;
                         }
                         if (hitColli.TryGetComponent(out BuildingRef br))
                         {
@@ -613,7 +613,7 @@ public partial class Manager : MonoBehaviour
                                     }
                                 }
                                 br.isSelectedForMove = true;
-                                iasbuilding = true;
+                                isBuildingGrabbed = true;
                             }
                             else
                             {
@@ -630,7 +630,7 @@ public partial class Manager : MonoBehaviour
                         if (!destructionMode && hitColli.TryGetComponent(out UsefulBarrel usefulBarrel))
                         {
                             usefulBarrel.EnableUI();
-                            iasbuilding = true;
+                            isBuildingGrabbed = true;
                         }
                         if (hitColli.TryGetComponent(out BuildingRef br))
                         {
@@ -645,7 +645,7 @@ public partial class Manager : MonoBehaviour
                                     }
                                 }
                                 br.isSelectedForMove = true;
-                                iasbuilding = true;
+                                isBuildingGrabbed = true;
                             }
                             else
                             {
@@ -662,7 +662,7 @@ public partial class Manager : MonoBehaviour
                         if (!destructionMode && hitColli.TryGetComponent(out FermentationRock usefulBarrel))
                         {
                             usefulBarrel.EnableUI();
-                            iasbuilding = true;
+                            isBuildingGrabbed = true;
                         }
                         if (hitColli.TryGetComponent(out BuildingRef br))
                         {
@@ -677,7 +677,7 @@ public partial class Manager : MonoBehaviour
                                     }
                                 }
                                 br.isSelectedForMove = true;
-                                iasbuilding = true;
+                                isBuildingGrabbed = true;
                             }
                             else
                             {
@@ -694,10 +694,10 @@ public partial class Manager : MonoBehaviour
                     {
                         fishMini.StartFishingGame(FishingAreaType.Pond);
                         startedMinigame = true;
-                        iasbuilding = true;
+                        isBuildingGrabbed = true;
                     }
                     // Returning here skips the carry and move-finish code below on a press frame.
-                    return iasbuilding;
+                    return isBuildingGrabbed;
                 }
             }
             else if (!moveMode && !holdingBird && lmbUp)

@@ -740,9 +740,9 @@ public partial class Manager : MonoBehaviour
             {
                 GameObject butterflyObject2 = Instantiate(prefabButterfly, MenuForestBounds(), Quaternion.identity);
                 butterflyObject2.transform.localScale = Vector3.one * (UnityEngine.Random.Range(0.9f, 1.1f));
-                SpriteRenderer sprendeer3333 = butterflyObject2.GetComponent<SpriteRenderer>();
+                SpriteRenderer butterflyRenderer = butterflyObject2.GetComponent<SpriteRenderer>();
                 float rHue = UnityEngine.Random.value;
-                sprendeer3333.color = Color.HSVToRGB(rHue, 1f, 1f);
+                butterflyRenderer.color = Color.HSVToRGB(rHue, 1f, 1f);
 
                 butterflyObject2.transform.SetParent(menuTreeHolder);
                 butterflyObject2.GetComponent<Butterfly>().menuButter = true;
@@ -806,13 +806,13 @@ public partial class Manager : MonoBehaviour
             #region Markets Spawn In Forest
             if (noMarkets)
             {
-                GameObject obb = Instantiate(marketPrefab, middleSpot + new Vector3(0f, 1f), Quaternion.identity);
-                markets.Add(obb);
-                obb.SetActive(true);
-                BuildingRef breef = obb.GetComponent<BuildingRef>();
-                breef.isPlaced = true;
-                TreeWalkingDetails treew = treeDetFromDataList.Find(x => x.data.treeName == "TreeStar");
-                breef.holderTrans = treew.holderTrans;
+                GameObject newMarket = Instantiate(marketPrefab, middleSpot + new Vector3(0f, 1f), Quaternion.identity);
+                markets.Add(newMarket);
+                newMarket.SetActive(true);
+                BuildingRef newMarketRef = newMarket.GetComponent<BuildingRef>();
+                newMarketRef.isPlaced = true;
+                TreeWalkingDetails starTreeDetails = treeDetFromDataList.Find(x => x.data.treeName == "TreeStar");
+                newMarketRef.holderTrans = starTreeDetails.holderTrans;
                 CallProgressLevel("TotalGraphScan");
 
                 CallClearSurroundingForest(buildingInMiddlePos);
@@ -1102,44 +1102,44 @@ public partial class Manager : MonoBehaviour
                     }
                     else if (pb.treeName == "TreeMarble")
                     {
-                        TreeWalkingDetails treew2 = treeDetFromDataList.Find(x => x.data.treeName == "TreeMarble");
-                        if (treew2.timeToResetMarble)
+                        TreeWalkingDetails treeDetails = treeDetFromDataList.Find(x => x.data.treeName == "TreeMarble");
+                        if (treeDetails.timeToResetMarble)
                         {
                             ClearMarbleTreeAvailables(pb.treeName);
-                            treew2.timeToResetMarble = false;
+                            treeDetails.timeToResetMarble = false;
                         }
 
-                        if (treew2.fish != null)
+                        if (treeDetails.fish != null)
                         {
-                            treew2.fish.SetActive(true);
+                            treeDetails.fish.SetActive(true);
                         }
                     }
                     else if (pb.treeName == "TreeWood")
                     {
-                        TreeWalkingDetails treew2 = treeDetFromDataList.Find(x => x.data.treeName == "TreeWood");
-                        if (treew2.timeToResetWoods)
+                        TreeWalkingDetails treeDetails = treeDetFromDataList.Find(x => x.data.treeName == "TreeWood");
+                        if (treeDetails.timeToResetWoods)
                         {
                             ClearTreeAvailables(pb.treeName);
-                            treew2.timeToResetWoods = false;
+                            treeDetails.timeToResetWoods = false;
                         }
 
-                        if (treew2.fish != null)
+                        if (treeDetails.fish != null)
                         {
-                            treew2.fish.SetActive(true);
+                            treeDetails.fish.SetActive(true);
                         }
                     }
                     else if (pb.treeName == "TreeStone")
                     {
-                        TreeWalkingDetails treew2 = treeDetFromDataList.Find(x => x.data.treeName == "TreeStone");
-                        if (treew2.timeToResetStone)
+                        TreeWalkingDetails treeDetails = treeDetFromDataList.Find(x => x.data.treeName == "TreeStone");
+                        if (treeDetails.timeToResetStone)
                         {
                             ClearStoneTreeAvailables(pb.treeName);
-                            treew2.timeToResetStone = false;
+                            treeDetails.timeToResetStone = false;
                         }
 
-                        if (treew2.fish != null)
+                        if (treeDetails.fish != null)
                         {
-                            treew2.fish.SetActive(true);
+                            treeDetails.fish.SetActive(true);
                         }
                     }
                 }

@@ -257,10 +257,10 @@ public partial class Manager : MonoBehaviour
     /// <summary>
     /// Formats a number with a unit suffix by truncating, never rounding up. Examples: 999 -&gt;
     /// "999", 1234 -&gt; "1.2K", 1_999_999 -&gt; "1.99 M". The K unit has no leading space, but M
-    /// and above do. jeff receives the rich-text colored version; baseStr gets the same text
+    /// and above do. coloredText receives the rich-text colored version; baseStr gets the same text
     /// without color tags.
     /// </summary>
-    public void TextChecker(double input, ref string jeff, out string baseStr)
+    public void TextChecker(double input, ref string coloredText, out string baseStr)
     {
         string _costOpenTag = "<color=#" + ui_costColor.ToHexString() + ">";
         string _highlightOpenTag = "<color=#" + ui_highlightedColor.ToHexString() + ">";
@@ -375,13 +375,13 @@ public partial class Manager : MonoBehaviour
 
         if (unit.Length == 0)
         {
-            jeff = _costOpenTag + number;
+            coloredText = _costOpenTag + number;
         }
         else
         {
             // The unit gets its own highlight color and a smaller size. The cost color tag is left
             // open for the number, and the single closing tag ends the highlight.
-            jeff = _costOpenTag + number + _highlightOpenTag + "<size=35>" + unit + "</size></color>";
+            coloredText = _costOpenTag + number + _highlightOpenTag + "<size=35>" + unit + "</size></color>";
         }
 
     }

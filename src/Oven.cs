@@ -521,11 +521,11 @@ public class Oven : MonoBehaviour
                 usableImage.gameObject.SetActive(true);
                 usableImage.sprite = currItem.displaySpriteUI != null ? currItem.displaySpriteUI : currItem.displaySprite;
                 usableImage.rectTransform.anchoredPosition = new Vector2(0, startYPos);
-                Translator tranny = usableImage.GetComponent<Translator>();
+                Translator translator = usableImage.GetComponent<Translator>();
                 Manager.ReturnBaseNSecondaryTranslateKeys(currItem, out string tempBase, out string tempSecond);
-                tranny.storeBaseKey = tempBase;
-                tranny.partTwoKey = tempSecond;
-                tranny.ReloadKey();
+                translator.storeBaseKey = tempBase;
+                translator.partTwoKey = tempSecond;
+                translator.ReloadKey();
 
                 SpriteWithTranslation data = new SpriteWithTranslation
                 {
@@ -544,11 +544,11 @@ public class Oven : MonoBehaviour
                 Image usableImage = newObj.GetComponent<Image>();
                 usableImage.sprite = currItem.displaySpriteUI != null ? currItem.displaySpriteUI : currItem.displaySprite;
                 usableImage.rectTransform.anchoredPosition = new Vector2(0, startYPos);
-                Translator tranny = newObj.GetComponent<Translator>();
+                Translator translator = newObj.GetComponent<Translator>();
                 Manager.ReturnBaseNSecondaryTranslateKeys(currItem, out string tempBase, out string tempSecond);
-                tranny.storeBaseKey = tempBase;
-                tranny.partTwoKey = tempSecond;
-                tranny.ReloadKey();
+                translator.storeBaseKey = tempBase;
+                translator.partTwoKey = tempSecond;
+                translator.ReloadKey();
 
                 SpriteWithTranslation data = new SpriteWithTranslation
                 {
@@ -572,11 +572,11 @@ public class Oven : MonoBehaviour
                     // Each extra row sits one prefab height lower than the one above. For example,
                     // with a height of 10, the second extra item is at -5.75 - 20.
                     usableImage.rectTransform.anchoredPosition = new Vector2(0, startYPos - (sizeDelte.y * (i + 1)));
-                    Translator tranny = usableImage.GetComponent<Translator>();
+                    Translator translator = usableImage.GetComponent<Translator>();
                     Manager.ReturnBaseNSecondaryTranslateKeys(currItem, out string tempBase, out string tempSecond);
-                    tranny.storeBaseKey = tempBase;
-                    tranny.partTwoKey = tempSecond;
-                    tranny.ReloadKey();
+                    translator.storeBaseKey = tempBase;
+                    translator.partTwoKey = tempSecond;
+                    translator.ReloadKey();
 
                     SpriteWithTranslation data = new SpriteWithTranslation
                     {
@@ -593,11 +593,11 @@ public class Oven : MonoBehaviour
                     Image usableImage = newObj.GetComponent<Image>();
                     usableImage.sprite = currItem.displaySpriteUI != null ? currItem.displaySpriteUI : currItem.displaySprite;
                     usableImage.rectTransform.anchoredPosition = new Vector2(0, startYPos - (sizeDelte.y * (i + 1)));
-                    Translator tranny = newObj.GetComponent<Translator>();
+                    Translator translator = newObj.GetComponent<Translator>();
                     Manager.ReturnBaseNSecondaryTranslateKeys(currItem, out string tempBase, out string tempSecond);
-                    tranny.storeBaseKey = tempBase;
-                    tranny.partTwoKey = tempSecond;
-                    tranny.ReloadKey();
+                    translator.storeBaseKey = tempBase;
+                    translator.partTwoKey = tempSecond;
+                    translator.ReloadKey();
 
                     SpriteWithTranslation data = new SpriteWithTranslation
                     {

@@ -1299,7 +1299,7 @@ public class Windmill : MonoBehaviour
         internalWasNull = this.internalProduce == null;
         // Uses internalProduce when it is set and otherwise falls back to producedItemRef. The
         // achievement counter goes up even when nothing spawns.
-        Item idk = !internalWasNull || internalProduce == this.producedItemRef ? internalProduce : this.producedItemRef;
+        Item itemToSpawn = !internalWasNull || internalProduce == this.producedItemRef ? internalProduce : this.producedItemRef;
 
         if (internalWasNull)
         {
@@ -1307,9 +1307,9 @@ public class Windmill : MonoBehaviour
         }
 
         Journal.UpAchievementStat(AchievementStat.milling, 1);
-        if (idk != null)
+        if (itemToSpawn != null)
         {
-            manager.SpawnItemWithBounce(0f, this.tTransform.position + new Vector3(-1.4f, 0.24f, 0), UnityEngine.Random.Range(0.24f, 0.3f), null, idk);
+            manager.SpawnItemWithBounce(0f, this.tTransform.position + new Vector3(-1.4f, 0.24f, 0), UnityEngine.Random.Range(0.24f, 0.3f), null, itemToSpawn);
         }
         filled = false;
         internalProduce = null;
