@@ -238,7 +238,7 @@ public class CursorHandler : MonoBehaviour
         CursorType[] enumType = (CursorType[])System.Enum.GetValues(typeof(CursorType));
         for (int i = 0; i < enumType.Length; i++)
         {
-            CursorType temp = (CursorType)enumType[i];
+            CursorType temp = enumType[i];
             if (temp == CursorType.Base)
             {
                 cursorSprites.Add(new List<Sprite>() { baseCursor });

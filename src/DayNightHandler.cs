@@ -272,7 +272,7 @@ public class DayNightHandler : MonoBehaviour
 
         // Spawn point is a random terrace cell shifted 3 to 15 units down, so fireflies rise into
         // view.
-        Vector3 randomPos = (Vector3Int)manager.GetRandomPointInTerraceArea() + new Vector3(randomX, Random.Range(-15f, -3f), 0);
+        Vector3 randomPos = manager.GetRandomPointInTerraceArea() + new Vector3(randomX, Random.Range(-15f, -3f), 0);
 
         //Will Need to Make if theres no asset left;
         if (ff == null)

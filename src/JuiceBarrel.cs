@@ -331,7 +331,7 @@ public class JuiceBarrel : MonoBehaviour
         }
 
         // A pending request item pauses brewing entirely, including the particle effects.
-        if(request.itemRef != (Item)null)
+        if(request.itemRef != null)
         {
             return;
         }
@@ -952,7 +952,7 @@ public class JuiceBarrel : MonoBehaviour
     {
         try
         {
-            if(pRecipe == null || pRecipe.itemHoldingRecipe == (Item)null || pRecipe.recipeRef.requiredItem == (Item)null)
+            if(pRecipe == null || pRecipe.itemHoldingRecipe == null || pRecipe.recipeRef.requiredItem == null)
             {
                 CreateLockedRecipe();
             }
@@ -1088,7 +1088,7 @@ public class JuiceBarrel : MonoBehaviour
     /// </summary>
     void CreateLockedRecipe()
     {
-        if (lockedRecipe == null || (lockedRecipe != null && (lockedRecipe.itemHoldingRecipe == (Item)null || lockedRecipe.itemHoldingRecipe != recipe.itemHoldingRecipe)))
+        if (lockedRecipe == null || (lockedRecipe != null && (lockedRecipe.itemHoldingRecipe == null || lockedRecipe.itemHoldingRecipe != recipe.itemHoldingRecipe)))
         {
             lockedRecipe = new StoredRecipe();
             lockedRecipe.itemHoldingRecipe = recipe.itemHoldingRecipe;
@@ -1130,10 +1130,10 @@ public class JuiceBarrel : MonoBehaviour
 
         if (internalProduce == null && (object)internalProduce == null)
         {
-            internalProduce = producedItemRef != null ? producedItemRef : (lockedRecipe != null && lockedRecipe.itemHoldingRecipe != (Item)null) ? lockedRecipe.itemHoldingRecipe : (recipe != null && recipe.itemHoldingRecipe != (Item)null) ? recipe.itemHoldingRecipe : null;
+            internalProduce = producedItemRef != null ? producedItemRef : (lockedRecipe != null && lockedRecipe.itemHoldingRecipe != null) ? lockedRecipe.itemHoldingRecipe : (recipe != null && recipe.itemHoldingRecipe != null) ? recipe.itemHoldingRecipe : null;
         }
 
-        if (recipe == null || recipe.itemHoldingRecipe == (Item)null)
+        if (recipe == null || recipe.itemHoldingRecipe == null)
         {
             if (currentlySelectedRecipe == -1)
             {
@@ -1143,7 +1143,7 @@ public class JuiceBarrel : MonoBehaviour
             recipe = availableRecipes[currentlySelectedRecipe];
         }
 
-        if (lockedRecipe == null || lockedRecipe.itemHoldingRecipe == (Item)null)
+        if (lockedRecipe == null || lockedRecipe.itemHoldingRecipe == null)
         {
             lockedRecipe = currentlyLockedRecipe != -1 ? availableRecipes[currentlyLockedRecipe] : new StoredRecipe() { itemHoldingRecipe = internalProduce, recipeRef = lockedRecipe?.recipeRef };
         }
@@ -1495,7 +1495,7 @@ public class JuiceBarrel : MonoBehaviour
 
         filled = false;
 
-        internalProduce = (Item)null;
+        internalProduce = null;
 
         supplied = false;
 
@@ -1510,7 +1510,7 @@ public class JuiceBarrel : MonoBehaviour
         {
             CreateLockedRecipe();
 
-            bool canStart = lockedRecipe != null && lockedRecipe.recipeRef != null && lockedRecipe.recipeRef.requiredItem != (Item)null;
+            bool canStart = lockedRecipe != null && lockedRecipe.recipeRef != null && lockedRecipe.recipeRef.requiredItem != null;
             if (canStart)
             {
                 SetProduceItem(lockedRecipe);

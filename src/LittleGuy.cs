@@ -3272,8 +3272,7 @@ public class LittleGuy : MonoBehaviour
         // their tile count, never less than 4.
         int size = type == FishingAreaType.River ? 999 : addsize;
         var catchableList = GetFishItemsCatchable(type, size);
-        var attemptTocatch = GetFishFromRarity(catchableList);
-        return attemptTocatch;
+        return GetFishFromRarity(catchableList);
 
     }
 

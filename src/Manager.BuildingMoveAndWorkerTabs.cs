@@ -92,7 +92,7 @@ public partial class Manager : MonoBehaviour
         {
             // Cell coordinates mark a tile's corner, so adding half a unit centres the building.
             // For example, cell (3, 4) becomes (3.5, 4.5).
-            Vector3 pos2 = (Vector3Int)pos + new Vector3(0.5f, 0.5f, 0);
+            Vector3 pos2 = pos + new Vector3(0.5f, 0.5f, 0);
             buildMoveUI_Target.transform.position = pos2;
             //set new data pos
             hoveredData.isOccupied = true;

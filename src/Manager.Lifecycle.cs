@@ -388,8 +388,7 @@ public partial class Manager : MonoBehaviour
         {
             // Linear search that returns the first match by tilePos, or null when nothing matches.
             // The cost grows with the size of the river list.
-            var result = riverData.Find(a => a.tilePos == vect2);
-            return result;
+            return riverData.Find(a => a.tilePos == vect2);
         }
         return null;
     }

@@ -124,8 +124,7 @@ public partial class Manager : MonoBehaviour
 
     private float SetEvaporationTime()
     {
-        float time = UnityEngine.Random.Range(130f, 150f);
-        return time;
+        return UnityEngine.Random.Range(130f, 150f);
     }
 
     public void SelectPlant(InventoryItem typeToPlant)

@@ -77,7 +77,7 @@ public partial class Manager : MonoBehaviour {
     /// right cell. For example, (12.3, -0.5) maps to (2, -1).
     /// </summary>
     Vector2Int GetCarryCell(Vector3 worldPos) {
-        return new Vector2Int(Mathf.FloorToInt(worldPos.x / 5f), Mathf.FloorToInt(worldPos.y / 5f));
+        return new Vector2Int(Mathf.FloorToInt(worldPos.x / CARRY_CELL_SIZE), Mathf.FloorToInt(worldPos.y / CARRY_CELL_SIZE));
     }
 
     /// <summary>

@@ -112,7 +112,7 @@ public class UIEnhancements : MonoBehaviour {
         // !done is true on the first pass, so the spring is not read before it is created below.
         while(!done || (spring.currentValue != 0f || spring.currentVelocity > 0.0001f)){
             
-            yield return new WaitForSeconds(0.02f);
+            yield return YieldCache._waitForSeconds0_02;
 
             if(spring == null){
                 spring = new Manager.SpringValue(){
