@@ -60,14 +60,20 @@ public static class GameScene
     /// </summary>
     public static Manager LoadFarm(int slot, Action write)
     {
+        Manager manager = SlideToFarm(slot, write);
+        RunUntil(() => CloudTransitions.instance.anim.speed == 1f && manager.Started); // the slide resumes once the load is done
+        manager.cameraTransform.position = new Vector3(4, 4, -10);
+        return manager;
+    }
+
+    /// <summary>LoadFarm's steps up to the slide's CloseMainMenu, which starts the load.</summary>
+    public static Manager SlideToFarm(int slot, Action write)
+    {
         Manager manager = StartMenu();
         write();
         manager.Settings_CloseSaveSlots();
         SetField(SaveManager.instance, "currentSaveSlotSelected", slot);
-        CloudTransitions clouds = CloudTransitions.instance;
-        clouds.CloseMainMenu();
-        RunUntil(() => clouds.anim.speed == 1f && manager.Started); // the slide resumes once the load is done
-        manager.cameraTransform.position = new Vector3(4, 4, -10);
+        CloudTransitions.instance.CloseMainMenu();
         return manager;
     }
 

@@ -102,11 +102,7 @@ public class SaveLoadTests
     [Fact]
     public void SlideGoesOnWhenTheSlotCannotBeRead()
     {
-        Manager manager = GameScene.StartMenu();
-        File.WriteAllText(SlotFile(1), "not a save");
-        manager.Settings_CloseSaveSlots();
-        GameScene.SetField(SaveManager.instance, "currentSaveSlotSelected", 1);
-        CloudTransitions.instance.CloseMainMenu();
+        GameScene.SlideToFarm(1, () => File.WriteAllText(SlotFile(1), "not a save"));
 
         GameScene.RunUntil(() => CloudTransitions.instance.anim.speed == 1f, 200);
     }
