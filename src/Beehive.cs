@@ -842,6 +842,7 @@ public class Beehive : MonoBehaviour
       {
         manager.GoldCurrency -= levelUpCost;
         lvl++;
+        scanned = false;
         if (lvl >= maxLevel) slideUIs[lvl - 1].gameObject.SetActive(false);
         CheckLevelDetails(true);
       }
@@ -1013,15 +1014,15 @@ public class Beehive : MonoBehaviour
   }
 
   /// <summary>
-  /// Collects farm tiles around the hive: a 3x3 square at level 0 and 5x5 at level 2. Level 1 adds
-  /// no tiles. The hive's cell is also stored as homePos.
+  /// Collects farm tiles around the hive: a 3x3 square at levels 0 and 1 and 5x5 at level 2. The
+  /// hive's cell is also stored as homePos.
   /// </summary>
   private void ScanForTiles()
   {
     indexPos.Clear();
     Vector3Int home = manager.farmTilemap.WorldToCell(tTransform.position);
     homePos = home;
-    if (lvl == 0)
+    if (lvl <= 1)
     {
       for (int i = -1; i < 2; i++)
       {

@@ -165,6 +165,13 @@ public class BeehiveTests
         Assert.Equal(130, hive.honeyCreationTime);
         Assert.True(hive.beeHiveUIs[1].activeSelf);
         Assert.False(hive.beeHiveUIs[0].activeSelf);
+
+        // Scanned at level 0, the hive boosts the 5x5 tiles around it once at level 2.
+        manager.availableBuildingsForShop.Add(manager.beehive_2);
+        manager.GoldCurrency = 600;
+        hive.LevelUP();
+        GameScene.Frames(2);
+        Assert.Equal(25, TestPrefab.Field<List<Vector2Int>>(hive, "indexPos").Count);
     }
 
     [Fact]
@@ -217,6 +224,7 @@ public class BeehiveTests
         Assert.InRange(frame.honeyProgress, 0.5f, 0.6f);
         Assert.Equal(3, hive.bees.Count);
         Assert.Contains(hive.bees, b => b.goingToPlant);
+        Assert.Equal(9, TestPrefab.Field<List<Vector2Int>>(hive, "indexPos").Count); // the 3x3 tiles it boosts
 
         GameScene.RunUntil(SaveManager.DoSave(SaveManager.SaveType.Main));
         SaveManager.SaveBuildingInfo saved = SaveSystem.Load(Path.Combine(GameScene.SaveFolder, "gamesavefileEn.dat"))
