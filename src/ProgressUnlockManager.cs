@@ -47,9 +47,8 @@ public class ProgressUnlockManager : MonoBehaviour
 
     private void Start()
     {
-        // Springs are only built after this 3 second delay, so a goal started before then runs
-        // with unset springs.
-        Invoke(nameof(StartStuff), 3f);
+        // Springs are built at once, so a goal started soon after the scene loads has them.
+        StartStuff();
     }
 
 

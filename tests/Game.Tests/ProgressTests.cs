@@ -76,6 +76,17 @@ public class ProgressTests : System.IDisposable
         Assert.Equal("Goal 1 Completed!", heading.GetComponentInChildren<TMP_Text>().text);
     }
 
+    [Fact]
+    public void AGoalCompletedSoonAfterTheSceneLoadsPlaysItsPanelToTheOkayButton()
+    {
+        GameScene.Start();
+        Item wheat = NewItem("wheat");
+        ProgressUnlockManager.instance.StartProgressGoal(Goal("one", wheat, 3, NewItem("jam")));
+
+        RectTransform okay = TestPrefab.Field<RectTransform>(ProgressUnlockManager.instance, "okayButton");
+        GameScene.RunUntil(() => (Vector2)okay.localScale == Vector2.one, 300);
+    }
+
     [Theory]
     [InlineData(2, true)]   // items short
     [InlineData(4, false)]  // a goal that unlocks nothing is never completed
