@@ -462,8 +462,9 @@ public partial class Manager : MonoBehaviour
         
         bool notInOtherPasture = true;
         foreach (Pasture p in pastures) {
-            // A new pasture is refused if a stored corner matches one of its corners, or if any of
-            // its corner cell centers (+0.5) falls inside an existing pasture.
+            // A new pasture is refused if a stored corner matches one of its corners, if any of
+            // its corner cell centers (+0.5) falls inside an existing pasture, or if its cells
+            // overlap an existing pasture's cells without such a corner (e.g. it encloses it).
             if (p.bottomLeft == bRight || p.bottomRight == tLeft || p.topRight == tRight || p.topLeft == bLeft) {
                 notInOtherPasture = false;
                 break;
@@ -471,7 +472,8 @@ public partial class Manager : MonoBehaviour
             if (p.pastureBounds.Contains((Vector3Int)bRight + new Vector3(0.5f,0.5f,0))
                     || p.pastureBounds.Contains((Vector3Int)tLeft + new Vector3(0.5f,0.5f,0))
                     || p.pastureBounds.Contains((Vector3Int)bLeft + new Vector3(0.5f,0.5f,0))
-                    || p.pastureBounds.Contains((Vector3Int)tRight + new Vector3(0.5f,0.5f,0))) {
+                    || p.pastureBounds.Contains((Vector3Int)tRight + new Vector3(0.5f,0.5f,0))
+                    || (bRight.x <= p.topRight.x && tRight.x >= p.bottomLeft.x && bRight.y <= p.topRight.y && tRight.y >= p.bottomLeft.y)) {
                 notInOtherPasture = false;
                 break;
             }

@@ -120,6 +120,9 @@ public class AnimalTests
         Drag(4, 0, 7, 7);
         Assert.Equal(2, m.pastures.Count);
         Assert.Equal(5, m.pastures[1].idealAnimalAmount); // 3 x 7 cells, one animal per 4
+
+        Drag(-1, -1, 3, 4); // around the first pasture, with none of its corners in it
+        Assert.Equal(2, m.pastures.Count);
     }
 
     /// <summary>Lets go of the held animal (as the left button's release does) with the pointer at the point.</summary>
